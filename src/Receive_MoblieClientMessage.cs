@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using Util;
+using System.Threading;
+using RALNONO_Parking.Commons;
+
+namespace ObviTix
+{
+    public class Receive_MoblieClientMessage
+    {
+
+        ProcessRequests_MobileService process_mobile = new ProcessRequests_MobileService();
+
+        #region 接收手持机请求
+        public void Listen_MobileClient()
+        {
+
+            string localHost = Host.GetHostIP();
+            IPAddress ip = IPAddress.Parse(localHost);
+            IPEndPoint iep = new IPEndPoint(IPAddress.Any, Host.Get_MobileService_Port());
+
+            string strLog = string.Format("ACS服务监听手持机ip：{0},端口:{1}", localHost, Host.Get_MobileService_Port().ToString());
+            LogFile.WriteLogMessage(strLog);
+            Socket st_cilent = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            try
+            {
+                st_cilent.Bind(iep);
+
+                while (true)
+                {
+                    st_cilent.Listen(100);
+                    Socket acceptSoc = st_cilent.Accept();
+                    WaitCallback wc = new WaitCallback(this.DealInquire_MobileClient);
+                    ThreadPool.QueueUserWorkItem(wc, acceptSoc);
+                }
+            }
+            catch (Exception ex)
+            {
+                string msg = "侦听手持机请求失败,通信服务IP：" + localHost + " | " + ex.ToString();
+                LogFile.WriteErrorLogMessage(DateTime.Now.ToString() + msg);              
+            }
+        }
+        #region 处理手持机请求
+        private void DealInquire_MobileClient(Object ra)
+        {
+            Socket client = (Socket)ra;
+            Byte[] buf = new Byte[65536];
+            List<Byte> _dbBytes = new List<byte>();
+            int LogOnUserCode = 0;
+            try
+            {
+                while (true)
+                {
+                    if (client == null || !client.Connected)
+                    {
+                        break;
+                    }
+                    int len = client.Receive(buf);
+                    if (len == 0)
+                    {
+                        break;
+                    }
+                    for (int i = 0; i < len; i++)
+                    {
+                        _dbBytes.Add(buf[i]);
+                    }
+                    string resutl = StringToByte.byteToHexStr(_dbBytes.ToArray(), len);
+                    EndPoint p = client.RemoteEndPoint;
+                    IPEndPoint clientipe = (IPEndPoint)p;
+                    string remoteIp = clientipe.Address.ToString();
+                    string Port = clientipe.Port.ToString();
+                    string strlog = string.Format("消息请求来自手持机客户端ip:{0}，内容:{1}", remoteIp, resutl);
+                    LogFile.WriteLogMessage(strlog);
+
+                    if (resutl.Length < 6)
+                        return;
+                    int datalength = Convert.ToInt32(resutl.Substring(0, 4), 16);
+
+                    string strFunctionRet = resutl.Substring(4, datalength * 2);
+                    string strFunction = strFunctionRet.Substring(0, 2).PadLeft(2, '0');
+                    switch (strFunction)
+                    {
+                        case "01":
+                            if (process_mobile.User_Login(strFunctionRet, out LogOnUserCode))
+                            {
+                                strFunctionRet = "0101";
+                            }
+                            else
+                            {
+                                strFunctionRet = "0100";
+                            }
+                            Send_MobileResult(client, "0002", strFunctionRet);
+                            break;
+                        case "02":
+                            string strResult = process_mobile.Query_ChargeRule();
+                            LogFile.WriteLogMessage("返回手持机值：" + strResult);
+                            if (strResult != string.Empty)
+                            {
+                                byte[] mm = StringToByte.strToToHexByte(strResult);
+                                client.Send(mm);
+                            }
+                            else
+                            {
+                                strFunctionRet = "0200";
+                                Send_MobileResult(client, "0002", strFunctionRet);
+                            }
+                            break;
+                        case "03":
+                            process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode);
+                            strFunctionRet = "0301";
+                            Send_MobileResult(client, "0002", strFunctionRet);
+                            break;
+                        case "07":
+                            strFunctionRet = Get_DateTimeFormart(System.DateTime.Now);
+                            Send_MobileResult(client, "0007", strFunctionRet);
+
+                            break;
+                        case "08":
+                            string strtype = strFunctionRet.Substring(2, 2).PadLeft(2, '0');
+                            if (strtype == "00")
+                            {
+                                strFunctionRet = process_mobile.Get_MobileInfo(0);
+                            }
+                            else if (strtype == "01")
+                            {
+                                strFunctionRet = process_mobile.Get_MobileInfo(1);
+                            }
+                            if (strFunctionRet != string.Empty)
+                            {
+                                string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
+                                Send_MobileResult(client, strDataLength, strFunctionRet);
+                            }
+                            break;
+                        case "09":
+                            strFunctionRet = Process_QueryCarCode.Get_CarCodeInfo(strFunctionRet.Substring(2, 10), 0);
+                            if (strFunctionRet != string.Empty)
+                            {
+                                string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
+                                Send_MobileResult(client, strDataLength, strFunctionRet);
+                            }
+                            break;
+                        case "10":
+                            strFunctionRet = Process_QueryCarCode.Query_BarcodeChargeInfo(strFunctionRet, "1");
+                            if (strFunctionRet != string.Empty)
+                            {
+                                string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
+                                Send_MobileResult(client, strDataLength, strFunctionRet);
+                            }
+                            break;
+                        case "11":
+                            strFunctionRet = Process_QueryCarCode.Query_CarCodeChargeInfo(strFunctionRet, "1");
+                            if (strFunctionRet != string.Empty)
+                            {
+                                string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
+                                Send_MobileResult(client, strDataLength, strFunctionRet);
+                            }
+                            break;
+
+                    }
+
+                    _dbBytes = new List<byte>();
+                }
+            }
+            catch (Exception ex)
+            {
+                string strex = "监听手持机请求失败," + ex.ToString();
+                LogFile.WriteErrorLogMessage(strex);
+            }
+
+        }
+
+
+        #endregion
+        #region 返回手持结果
+        private void Send_MobileResult(Socket soc, string length, string data)
+        {
+            byte[] r1 = StringToByte.strToToHexByte(data);
+            string strCRCData = StringToByte.GetCRC16(r1, r1.Length).ToString("x").PadLeft(4, '0');
+            int iCRCData = Convert.ToInt32(strCRCData, 16);
+            iCRCData = ~iCRCData;
+            string strCrc = iCRCData.ToString("x");
+            string iCRCDataC = strCrc.Substring(strCrc.Length - 4, 4).ToUpper();
+            string strResult = length + data + iCRCDataC;
+            byte[] r2 = StringToByte.strToToHexByte(strResult);
+            soc.Send(r2);
+            LogFile.WriteLogMessage("返回手持机值：" + strResult);
+
+        }
+        #endregion
+        #endregion
+
+        #region 获得系统当前时间(共７字节   年2byte 月　日　时　分　秒　　各１byte  两位数　　）
+        public static string Get_DateTimeFormart(System.DateTime dt)
+        {
+            string ret = string.Empty;
+            string year = dt.Year.ToString("x").PadLeft(4, '0');
+
+            string month = dt.Month.ToString("x").PadLeft(2, '0');
+
+            string day = dt.Day.ToString("x").PadLeft(2, '0');
+
+            string hour = dt.Hour.ToString("x").PadLeft(2, '0');
+
+            string Minute = dt.Minute.ToString("x").PadLeft(2, '0');
+
+            string Second = dt.Second.ToString("x").PadLeft(2, '0');
+
+            ret = year + month + day + hour + Minute + Second;
+            return ret;
+        }
+        #endregion
+    }
+}
