@@ -1,0 +1,1 @@
+-- Tables the program reads and writes, with only the columns it uses.

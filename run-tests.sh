@@ -1,0 +1,14 @@
+#!/usr/bin/env bash
+# Installs what a new machine lacks, starts MariaDB, loads db/schema.sql, builds and runs the tests.
+set -e
+cd "$(dirname "$0")"
+need=""
+command -v mono >/dev/null || need="$need mono-complete"
+command -v mariadbd >/dev/null || need="$need mariadb-server"
+command -v gcc >/dev/null || need="$need gcc"
+if [ -n "$need" ]; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
+fi
+bash db/setup.sh --fresh
+dotnet build src/ObviTix.csproj -c Release -nologo -v q
+dotnet test tests/ObviTix.Tests -c Release -nologo -v q

@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Starts MariaDB, the stand-ins from stubs/ and the program (Ctrl+C stops all).
+set -e
+cd "$(dirname "$0")"
+bash db/setup.sh
+dotnet build src/ObviTix.csproj -c Release -nologo -v q
+export MONO_IOMAP=all
+cd src/bin/Release/net48
+exec mono ObviTix.exe
