@@ -1,5 +1,5 @@
-using ACS_Parking.Commons;
-using ACS_Parking.Model;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Model;
 using Util;
 using System;
 using System.Collections.Concurrent;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ACS_Parking.BLL;
-using ACS_Parking.Commons;
-using ACS_Parking.Model;
+using RALNONO_Parking.BLL;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Model;
 using ObviTix;
 using Util;
 using PakingVideo_ParkingCharge;
@@ -21,11 +21,11 @@ namespace ObviTix
         /// </summary>
         public static Dictionary<string, MachineConnectInfo> ConnectInfo;
         ParkingChargeClass chargeClass = new ParkingChargeClass();
-        ACS_Parking.BLL.tc_usercrdtm_in bll_UserCrdtmIn = new ACS_Parking.BLL.tc_usercrdtm_in();
-        ACS_Parking.BLL.tc_chargerule bll_chargerule = new ACS_Parking.BLL.tc_chargerule();
+        RALNONO_Parking.BLL.tc_usercrdtm_in bll_UserCrdtmIn = new RALNONO_Parking.BLL.tc_usercrdtm_in();
+        RALNONO_Parking.BLL.tc_chargerule bll_chargerule = new RALNONO_Parking.BLL.tc_chargerule();
         
-        ACS_Parking.BLL.pb_sysParam bll_sysparam = new ACS_Parking.BLL.pb_sysParam();
-        ACS_Parking.BLL.pb_station bll_station = new ACS_Parking.BLL.pb_station();
+        RALNONO_Parking.BLL.pb_sysParam bll_sysparam = new RALNONO_Parking.BLL.pb_sysParam();
+        RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
 
         #region 自助停车缴费机交互
 
@@ -41,7 +41,7 @@ namespace ObviTix
             string TicketNo = string.Empty;
             string CarCode = string.Empty;
             bool IsCarCode = true;
-            ACS_Parking.Model.tc_usercrdtm_in model = null;
+            RALNONO_Parking.Model.tc_usercrdtm_in model = null;
             if (RequestType == 0x0A)//输入:0x0A00010001 输出:0x0A001310160019000020130116115801
             {
                 value = ProcessID + "0301";
@@ -129,7 +129,7 @@ namespace ObviTix
                 }
 
                 
-                ACS_Parking.Model.tc_usercrdtm_in model = null;
+                RALNONO_Parking.Model.tc_usercrdtm_in model = null;
                 int ChargeRuleID = 0;
                 int Car_ParkingLotID = 0;
                 int Car_ChannelID = 0;
@@ -166,8 +166,8 @@ namespace ObviTix
                 NotChanged = Convert.ToInt32(NotChanged,0x10).ToString();
                 int RecordID = 0;
                 //获取终端编号
-                ACS_Parking.BLL.pb_station StationInfo = new ACS_Parking.BLL.pb_station();
-                List<ACS_Parking.Model.pb_station> StationInfoList = StationInfo.GetModelList("StationNo='" + StationNo + "'");
+                RALNONO_Parking.BLL.pb_station StationInfo = new RALNONO_Parking.BLL.pb_station();
+                List<RALNONO_Parking.Model.pb_station> StationInfoList = StationInfo.GetModelList("StationNo='" + StationNo + "'");
                 if (StationInfoList == null || StationInfoList.Count == 0)
                 {
                     LogFileCode.WriteSfjLogMessage("没有找到对应的缴费机编号," + StationNo);
@@ -221,10 +221,10 @@ namespace ObviTix
                 string EventNumber = Get_NewTetx(data, 14, 4).PadLeft(16, '0');
                 if (EventType == "01")//报警
                 {
-                    ACS_Parking.BLL.tc_systemalarm bll_systemalarm = new ACS_Parking.BLL.tc_systemalarm();
-                    ACS_Parking.Model.tc_systemalarm sysalarm = new ACS_Parking.Model.tc_systemalarm();
+                    RALNONO_Parking.BLL.tc_systemalarm bll_systemalarm = new RALNONO_Parking.BLL.tc_systemalarm();
+                    RALNONO_Parking.Model.tc_systemalarm sysalarm = new RALNONO_Parking.Model.tc_systemalarm();
                     //根据终端编号，查找通道编号
-                    System.Collections.Generic.List<ACS_Parking.Model.pb_station> StationInfoList = bll_station.GetModelList("StationNo='" + StationNo + "'");
+                    System.Collections.Generic.List<RALNONO_Parking.Model.pb_station> StationInfoList = bll_station.GetModelList("StationNo='" + StationNo + "'");
                     if (StationInfoList != null && StationInfoList.Count != 0)
                     {
                         sysalarm.ChannleID = StationInfoList[0].ChannelID; 
@@ -241,8 +241,8 @@ namespace ObviTix
                 }
                 else//开门操作
                 {
-                    ACS_Parking.Model.tc_chargemachineopendoorrecords OpenDoor=new ACS_Parking.Model.tc_chargemachineopendoorrecords();
-                    ACS_Parking.BLL.tc_chargemachineopendoorrecords bll_Door=new ACS_Parking.BLL.tc_chargemachineopendoorrecords();
+                    RALNONO_Parking.Model.tc_chargemachineopendoorrecords OpenDoor=new RALNONO_Parking.Model.tc_chargemachineopendoorrecords();
+                    RALNONO_Parking.BLL.tc_chargemachineopendoorrecords bll_Door=new RALNONO_Parking.BLL.tc_chargemachineopendoorrecords();
                      OpenDoor.OPenType = int.Parse(EventType);
                      OpenDoor.Description = Get_EventType(EventType);
                      OpenDoor.Serial = EventNumber;
@@ -299,7 +299,7 @@ namespace ObviTix
             StationNo = Convert.ToInt32(StationNo,0x10).ToString();
             string StationDescription = string.Empty;
             //获取终端描述
-            System.Collections.Generic.List<ACS_Parking.Model.pb_station> StationInfoList = bll_station.GetModelList("StationNo='"+StationNo+"'");
+            System.Collections.Generic.List<RALNONO_Parking.Model.pb_station> StationInfoList = bll_station.GetModelList("StationNo='"+StationNo+"'");
             int ChannelID = 0;
             if (StationInfoList != null && StationInfoList.Count != 0)
             {

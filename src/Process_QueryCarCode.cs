@@ -1,6 +1,6 @@
-using ACS_Parking.BLL;
-using ACS_Parking.Commons;
-using ACS_Parking.Model;
+using RALNONO_Parking.BLL;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Model;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -26,7 +26,7 @@ namespace ObviTix
                {
                    IsAllChar = true;
                }
-               ACS_Parking.BLL.tc_usercrdtm_in bll_usercrdtm = new ACS_Parking.BLL.tc_usercrdtm_in();
+               RALNONO_Parking.BLL.tc_usercrdtm_in bll_usercrdtm = new RALNONO_Parking.BLL.tc_usercrdtm_in();
                string SafeCardCode = CardCode.Replace("'", "''");
                string WhereStr = " Carcode like '_" + SafeCardCode + "' or  Carcode like '__" + SafeCardCode + "'";
                System.Data.DataSet ds = bll_usercrdtm.GetList(WhereStr);
@@ -221,9 +221,9 @@ namespace ObviTix
            try
            {
                string StartTime = string.Empty;
-               ACS_Parking.BLL.tc_usercrdtm_in bll_usercrdtminn = new ACS_Parking.BLL.tc_usercrdtm_in();
-               ACS_Parking.Model.tc_usercrdtm_in model = null;
-               ACS_Parking.BLL.tc_chargerule bll_chargerule = new ACS_Parking.BLL.tc_chargerule();
+               RALNONO_Parking.BLL.tc_usercrdtm_in bll_usercrdtminn = new RALNONO_Parking.BLL.tc_usercrdtm_in();
+               RALNONO_Parking.Model.tc_usercrdtm_in model = null;
+               RALNONO_Parking.BLL.tc_chargerule bll_chargerule = new RALNONO_Parking.BLL.tc_chargerule();
                if (strType.Equals("1"))
                {
                    model = bll_usercrdtminn.GetModelByCarCode(SerialOrCarCode);

@@ -1,6 +1,6 @@
-using ACS_Parking.BLL;
-using ACS_Parking.Commons;
-using ACS_Parking.Model;
+using RALNONO_Parking.BLL;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Model;
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -1,6 +1,6 @@
-using ACS_Parking.Commons;
-using ACS_Parking.Commons.VideoRecognition;
-using ACS_Parking.Model;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Commons.VideoRecognition;
+using RALNONO_Parking.Model;
 using System;
 using System.Threading;
 using Util;
@@ -16,7 +16,7 @@ namespace ObviTix
         /// These instances are shared by every call and hold the per-camera connections that
         /// IsConnect checks.
         /// </summary>
-        static ACS_Parking.BLL.tc_cartriggerrecords bll_Trigger = new ACS_Parking.BLL.tc_cartriggerrecords();
+        static RALNONO_Parking.BLL.tc_cartriggerrecords bll_Trigger = new RALNONO_Parking.BLL.tc_cartriggerrecords();
         static Dahua_Camera camera_dahua = new Dahua_Camera();
         static NewIdentify_Camera new_Camera = new NewIdentify_Camera();
         static CameraE cameraE = new CameraE();

@@ -1,4 +1,4 @@
-using ACS_Parking.Commons;
+using RALNONO_Parking.Commons;
 using System;
 using System.Text;
 using System.Net;

@@ -9,9 +9,9 @@ using System.Threading;
 using System.IO;
 using System.Configuration;
 using PakingVideo_ParkingCharge;
-using ACS_Parking.Model;
-using ACS_Parking.BLL;
-using ACS_Parking.Commons;
+using RALNONO_Parking.Model;
+using RALNONO_Parking.BLL;
+using RALNONO_Parking.Commons;
 using Newtonsoft.Json;
 
 namespace ObviTix
@@ -234,7 +234,7 @@ namespace ObviTix
                 // failure of record_id or inTime throws and is only logged, so the record is then
                 // not queued for retry.
                 UpLoadInRecordsInfo model = (UpLoadInRecordsInfo)objInRecords;
-                ACS_Parking.BLL.tc_notuploadinoutrecords bllUploadInfo = new ACS_Parking.BLL.tc_notuploadinoutrecords();
+                RALNONO_Parking.BLL.tc_notuploadinoutrecords bllUploadInfo = new RALNONO_Parking.BLL.tc_notuploadinoutrecords();
 
                 string strJson = JSONConvert.GetJson(model);
                 strJson = strJson.Replace("k__BackingField", "").Replace("<", "").Replace(">", "");
@@ -314,7 +314,7 @@ namespace ObviTix
         {
             try
             {
-                ACS_Parking.BLL.tc_notuploadinoutrecords bllUploadInfo = new ACS_Parking.BLL.tc_notuploadinoutrecords();
+                RALNONO_Parking.BLL.tc_notuploadinoutrecords bllUploadInfo = new RALNONO_Parking.BLL.tc_notuploadinoutrecords();
                 UpLoadOutRecordsInfo model = (UpLoadOutRecordsInfo)objOutRecords;
                 string strJson = JSONConvert.GetJson(model);
                 strJson = strJson.Replace("k__BackingField", "").Replace("<", "").Replace(">", "");
@@ -809,10 +809,10 @@ namespace ObviTix
             {
                 if (SendSocket != null && SendSocket.Connected)
                 {
-                    ACS_Parking.BLL.tc_notuploadinoutrecords bllUpload = new ACS_Parking.BLL.tc_notuploadinoutrecords();
+                    RALNONO_Parking.BLL.tc_notuploadinoutrecords bllUpload = new RALNONO_Parking.BLL.tc_notuploadinoutrecords();
                     // At most 100 queued records are taken per pass, in RecordID order. The rest
                     // wait for the next call.
-                    List<ACS_Parking.Model.tc_notuploadinoutrecords> uploadList = bllUpload.GetModelList(100, "", "RecordID");
+                    List<RALNONO_Parking.Model.tc_notuploadinoutrecords> uploadList = bllUpload.GetModelList(100, "", "RecordID");
                     if (uploadList == null || uploadList.Count == 0)
                         return;
                     for (int index = 0; index < uploadList.Count; index++)
@@ -901,8 +901,8 @@ namespace ObviTix
             {
                 if (SendSocket != null && SendSocket.Connected)
                 {
-                    ACS_Parking.BLL.tc_notuploadcorrectcarcode bllUpload = new ACS_Parking.BLL.tc_notuploadcorrectcarcode();
-                    List<ACS_Parking.Model.tc_notuploadcorrectcarcode> uploadList = bllUpload.GetModelList("");
+                    RALNONO_Parking.BLL.tc_notuploadcorrectcarcode bllUpload = new RALNONO_Parking.BLL.tc_notuploadcorrectcarcode();
+                    List<RALNONO_Parking.Model.tc_notuploadcorrectcarcode> uploadList = bllUpload.GetModelList("");
                     if (uploadList == null || uploadList.Count == 0)
                         return;
                     for (int index = 0; index < uploadList.Count; index++)
@@ -978,7 +978,7 @@ namespace ObviTix
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static string GetUploadJsonDate(ACS_Parking.Model.tc_notuploadinoutrecords model)
+        public static string GetUploadJsonDate(RALNONO_Parking.Model.tc_notuploadinoutrecords model)
         {
             string strJson = string.Empty;
             if (model.InOut == 0)
@@ -1015,7 +1015,7 @@ namespace ObviTix
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static string GetUploadCorrectcarcodeJsonDate(ACS_Parking.Model.tc_notuploadcorrectcarcode model)
+        public static string GetUploadCorrectcarcodeJsonDate(RALNONO_Parking.Model.tc_notuploadcorrectcarcode model)
         {
             // Plate corrections reuse the entry-record shape, with InTime sent as inTime and an
             // empty imgName.
@@ -1458,17 +1458,17 @@ namespace ObviTix
                 int ruleid = 0;
 
                 //停车场
-                ACS_Parking.Model.tc_parkinglotinfo tc_Park = null;
+                RALNONO_Parking.Model.tc_parkinglotinfo tc_Park = null;
                 // The lot is the first one with ParentId=0. If there is none, lot id 0 is used
                 // both in the query and in the saved record.
-                List<ACS_Parking.Model.tc_parkinglotinfo> tc_ParkList = new ACS_Parking.BLL.tc_parkinglotinfo().GetModelList("ParentId=0");
+                List<RALNONO_Parking.Model.tc_parkinglotinfo> tc_ParkList = new RALNONO_Parking.BLL.tc_parkinglotinfo().GetModelList("ParentId=0");
                 if (tc_ParkList != null && tc_ParkList.Count > 0)
                 {
                     tc_Park = tc_ParkList[0];
                 }
 
                 //收费规则
-                ACS_Parking.Model.tc_usercrdtm_in model_crdtm_in = new ACS_Parking.BLL.tc_usercrdtm_in().GetModelByCarCode(CarCode);
+                RALNONO_Parking.Model.tc_usercrdtm_in model_crdtm_in = new RALNONO_Parking.BLL.tc_usercrdtm_in().GetModelByCarCode(CarCode);
                 if (model_crdtm_in != null)
                 {
                     ruleid = model_crdtm_in.ChargeRuleID;
@@ -1477,11 +1477,11 @@ namespace ObviTix
                 decimal dcDiscount = 0;//减免额
                 decimal dcPayed = 0;//已付额
                 decimal dcBalance = 0; //余额
-                ACS_Parking.BLL.tc_chargerecordinfo bllCharge = new ACS_Parking.BLL.tc_chargerecordinfo();
+                RALNONO_Parking.BLL.tc_chargerecordinfo bllCharge = new RALNONO_Parking.BLL.tc_chargerecordinfo();
                 // Earlier charges are matched by plate, lot and entry time. Quotes in the plate
                 // are doubled for the SQL literal. InTime is embedded in the current culture's
                 // default DateTime format.
-                List<ACS_Parking.Model.tc_chargerecordinfo> listcharge = bllCharge.GetModelList("CarCode='" + CarCode.Replace("'", "''") + "' and ParkingLotID='" + (tc_Park == null ? 0 : tc_Park.RecordId) + "' and InTime='" + InTime + "'");
+                List<RALNONO_Parking.Model.tc_chargerecordinfo> listcharge = bllCharge.GetModelList("CarCode='" + CarCode.Replace("'", "''") + "' and ParkingLotID='" + (tc_Park == null ? 0 : tc_Park.RecordId) + "' and InTime='" + InTime + "'");
                 if (listcharge != null && listcharge.Count > 0)
                 {
                     foreach (var item in listcharge)
@@ -1570,27 +1570,27 @@ namespace ObviTix
                 // sent.
                 int CrdtmId = int.Parse(objResult["record_id"].ToString());
                 string strNewCarCode = objResult["recognitionNumber"].ToString();
-                ACS_Parking.BLL.tc_usercrdtm bllCrdtm = new ACS_Parking.BLL.tc_usercrdtm();
-                ACS_Parking.Model.tc_usercrdtm modelCrdtm = bllCrdtm.GetModel(CrdtmId);
+                RALNONO_Parking.BLL.tc_usercrdtm bllCrdtm = new RALNONO_Parking.BLL.tc_usercrdtm();
+                RALNONO_Parking.Model.tc_usercrdtm modelCrdtm = bllCrdtm.GetModel(CrdtmId);
                 if (modelCrdtm != null)
                 {
                     string strOldCode = modelCrdtm.CarCode;
                     modelCrdtm.CarCode = strNewCarCode;
                     blEdit = bllCrdtm.Update(modelCrdtm);
                     //更新入口记录
-                    ACS_Parking.BLL.tc_usercrdtm_in bllInOut = new ACS_Parking.BLL.tc_usercrdtm_in();
+                    RALNONO_Parking.BLL.tc_usercrdtm_in bllInOut = new RALNONO_Parking.BLL.tc_usercrdtm_in();
                     // The entry record still carries the old plate, which is why strOldCode was
                     // kept before the change. It is looked up by that plate together with the same
                     // Crdtm.
-                    ACS_Parking.Model.tc_usercrdtm_in modelEntrances = bllInOut.GetModelByCarCode(strOldCode, modelCrdtm.Crdtm);
+                    RALNONO_Parking.Model.tc_usercrdtm_in modelEntrances = bllInOut.GetModelByCarCode(strOldCode, modelCrdtm.Crdtm);
                     if (modelEntrances != null)
                     {
                         modelEntrances.CarCode = strNewCarCode;
                         //更新收费规则
                         if (!string.IsNullOrEmpty(strNewCarCode))
                         {
-                            ACS_Parking.BLL.tc_userinfo bllUser = new ACS_Parking.BLL.tc_userinfo();
-                            ACS_Parking.Model.tc_userinfo modelUser = bllUser.GetModelByCarCode(strNewCarCode);
+                            RALNONO_Parking.BLL.tc_userinfo bllUser = new RALNONO_Parking.BLL.tc_userinfo();
+                            RALNONO_Parking.Model.tc_userinfo modelUser = bllUser.GetModelByCarCode(strNewCarCode);
                             if (modelUser != null)
                                 modelEntrances.ChargeRuleID = modelUser.ChargeRuleID;
                         }
@@ -1604,12 +1604,12 @@ namespace ObviTix
                             // archived as alarm records and deleted, so only the newest entry for
                             // the plate survives. The query upper-cases the plate, while the
                             // record above keeps it as received.
-                            List<ACS_Parking.Model.tc_usercrdtm_in> modelEntrancesList = bllInOut.GetModelList("CarCode='" + strNewCarCode.ToUpper().Replace("'", "''") + "' order by Crdtm asc");
+                            List<RALNONO_Parking.Model.tc_usercrdtm_in> modelEntrancesList = bllInOut.GetModelList("CarCode='" + strNewCarCode.ToUpper().Replace("'", "''") + "' order by Crdtm asc");
                             if (modelEntrancesList != null && modelEntrancesList.Count > 1)
                             {
                                 for (int index = 0; index < modelEntrancesList.Count - 1; index++)
                                 {
-                                    ACS_Parking.Commons.CarInOutRecords.Save_AlarmInRecord(modelEntrancesList[index]);
+                                    RALNONO_Parking.Commons.CarInOutRecords.Save_AlarmInRecord(modelEntrancesList[index]);
                                     bllInOut.Delete(modelEntrancesList[index].RecordID);
                                 }
                             }

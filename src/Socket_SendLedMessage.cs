@@ -1,15 +1,15 @@
 using System;
 using Util;
-using ACS_Parking.Model;
+using RALNONO_Parking.Model;
 using System.Security.Cryptography;
 using System.Net;
 using System.Net.Sockets;
-using ACS_Parking.BLL;
+using RALNONO_Parking.BLL;
 using PakingVideo_ParkingCharge;
 using System.Data.SqlClient;
 using System.Collections.Concurrent;
-using ACS_Parking.Commons;
-using ACS_Parking.Commons.USBHIDControlcs;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Commons.USBHIDControlcs;
 using System.Net.NetworkInformation;
 using Commons;
 using WxAliLib;
@@ -41,7 +41,7 @@ namespace ObviTix
                 int sendLength;
                 // Checks reachability first so an unplugged unit is logged rather than waiting on
                 // Connect.
-                if (ACS_Parking.Commons.Host.TestNetConnected(IP, 200, 3))
+                if (RALNONO_Parking.Commons.Host.TestNetConnected(IP, 200, 3))
                 {
                     socket.Connect(point);
                     sendLength = socket.Send(buffer, buffer.Length, SocketFlags.None);

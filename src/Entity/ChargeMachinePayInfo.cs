@@ -1,4 +1,4 @@
-using ACS_Parking.Model;
+using RALNONO_Parking.Model;
 using PakingVideo_ParkingCharge;
 using System;
 namespace ObviTix.Entity
@@ -17,7 +17,7 @@ namespace ObviTix.Entity
 
         public DateTime inTime { get; set; }
 
-        public ACS_Parking.Model.tc_usercrdtm_in modeltc_usercrdtm_in { get; set; }
+        public RALNONO_Parking.Model.tc_usercrdtm_in modeltc_usercrdtm_in { get; set; }
 
         public string tradeNo { get; set; }
 

@@ -1,27 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ACS_Parking.DBUtility;
-using ACS_Parking.Model;
-using ACS_Parking.Commons;
-using ACS_Parking.Commons.CommonInterface;
+using RALNONO_Parking.DBUtility;
+using RALNONO_Parking.Model;
+using RALNONO_Parking.Commons;
+using RALNONO_Parking.Commons.CommonInterface;
 using PakingVideo_ParkingCharge;
 using System.Collections.Specialized;
 using Commons;
-using ACS_Parking.Commons.CommonData;
-using ACS_Parking.Commons.CommonBusiness;
-using ACS_Parking.BLL;
-using ConfigInfo = ACS_Parking.Commons.ConfigInfo;
+using RALNONO_Parking.Commons.CommonData;
+using RALNONO_Parking.Commons.CommonBusiness;
+using RALNONO_Parking.BLL;
+using ConfigInfo = RALNONO_Parking.Commons.ConfigInfo;
 
 namespace ObviTix.Entity
 {
     public class ReliefOnline : DisCountBarCodeAbstractClass
     {
         ParkingChargeClass chargeclass = new ParkingChargeClass();
-        private ACS_Parking.BLL.tc_Charge_JM bll_jm = new ACS_Parking.BLL.tc_Charge_JM();
-        private ACS_Parking.BLL.tc_Charge_JMRecord bllCharge_JMRecord = new ACS_Parking.BLL.tc_Charge_JMRecord();
-        ACS_Parking.BLL.pb_operator blloperator = new ACS_Parking.BLL.pb_operator();
-        ACS_Parking.BLL.tc_discountlock blltc_discountlock = new ACS_Parking.BLL.tc_discountlock();
+        private RALNONO_Parking.BLL.tc_Charge_JM bll_jm = new RALNONO_Parking.BLL.tc_Charge_JM();
+        private RALNONO_Parking.BLL.tc_Charge_JMRecord bllCharge_JMRecord = new RALNONO_Parking.BLL.tc_Charge_JMRecord();
+        RALNONO_Parking.BLL.pb_operator blloperator = new RALNONO_Parking.BLL.pb_operator();
+        RALNONO_Parking.BLL.tc_discountlock blltc_discountlock = new RALNONO_Parking.BLL.tc_discountlock();
         Send_ServiceMessage sendServiceMessage = new Send_ServiceMessage();
 
         public ReliefOnline() { }
@@ -57,7 +57,7 @@ namespace ObviTix.Entity
                 if (totalJMMoney >= chargeMoney)
                 {
                     result = "98";
-                    errMsg = ACS_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
+                    errMsg = RALNONO_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
                 }
                 else
                 {
@@ -67,13 +67,13 @@ namespace ObviTix.Entity
                         if (barCode.Length == 32)
                         {
                             result = Process_Coupon(barCode);
-                            errMsg = ACS_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
+                            errMsg = RALNONO_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
                         }
                         else if (!string.IsNullOrEmpty(ConfigInfo.ParkUniqueID) && barCode.StartsWith(ConfigInfo.ParkUniqueID, true, null))//如果本地优惠码配置了校验的，就优先校验
                         {
                             barCode = barCode.Substring(0, barCode.Length - 16).ToUpper() + barCode.Substring(barCode.Length - 16, 16).ToLower();
                             result = Process_NewCoupon(barCode);
-                            errMsg = ACS_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
+                            errMsg = RALNONO_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
                         }
                         else if (barCode.StartsWith(ConfigInfo.publicParam.xb_main_url, true, null))
                         {
@@ -165,7 +165,7 @@ namespace ObviTix.Entity
                 string timeBegin = string.Empty;
                 string timeEnd = string.Empty;
 
-                List<ACS_Parking.Model.tc_Charge_JM> list = bll_jm.GetModelList("JMKind='" + (int)JM_Type.优惠券 + "' and JMTime='" + time + "'");
+                List<RALNONO_Parking.Model.tc_Charge_JM> list = bll_jm.GetModelList("JMKind='" + (int)JM_Type.优惠券 + "' and JMTime='" + time + "'");
                 if (list == null || list.Count == 0)
                 {
                     result = "207";
@@ -189,8 +189,8 @@ namespace ObviTix.Entity
                 DateTime dtBegin = DateTime.Parse("2016-01-01").AddDays(dateBegin);
                 DateTime dtEnd = DateTime.Parse("2016-01-01").AddDays(dateEnd);
 
-                ACS_Parking.BLL.tc_discountrule bll_ruleCode = new ACS_Parking.BLL.tc_discountrule();
-                ACS_Parking.Model.tc_discountrule model_ruleCode = bll_ruleCode.GetModelByCode(ruleCode);
+                RALNONO_Parking.BLL.tc_discountrule bll_ruleCode = new RALNONO_Parking.BLL.tc_discountrule();
+                RALNONO_Parking.Model.tc_discountrule model_ruleCode = bll_ruleCode.GetModelByCode(ruleCode);
                 if (model_ruleCode != null && model_crdtmIn != null)
                 {
                     DateTime crdtm = DateTime.Parse(model_crdtmIn.Crdtm.ToShortDateString() + " " + model_crdtmIn.Crdtm.ToShortTimeString());
@@ -334,8 +334,8 @@ namespace ObviTix.Entity
                 }
 
                 int discountruleID = OperateDiscountClass.GetTCQDiscountruleID(CouponNo);
-                ACS_Parking.BLL.tc_discountrule discountrulebll = new ACS_Parking.BLL.tc_discountrule();
-                ACS_Parking.Model.tc_discountrule model = discountrulebll.GetModel(discountruleID);
+                RALNONO_Parking.BLL.tc_discountrule discountrulebll = new RALNONO_Parking.BLL.tc_discountrule();
+                RALNONO_Parking.Model.tc_discountrule model = discountrulebll.GetModel(discountruleID);
 
                 if (model != null && model.JMTypeId > 0)
                 {
@@ -350,8 +350,8 @@ namespace ObviTix.Entity
                     }
 
                     //获取减免类型
-                    ACS_Parking.BLL.tc_Charge_JM bll = bll_jm;
-                    ACS_Parking.Model.tc_Charge_JM tc_charge_jm = bll.GetModel(model.JMTypeId.Value);
+                    RALNONO_Parking.BLL.tc_Charge_JM bll = bll_jm;
+                    RALNONO_Parking.Model.tc_Charge_JM tc_charge_jm = bll.GetModel(model.JMTypeId.Value);
 
                     if (tc_charge_jm == null)
                     {
@@ -432,7 +432,7 @@ namespace ObviTix.Entity
                 if (IsEixstBarCode(JMCode))
                 {
                     result = "201";
-                    errMsg = ACS_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
+                    errMsg = RALNONO_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
                     return result;
                 }
 
@@ -440,7 +440,7 @@ namespace ObviTix.Entity
                 if (bllCharge_JMRecord.IsExistByBarCode(JMCode, false))
                 {
                     result = "202";
-                    errMsg = ACS_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
+                    errMsg = RALNONO_Parking.Commons.CommonInterface.DisCountBarCodeAbstractClass.GetErrorCode(result);
                     return result;
                 }
 
@@ -539,7 +539,7 @@ namespace ObviTix.Entity
         /// 根据校本地优惠ID把优惠信息添加到优惠信息集合里
         /// </summary>
         /// <param name="JMTypeID">减免方式</param>
-        public bool AddReliefInfo(ACS_Parking.Model.tc_Charge_JM tc_Charge_JM)
+        public bool AddReliefInfo(RALNONO_Parking.Model.tc_Charge_JM tc_Charge_JM)
         {
             bool result = false;
             try
@@ -621,7 +621,7 @@ namespace ObviTix.Entity
                     if (MallConsumerReliefModelList[i].JMOperatorID == operatorID
                         && (string.IsNullOrEmpty(MallConsumerReliefModelList[i].DiscountDataSource) || "0".Equals(MallConsumerReliefModelList[i].DiscountDataSource)))
                     {
-                        bool tempVisible = ACS_Parking.Commons.CommonBusiness.OperateDataClass.IsJMParamVisible(MallConsumerReliefModelList[i].JMKind);//根据减免类型判断该项是否可见                       
+                        bool tempVisible = RALNONO_Parking.Commons.CommonBusiness.OperateDataClass.IsJMParamVisible(MallConsumerReliefModelList[i].JMKind);//根据减免类型判断该项是否可见                       
                         if (!((isVisible == false || tempVisible == false)
                            && (isVisible == true || tempVisible == true)))
                         {

@@ -6,7 +6,7 @@ using RALNONO_Parking.Model;
 using RALNONO_Parking.BLL;
 using RALNONO_Parking.Commons;
 
-namespace ObviTix.Util
+namespace Util
 {
     public static class DeviceConfigUtil
     {
