@@ -1,0 +1,21 @@
+// Starts the stand-in servers (each file of this folder says what it stands in for) on 127.0.0.1.
+using System;
+using System.Threading;
+
+namespace ObviTix.Stubs
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            StartAll();
+            Console.WriteLine("stand-ins running");
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>Starts every stand-in server; tests call it too.</summary>
+        public static void StartAll()
+        {
+        }
+    }
+}
