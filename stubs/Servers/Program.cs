@@ -16,6 +16,7 @@ namespace ObviTix.Stubs
         /// <summary>Starts every stand-in server; tests call it too.</summary>
         public static void StartAll()
         {
+            CentralService.Start();
         }
     }
 }
