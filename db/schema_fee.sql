@@ -1,0 +1,89 @@
+-- Fee tables (PakingVideo_ParkingCharge, RALNONO_Parking tc_* used by it), only the columns the code uses.
+
+-- 场内车辆（入场记录）
+CREATE TABLE IF NOT EXISTS tc_usercrdtm_in (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  Crdtm DATETIME NOT NULL,
+  Serial VARCHAR(64) NULL,
+  UserName VARCHAR(64) NULL,
+  ChannelID INT NOT NULL DEFAULT 0,
+  ParkingLotID INT NOT NULL DEFAULT 0,
+  ChargeRuleID INT NOT NULL DEFAULT 0,
+  ImagePath VARCHAR(255) NULL,
+  KEY ix_usercrdtm_in_CarCode (CarCode),
+  KEY ix_usercrdtm_in_Serial (Serial)
+) DEFAULT CHARSET=utf8mb4;
+
+-- 进出场记录（IsOut 0 入场，1 出场）
+CREATE TABLE IF NOT EXISTS tc_usercrdtm (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  Crdtm DATETIME NOT NULL,
+  IsOut INT NOT NULL DEFAULT 0,
+  Serial VARCHAR(64) NULL,
+  UserName VARCHAR(64) NULL,
+  ChannelID INT NOT NULL DEFAULT 0,
+  ParkingLotID INT NOT NULL DEFAULT 0,
+  ChargeRuleID INT NOT NULL DEFAULT 0,
+  KEY ix_usercrdtm_CarCode (CarCode)
+) DEFAULT CHARSET=utf8mb4;
+
+-- 收费规则：免费分钟；首段分钟+金额；之后每段分钟+金额；每 24 小时封顶（0 不封顶）
+CREATE TABLE IF NOT EXISTS tc_chargerule (
+  ChargeRuleID INT NOT NULL PRIMARY KEY,
+  RuleName VARCHAR(64) NULL,
+  FreeMinutes INT NOT NULL DEFAULT 0,
+  FirstMinutes INT NOT NULL DEFAULT 0,
+  FirstMoney DECIMAL(10,2) NOT NULL DEFAULT 0,
+  UnitMinutes INT NOT NULL DEFAULT 0,
+  UnitMoney DECIMAL(10,2) NOT NULL DEFAULT 0,
+  DayMaxMoney DECIMAL(10,2) NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;
+
+-- 收费记录
+CREATE TABLE IF NOT EXISTS tc_chargerecordinfo (
+  RecordId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  Serial VARCHAR(64) NULL,
+  InTime DATETIME NOT NULL,
+  ChargeDate DATETIME NOT NULL,
+  CardType INT NOT NULL DEFAULT 0,
+  ChargeType INT NOT NULL DEFAULT 0,
+  ChargeSource VARCHAR(16) NULL,
+  ReceivableAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  RealChargeAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  ReductionAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  ReductionName VARCHAR(255) NULL,
+  ChangeAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  NotChangeAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  OperatorID INT NOT NULL DEFAULT 0,
+  ChannelID INT NOT NULL DEFAULT 0,
+  ParkingLotID INT NOT NULL DEFAULT 0,
+  ChargeRuleID INT NOT NULL DEFAULT 0,
+  StopTime VARCHAR(64) NULL,
+  PayNo VARCHAR(64) NULL,
+  DeviceId INT NOT NULL DEFAULT 0,
+  PayRecordId INT NOT NULL DEFAULT 0,
+  InvoiceStatus INT NOT NULL DEFAULT 0,
+  InvoiceType INT NOT NULL DEFAULT 0,
+  LastOutTime DATETIME NULL,
+  KEY ix_chargerecordinfo_CarCode (CarCode, InTime)
+) DEFAULT CHARSET=utf8mb4;
+
+-- 长期用户
+CREATE TABLE IF NOT EXISTS tc_userinfo (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  ChargeRuleID INT NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;
+
+-- 系统报警
+CREATE TABLE IF NOT EXISTS tc_systemalarm (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ChannleID INT NOT NULL DEFAULT 0,
+  StationNo VARCHAR(32) NULL,
+  AlarmType INT NOT NULL DEFAULT 0,
+  AlarmDesc VARCHAR(255) NULL,
+  AlarmDate DATETIME NOT NULL
+) DEFAULT CHARSET=utf8mb4;
