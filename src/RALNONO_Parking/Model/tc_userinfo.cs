@@ -1,4 +1,3 @@
-// PLACEHOLDER: replaced by the fee helper's version
 namespace RALNONO_Parking.Model
 {
     /// <summary>
@@ -6,6 +5,18 @@ namespace RALNONO_Parking.Model
     /// </summary>
     public class tc_userinfo
     {
+        /// <summary>
+        /// 记录编号
+        /// </summary>
+        public int RecordID { get; set; }
+        /// <summary>
+        /// 车牌号
+        /// </summary>
+        public string CarCode { get; set; }
+        /// <summary>
+        /// 收费规则编号
+        /// </summary>
+        public int ChargeRuleID { get; set; }
         /// <summary>
         /// 用户名
         /// </summary>
