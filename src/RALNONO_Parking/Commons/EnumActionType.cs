@@ -1,0 +1,10 @@
+namespace RALNONO_Parking.Commons
+{
+    /// <summary>
+    /// 用户操作类型
+    /// </summary>
+    public enum EnumActionType
+    {
+        远程操作
+    }
+}
