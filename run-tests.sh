@@ -11,4 +11,5 @@ if [ -n "$need" ]; then
 fi
 bash db/setup.sh --fresh
 dotnet build src/ObviTix.csproj -c Release -nologo -v q
+export MONO_IOMAP=all
 dotnet test tests/ObviTix.Tests -c Release -nologo -v q

@@ -4,6 +4,9 @@ set -e
 cd "$(dirname "$0")"
 bash db/setup.sh
 dotnet build src/ObviTix.csproj -c Release -nologo -v q
+dotnet build stubs/Servers/Servers.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
+mono stubs/Servers/bin/Release/net48/ObviTix.Stubs.exe &
+trap 'kill $!' EXIT
 cd src/bin/Release/net48
-exec mono ObviTix.exe
+mono ObviTix.exe

@@ -4,12 +4,30 @@ using Util;
 
 namespace ObviTix
 {
-    static class Program
+    public static class Program
     {
         static void Main()
         {
-            LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            Start();
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// 读取配置，启动各监听与定时任务（各自的线程）
+        /// </summary>
+        public static void Start()
+        {
+            LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+        }
+
+        /// <summary>
+        /// 在后台线程上运行
+        /// </summary>
+        static void Run(ThreadStart start)
+        {
+            Thread thread = new Thread(start);
+            thread.IsBackground = true;
+            thread.Start();
         }
     }
 }
