@@ -16,6 +16,11 @@ namespace ObviTix.Stubs
         /// <summary>Starts every stand-in server; tests call it too.</summary>
         public static void StartAll()
         {
+            MobilePlatformServer.Start(MobilePlatformServer.DefaultPort);
+            CarParkEntranceServer.Start(CarParkEntranceServer.DefaultPort);
+            ShPlatformServer.Start(ShPlatformServer.DefaultPort);
+            ShPlatformDTServer.Start(ShPlatformDTServer.DefaultPort);
+            ShDataWebServiceServer.Start(ShDataWebServiceServer.DefaultPort);
         }
     }
 }
