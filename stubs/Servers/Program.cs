@@ -17,6 +17,11 @@ namespace ObviTix.Stubs
         public static void StartAll()
         {
             CentralService.Start();
+            MobilePlatformServer.Start(MobilePlatformServer.DefaultPort);
+            CarParkEntranceServer.Start(CarParkEntranceServer.DefaultPort);
+            ShPlatformServer.Start(ShPlatformServer.DefaultPort);
+            ShPlatformDTServer.Start(ShPlatformDTServer.DefaultPort);
+            ShDataWebServiceServer.Start(ShDataWebServiceServer.DefaultPort);
         }
     }
 }
