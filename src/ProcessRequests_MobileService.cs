@@ -15,8 +15,8 @@ namespace ObviTix
         private ParkingChargeClass charge = new ParkingChargeClass();
         private Query_ChargeRule query_charge = new Query_ChargeRule();
         private pb_sysParam sysParam = new pb_sysParam();
-        private pb_station bll_station = new pb_station();
-        private tc_usercrdtm_in bll_UserCrdtmIn = new tc_usercrdtm_in();
+        private RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
+        private RALNONO_Parking.BLL.tc_usercrdtm_in bll_UserCrdtmIn = new RALNONO_Parking.BLL.tc_usercrdtm_in();
         #region 用户登陆
         public bool User_Login(string data,out int MobileNo)
         {
@@ -25,7 +25,7 @@ namespace ObviTix
             int UserCode = Convert.ToInt32(data.Substring(6, 4),16);
             string UserName = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(10, 20)));
             UserName = UserName.Trim('\0');
-            pb_operator m_operator = new pb_operator();
+            RALNONO_Parking.BLL.pb_operator m_operator = new RALNONO_Parking.BLL.pb_operator();
             ret = m_operator.UserLogin(UserCode, UserName);
             return ret;
         }
@@ -118,7 +118,7 @@ namespace ObviTix
                 int ChargeRuleID = 0;
                 int parkingID = 0;
                 int ChannelID = 0;
-                tc_usercrdtm_in inModel = bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
+                RALNONO_Parking.Model.tc_usercrdtm_in inModel = bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
 
                 if (inModel != null)
                 {
@@ -185,7 +185,7 @@ namespace ObviTix
                 strWhere = "Serial='" + SqlEscape(SerialOrCarCode) + "' and ChargeDate='" + SqlEscape(ChargeDt) + "'";
             else
                 strWhere = "CarCode='" + SqlEscape(SerialOrCarCode) + "' and ChargeDate='" + SqlEscape(ChargeDt) + "'";
-            tc_chargerecordinfo bll_chargeRecord = new tc_chargerecordinfo();
+            RALNONO_Parking.BLL.tc_chargerecordinfo bll_chargeRecord = new RALNONO_Parking.BLL.tc_chargerecordinfo();
             DataSet ds = bll_chargeRecord.GetList(strWhere);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {

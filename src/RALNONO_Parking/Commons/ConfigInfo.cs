@@ -106,5 +106,15 @@ namespace RALNONO_Parking.Commons
         {
             return ConfigurationManager.AppSettings["GUID"];
         }
+
+        /// <summary>
+        /// 监控客户端 IP（接收心跳报警、手机缴费推送）
+        /// </summary>
+        public static string MonitorClientIP = ConfigurationManager.AppSettings["MonitorClientIP"];
+
+        /// <summary>
+        /// 监控客户端 TCP 端口
+        /// </summary>
+        public static int MonitorClientPort = Convert.ToInt32(ConfigurationManager.AppSettings["MonitorClientPort"]);
     }
 }
