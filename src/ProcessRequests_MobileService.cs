@@ -118,20 +118,21 @@ namespace ObviTix
                 int ChargeRuleID = 0;
                 int parkingID = 0;
                 int ChannelID = 0;
-                RALNONO_Parking.Model.tc_usercrdtm_in inModel = bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
+                RALNONO_Parking.Model.tc_usercrdtm_in inModel = SerialNo != string.Empty ? bll_UserCrdtmIn.GetModelBySerial(SerialNo) : bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
 
                 if (inModel != null)
                 {
                     ChargeRuleID = inModel.ChargeRuleID;
                     parkingID = inModel.ParkingLotID;
                     ChannelID = inModel.ChannelID;
+                    CarCode = inModel.CarCode;
                 }
                 ParkingChargeClass chargeClass = new ParkingChargeClass();
                 ChargeClassModelEx chargeModel = new ChargeClassModelEx();
                 chargeModel.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                 chargeModel.InvoiceType = 2;
                
-                bool result = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
+                bool result = ret = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
                 if (result)
                 {
                     string msg = string.Format("卡号:{0},管理员:{1},管理员名称:{2},收费金额:{3},入场时间:{4},收费时间:{5}", SerialNo, UserCode, UserName, ChargeMoney, InTime, ChargeDate);

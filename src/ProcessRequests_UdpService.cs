@@ -251,6 +251,7 @@ namespace ObviTix
                      bll_Door.Add(OpenDoor);
                    
                 }
+                IsSuccess = true;
             }
             catch (System.Exception ex)
             {

@@ -226,7 +226,7 @@ namespace ObviTix
                RALNONO_Parking.BLL.tc_chargerule bll_chargerule = new RALNONO_Parking.BLL.tc_chargerule();
                if (strType.Equals("1"))
                {
-                   model = bll_usercrdtminn.GetModelByCarCode(SerialOrCarCode);
+                   model = bll_usercrdtminn.GetModelBySerial(SerialOrCarCode);
                }
                else
                {

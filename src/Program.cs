@@ -18,6 +18,8 @@ namespace ObviTix
         public static void Start()
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            Run(new Receive_UdpClientMessage().ListenRequest_Upd);
+            Run(new Receive_MoblieClientMessage().Listen_MobileClient);
         }
 
         /// <summary>

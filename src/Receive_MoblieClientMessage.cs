@@ -109,8 +109,7 @@ namespace ObviTix
                             }
                             break;
                         case "03":
-                            process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode);
-                            strFunctionRet = "0301";
+                            strFunctionRet = process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode) ? "0301" : "0300";
                             Send_MobileResult(client, "0002", strFunctionRet);
                             break;
                         case "07":
@@ -127,6 +126,10 @@ namespace ObviTix
                             else if (strtype == "01")
                             {
                                 strFunctionRet = process_mobile.Get_MobileInfo(1);
+                            }
+                            else
+                            {
+                                strFunctionRet = string.Empty;
                             }
                             if (strFunctionRet != string.Empty)
                             {
