@@ -15,8 +15,8 @@ namespace ObviTix
         private ParkingChargeClass charge = new ParkingChargeClass();
         private Query_ChargeRule query_charge = new Query_ChargeRule();
         private pb_sysParam sysParam = new pb_sysParam();
-        private pb_station bll_station = new pb_station();
-        private tc_usercrdtm_in bll_UserCrdtmIn = new tc_usercrdtm_in();
+        private RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
+        private RALNONO_Parking.BLL.tc_usercrdtm_in bll_UserCrdtmIn = new RALNONO_Parking.BLL.tc_usercrdtm_in();
         #region 用户登陆
         public bool User_Login(string data,out int MobileNo)
         {
@@ -25,7 +25,7 @@ namespace ObviTix
             int UserCode = Convert.ToInt32(data.Substring(6, 4),16);
             string UserName = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(10, 20)));
             UserName = UserName.Trim('\0');
-            pb_operator m_operator = new pb_operator();
+            RALNONO_Parking.BLL.pb_operator m_operator = new RALNONO_Parking.BLL.pb_operator();
             ret = m_operator.UserLogin(UserCode, UserName);
             return ret;
         }
@@ -118,20 +118,21 @@ namespace ObviTix
                 int ChargeRuleID = 0;
                 int parkingID = 0;
                 int ChannelID = 0;
-                tc_usercrdtm_in inModel = bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
+                RALNONO_Parking.Model.tc_usercrdtm_in inModel = SerialNo != string.Empty ? bll_UserCrdtmIn.GetModelBySerial(SerialNo) : bll_UserCrdtmIn.GetModelByCarCode(CarCode, Convert.ToDateTime(InTime));
 
                 if (inModel != null)
                 {
                     ChargeRuleID = inModel.ChargeRuleID;
                     parkingID = inModel.ParkingLotID;
                     ChannelID = inModel.ChannelID;
+                    CarCode = inModel.CarCode;
                 }
                 ParkingChargeClass chargeClass = new ParkingChargeClass();
                 ChargeClassModelEx chargeModel = new ChargeClassModelEx();
                 chargeModel.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                 chargeModel.InvoiceType = 2;
                
-                bool result = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
+                bool result = ret = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
                 if (result)
                 {
                     string msg = string.Format("卡号:{0},管理员:{1},管理员名称:{2},收费金额:{3},入场时间:{4},收费时间:{5}", SerialNo, UserCode, UserName, ChargeMoney, InTime, ChargeDate);
@@ -185,7 +186,7 @@ namespace ObviTix
                 strWhere = "Serial='" + SqlEscape(SerialOrCarCode) + "' and ChargeDate='" + SqlEscape(ChargeDt) + "'";
             else
                 strWhere = "CarCode='" + SqlEscape(SerialOrCarCode) + "' and ChargeDate='" + SqlEscape(ChargeDt) + "'";
-            tc_chargerecordinfo bll_chargeRecord = new tc_chargerecordinfo();
+            RALNONO_Parking.BLL.tc_chargerecordinfo bll_chargeRecord = new RALNONO_Parking.BLL.tc_chargerecordinfo();
             DataSet ds = bll_chargeRecord.GetList(strWhere);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
