@@ -46,7 +46,7 @@ namespace ObviTix
                         }
                         else
                         {
-                            if (DateTime.Now.Hour > 0 && DateTime.Now.Hour > start_time.Hour) //当前时间大于0小于开始时间就该获取昨天开始的班次 (app.config班次设置是当前开始时间)
+                            if (DateTime.Now.Hour > 0 && DateTime.Now.Hour >= start_time.Hour) //当前时间大于0小于开始时间就该获取昨天开始的班次 (app.config班次设置是当前开始时间)
                             {
                                 if (start_time < DateTime.Now && DateTime.Now < end_time.AddDays(1))
                                 {

@@ -297,6 +297,10 @@ namespace ObviTix {
         public static extern void FindDevice(FoundDev found, FoundDevEx foundex, FoundClose foundclose);
         [DllImport("TOCSSocket.dll", EntryPoint = "RebootDeviceEx")]
         public static extern int RebootDeviceEx(string mac);
+        [DllImport("TOCSSocket.dll", EntryPoint = "RebootDevice")]
+        public static extern void RebootDevice(string mac);
+        [DllImport("TOCSSocket.dll", EntryPoint = "ConfigureDevice")]
+        public static extern int ConfigureDevice(string MAC, string IP, string HostIP, string Submask, string Gateway, string pDNS, string bDNS, string SysKey, string HostNo, string DevNo, string Serial);
         /// <summary>
         /// Under the default ANSI marshaling, pType and bType cross as single bytes and the strings
         /// as ANSI text.

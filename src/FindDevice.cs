@@ -137,6 +137,7 @@ namespace ObviTix
                                 img = "";
                                 break;
                         }
+                        tmpsb.Append(string.Format("<tr><td><img src='{0}' /></td><td>{1}</td></tr>", img, node.devicetype));
                     }
                     // 'R' nodes are counted and then taken back out of total, and 'X' and 'M'
                     // nodes raise total without a category, so they land in other; the clamp below
@@ -165,9 +166,9 @@ namespace ObviTix
         /// Held in static fields so the callback delegates are not collected while the discovery
         /// library still holds pointers to them.
         /// </summary>
-        static comm_util.TFoundDev foundf = new comm_util.TFoundDev(found);
-        static comm_util.TFoundClose closef = new comm_util.TFoundClose(foundclose);
-        static comm_util.TFoundDevEx foundfEx = new comm_util.TFoundDevEx(foundEx);
+        static TOCSSocket.FoundDev foundf = new TOCSSocket.FoundDev(found);
+        static TOCSSocket.FoundClose closef = new TOCSSocket.FoundClose(foundclose);
+        static TOCSSocket.FoundDevEx foundfEx = new TOCSSocket.FoundDevEx(foundEx);
         /// <summary>
         /// Settings reported by a device found through TCP discovery, keyed by MAC in
         /// found_device_list.
@@ -258,7 +259,7 @@ namespace ObviTix
             found_device_udp_list.Clear();
             // Passes the static delegate fields rather than new delegates, so the callbacks stay
             // referenced for the life of the class while the library can still call them.
-            comm_util.FindDevice(foundf, foundfEx, closef);
+            TOCSSocket.FindDevice(foundf, foundfEx, closef);
         }
 
         public static void found(string MAC, string IP, string HostIP, string Submask, string Gateway,
@@ -441,12 +442,12 @@ namespace ObviTix
             }
         }
 
-        // 返回 -1 输入参数有误， 操作成功返回0
+        // 返回 -1 输入参数有误， 配置失败返回1， 操作成功返回0
         public static int  SaveDevice(string mac, string ip, int devport,
             string hostip, int hostport, string submask, string gateway, string pdns, string bdns,
             string syskey, string hostno, string devno, string serial)
         {
-            int ret = 0;
+            int ret = 1;
             FOUND_DEVICE_STRUCT tmpfindDevInfo=new FOUND_DEVICE_STRUCT();
             FOUND_DEVICE_UDP_STRUCT tmpfindDevInfo_udp = new FOUND_DEVICE_UDP_STRUCT();
             bool udp = false;
@@ -471,7 +472,7 @@ namespace ObviTix
                 
                 // UDP devices are configured with the same host number, IP and port for both the
                 // 'P' and 'B' host slots, so both point at one host.
-                if (comm_util.ConfigDeviceEx(mac, devno, ip, devport, submask, gateway, pdns, bdns,
+                if (TOCSSocket.ConfigDeviceEx(mac, devno, ip, devport, submask, gateway, pdns, bdns,
                         'P', hostno, hostip, hostport,
                         'P', hostno, hostip, hostport) == 0)
                 {
@@ -480,7 +481,7 @@ namespace ObviTix
             }
             else
             {
-                if (comm_util.ConfigureDevice(mac, ip, hostip, submask, gateway, pdns, bdns, syskey,
+                if (TOCSSocket.ConfigureDevice(mac, ip, hostip, submask, gateway, pdns, bdns, syskey,
                     hostno, devno, serial) == 0)
                 {
                     ret = 0;
@@ -492,31 +493,31 @@ namespace ObviTix
             // addresses.
             if (ret == 0)
             {
-                comm_util.RebootDevice(mac);
+                TOCSSocket.RebootDevice(mac);
             }
 
             return ret;
         }
 
         /// <summary>
-        /// Maps a comm_util device type index to the one-letter code that get_connected_device_list
+        /// Maps a TOCSSocket device type index to the one-letter code that get_connected_device_list
         /// switches on; any unlisted index falls back to 'A', the access controller.
         /// </summary>
         public static char getDeviceTypeByIndex(int index)
         {
-            comm_util.DEVICE_TYPE type = (comm_util.DEVICE_TYPE)index;
+            TOCSSocket.DeviceType type = (TOCSSocket.DeviceType)index;
             switch (type)
             {
-                case comm_util.DEVICE_TYPE.DEV_MJ: return 'A';
-                case comm_util.DEVICE_TYPE.DEV_XD: return 'D';
-                case comm_util.DEVICE_TYPE.DEV_XC: return 'C';
-                case comm_util.DEVICE_TYPE.DEV_IDTK: return 'G';
-                case comm_util.DEVICE_TYPE.DEV_ICTK: return 'H';
-                case comm_util.DEVICE_TYPE.DEV_KQ: return 'K';
-                case comm_util.DEVICE_TYPE.DEV_TC: return 'T';
-                case comm_util.DEVICE_TYPE.DEV_VI: return 'V';
-                case comm_util.DEVICE_TYPE.DEV_O: return 'O';
-                case comm_util.DEVICE_TYPE.DEV_AC: return 'X';
+                case TOCSSocket.DeviceType.DEV_MJ: return 'A';
+                case TOCSSocket.DeviceType.DEV_XD: return 'D';
+                case TOCSSocket.DeviceType.DEV_XC: return 'C';
+                case TOCSSocket.DeviceType.DEV_IDTK: return 'G';
+                case TOCSSocket.DeviceType.DEV_ICTK: return 'H';
+                case TOCSSocket.DeviceType.DEV_KQ: return 'K';
+                case TOCSSocket.DeviceType.DEV_TC: return 'T';
+                case TOCSSocket.DeviceType.DEV_VI: return 'V';
+                case TOCSSocket.DeviceType.DEV_O: return 'O';
+                case TOCSSocket.DeviceType.DEV_AC: return 'X';
                 default: return 'A';
             }
         }

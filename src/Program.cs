@@ -18,6 +18,11 @@ namespace ObviTix
         public static void Start()
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            // 设备 SDK：初始化，注册 UdpMain 的连接回调，开始通讯；在线设备监视
+            TOCSSocket.TOCS_Init(1, 1);
+            TOCSSocket.RegisterFunctions(UdpMain.on_register, UdpMain.on_accept, UdpMain.on_close);
+            TOCSSocket.StartComm();
+            Run(FindDevice.get_connected_device_list);
         }
 
         /// <summary>

@@ -131,6 +131,7 @@ namespace ObviTix
                     // reply and its first packet request are read on this connection.
                     new Thread(new ParameterizedThreadStart(ReceiveServiceDate)) { IsBackground = true }.Start(obj);
                     socket.Send(SendDate, SendDate.Length, SocketFlags.None);
+                    isSuccess = true;
                     LogFile.WriteLogMessage("开始向客户端RV150发送数据请求,命令号:" + SendDate[2] + "；客户端IP：端口：" + point.ToString());
                 }
                 else
@@ -531,6 +532,7 @@ namespace ObviTix
                     if (soc.Connected)
                     {
                         soc.Send(playDate, playDate.Length, SocketFlags.None);
+                        isSuccess = true;
                     }
                     else
                     {

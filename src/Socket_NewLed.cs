@@ -155,11 +155,11 @@ namespace ObviTix
 			{
 				int byteCount = Encoding.Default.GetByteCount(carcode);
 
-				// Text under 8 bytes is left-padded with spaces to 8, so it sits right-aligned on
+				// Text under 8 bytes is left-padded with spaces to 8 bytes, so it sits right-aligned on
 				// the eight blocks.
 				if (byteCount < 8)//8: 车牌屏 8个灯带，超过8要用动画移动处理 动画灯的数量与显示时长 有关，显示时间越久，动画循环所需灯的数量越多
 				{	
-					carcode = carcode.PadLeft(8,' ');
+					carcode = carcode.PadLeft(carcode.Length + 8 - byteCount, ' ');
 				}
 				byte[] cntext = Encoding.Default.GetBytes(carcode);
 

@@ -21,7 +21,7 @@ namespace ObviTix
     /// </summary>
     public class Socket_SendLedMessage
     {
-        tc_chargerule bll_chargeRule = new tc_chargerule();
+        RALNONO_Parking.BLL.tc_chargerule bll_chargeRule = new RALNONO_Parking.BLL.tc_chargerule();
         /// <summary>
         /// Opens a fresh TCP connection per packet and always closes it; returns false only when
         /// Send reports zero bytes, so an offline unit or a socket error still returns true.

@@ -5,6 +5,7 @@ using RALNONO_Parking.DBUtility;
 using RALNONO_Parking.Model;
 using RALNONO_Parking.BLL;
 using RALNONO_Parking.Commons;
+using ObviTix;
 
 namespace Util
 {
@@ -68,8 +69,9 @@ namespace Util
         public static bool ConfigDevice(DeviceModel device)
         {
             int result = TOCSSocket.ConfigDeviceEx(device.MAC, device.DeviceNo.ToString("D3"), device.IPAddress, device.Port, device.SubnetMask, device.DefaultGateway, device.FirstDNS, device.SecondDNS, device.FirstSrvType, device.FirstSrvNo.ToString("D3"), device.FirstSrvIP, device.FirstSrvPort, device.SecondSrvType, device.SecondSrvNo.ToString("D3"), device.SecondSrvIP, device.SecondSrvPort);
+            if (result != 0) return false;
             result = TOCSSocket.RebootDeviceEx(device.MAC);
-            return true;
+            return result == 0;
         }
         public static void ReBoot(string mac)
         {

@@ -22,10 +22,11 @@ namespace Util
         }
 
         /// <summary>
-        /// 十六进制字符串转字节数组（每两位一个字节）
+        /// 十六进制字符串转字节数组（每两位一个字节，空格忽略，如 "1B 0D 00"）
         /// </summary>
         public static byte[] strToToHexByte(string hexString)
         {
+            hexString = hexString.Replace(" ", "");
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
             {

@@ -22,6 +22,10 @@ namespace ObviTix.Stubs
             ShPlatformServer.Start(ShPlatformServer.DefaultPort);
             ShPlatformDTServer.Start(ShPlatformDTServer.DefaultPort);
             ShDataWebServiceServer.Start(ShDataWebServiceServer.DefaultPort);
+            NewLedServer.Start(NewLedServer.DefaultPort);
+            LedDisplayServer.Start(LedDisplayServer.DefaultPort);
+            RV150Server.Start(RV150Server.DefaultPort);
+            AndroidDisplayServer.Start(AndroidDisplayServer.DefaultPort);
         }
     }
 }

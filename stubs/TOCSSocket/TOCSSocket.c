@@ -8,6 +8,10 @@
  *   TOCSSOCKET_LISTEN   host:port devices connect to after RegisterFunctions (default 127.0.0.1:9400);
  *                       a device sends one line "DEVTYPE DEVID"
  *
+ * ConfigDeviceEx, ConfigureDevice and RebootDeviceEx answer 0 for a MAC of the devices file and
+ * CONST_ERROR_OFFLINE (8) for any other (no such device answers).
+ * TOCS_Init and StartComm are written to the calls file too and answer 0 (all good).
+ *
  * Strings cross as char* (Mono marshals the default ANSI strings as UTF-8); C# char crosses as one byte.
  */
 #define _GNU_SOURCE
@@ -35,6 +39,9 @@ typedef void (*FoundClose)(void);
 typedef int (*TRegisterFunction)(int SockID, const char *RmtIP, int RmtPort, char srcType, const char *stationNo);
 typedef int (*TAcceptFunction)(int SockID, const char *RmtIP, int RmtPort);
 typedef int (*TCloseFunction)(int SockID, const char *RmtIP, int RmtPort);
+
+/* TOCSSocket.ErrorCode.CONST_ERROR_OFFLINE: what configure/reboot answer for a MAC that is no device of the devices file */
+#define CONST_ERROR_OFFLINE 8
 
 static TRegisterFunction on_register;
 static TAcceptFunction on_accept;
@@ -119,6 +126,27 @@ void FindDevice(FoundDev found, FoundDevEx foundex, FoundClose foundclose)
         foundclose();
 }
 
+/* 1 when MAC is a device of the devices file (field 2 of a DEV/DEVEX line) */
+static int known_mac(const char *mac)
+{
+    char path[4096], line[2048];
+    int known = 0;
+    stub_path("TOCSSOCKET_DEVICES", "devices.txt", path, sizeof path);
+    FILE *f = fopen(path, "r");
+    while (f && !known && fgets(line, sizeof line, f)) {
+        char *a = strchr(line, ',');
+        if (line[0] == '#' || !a)
+            continue;
+        char *b = strchr(a + 1, ',');
+        if (b)
+            *b = 0;
+        known = mac && strcmp(a + 1, mac) == 0;
+    }
+    if (f)
+        fclose(f);
+    return known;
+}
+
 int ConfigDeviceEx(const char *MAC, const char *DevNo, const char *DevIP, int DevPort, const char *Submask,
                    const char *Gateway, const char *pDNS, const char *bDNS, char pType, const char *pHostNo,
                    const char *pHostIP, int pHostPort, char bType, const char *bHostNo, const char *bHostIP,
@@ -128,7 +156,7 @@ int ConfigDeviceEx(const char *MAC, const char *DevNo, const char *DevIP, int De
     const char *a[] = {MAC, DevNo, DevIP, num(b1, DevPort), Submask, Gateway, pDNS, bDNS, chr(b2, pType),
                        pHostNo, pHostIP, num(b3, pHostPort), chr(b4, bType), bHostNo, bHostIP, num(b5, bHostPort)};
     write_call("ConfigDeviceEx", 16, a);
-    return 0;
+    return known_mac(MAC) ? 0 : CONST_ERROR_OFFLINE;
 }
 
 int ConfigureDevice(const char *MAC, const char *IP, const char *HostIP, const char *Submask, const char *Gateway,
@@ -137,13 +165,13 @@ int ConfigureDevice(const char *MAC, const char *IP, const char *HostIP, const c
 {
     const char *a[] = {MAC, IP, HostIP, Submask, Gateway, pDNS, bDNS, SysKey, HostNo, DevNo, Serial};
     write_call("ConfigureDevice", 11, a);
-    return 0;
+    return known_mac(MAC) ? 0 : CONST_ERROR_OFFLINE;
 }
 
 int RebootDeviceEx(const char *mac)
 {
     write_call("RebootDeviceEx", 1, &mac);
-    return 0;
+    return known_mac(mac) ? 0 : CONST_ERROR_OFFLINE;
 }
 
 void RebootDevice(const char *mac)
@@ -242,6 +270,20 @@ static void start_listen(void)
     pthread_t t;
     pthread_create(&t, NULL, listen_thread, NULL);
     pthread_detach(t);
+}
+
+int TOCS_Init(int DllVersin, int minVersion)
+{
+    char b1[16], b2[16];
+    const char *a[] = {num(b1, DllVersin), num(b2, minVersion)};
+    write_call("TOCS_Init", 2, a);
+    return 0;
+}
+
+int StartComm(void)
+{
+    write_call("StartComm", 0, NULL);
+    return 0;
 }
 
 int RegisterFunctions(TRegisterFunction regf, TAcceptFunction acceptf, TCloseFunction closef)

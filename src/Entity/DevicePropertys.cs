@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace ObviTix
+namespace ObviTix.Entity
 {
     /// <summary>
     /// 设备端属性
