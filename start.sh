@@ -6,6 +6,8 @@ bash db/setup.sh
 dotnet build src/ObviTix.csproj -c Release -nologo -v q
 dotnet build stubs/Servers/Servers.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
+# the cmd.exe and adb stand-ins (Send_AndroidMessage) are found on PATH
+export PATH="$PWD/stubs/Servers/bin/Release/net48/stubbin:$PATH"
 mono stubs/Servers/bin/Release/net48/ObviTix.Stubs.exe &
 trap 'kill $!' EXIT
 cd src/bin/Release/net48

@@ -34,15 +34,17 @@ namespace ObviTix.Tests
             return done();
         }
 
-        private static string[] Calls()
+        /// <summary>SDK 替身记录的调用（从第 skip 行起）</summary>
+        private static string[] Calls(int skip = 0)
         {
-            return File.Exists(CallsFile) ? File.ReadAllLines(CallsFile) : new string[0];
+            return File.Exists(CallsFile) ? File.ReadAllLines(CallsFile).Skip(skip).ToArray() : new string[0];
         }
 
         // D1: 发现设备并配置（DeviceConfigUtil）
         [Fact]
         public void DeviceConfigUtil_FindsStandInDevicesAndConfiguresOne()
         {
+            int before = Calls().Length;
             List<DeviceModel> found = DeviceConfigUtil.FindDevices();
             Assert.Equal(new[] { "00-11-22-33-44-02", "00-11-22-33-44-03" }, found.Select(d => d.MAC).OrderBy(m => m));
 
@@ -52,7 +54,7 @@ namespace ObviTix.Tests
             dev.IPAddress = "127.0.0.52";
             Assert.True(DeviceConfigUtil.ConfigDevice(dev));
 
-            string[] calls = Calls();
+            string[] calls = Calls(before);
             Assert.Contains("ConfigDeviceEx\t00-11-22-33-44-02\t002\t127.0.0.52\t5000\t255.0.0.0\t127.0.0.1\t127.0.0.1\t127.0.0.1\tP\t001\t127.0.0.1\t9400\tP\t001\t127.0.0.1\t9400", calls);
             Assert.Contains("RebootDeviceEx\t00-11-22-33-44-02", calls);
         }
@@ -61,6 +63,7 @@ namespace ObviTix.Tests
         [Fact]
         public void FindDevice_KeepsParkingDevicesAndSavesTcpDevice()
         {
+            int before = Calls().Length;
             new FindDevice().Find_Device();
             Assert.True(FindDevice.is_success);
             Assert.Equal(new[] { "00-11-22-33-44-01" }, FindDevice.found_device_list.Keys);
@@ -71,7 +74,7 @@ namespace ObviTix.Tests
                 "127.0.0.1", "127.0.0.1", "0000", "001", "001", "SN0001");
 
             Assert.Equal(0, ret);
-            string[] calls = Calls();
+            string[] calls = Calls(before);
             Assert.Contains("ConfigureDevice\t00-11-22-33-44-01\t127.0.0.61\t127.0.0.1\t255.0.0.0\t127.0.0.1\t127.0.0.1\t127.0.0.1\t0000\t001\t001\tSN0001", calls);
             Assert.Contains("RebootDevice\t00-11-22-33-44-01", calls);
         }
@@ -80,8 +83,9 @@ namespace ObviTix.Tests
         [Fact]
         public void Configuration_FailureIsReported()
         {
+            int before = Calls().Length;
             Assert.False(DeviceConfigUtil.ConfigDevice(new DeviceModel { MAC = "00-11-22-33-44-98", IPAddress = "127.0.0.98" }));
-            Assert.DoesNotContain("RebootDeviceEx\t00-11-22-33-44-98", Calls());
+            Assert.DoesNotContain("RebootDeviceEx\t00-11-22-33-44-98", Calls(before));
 
             string devices = Path.GetTempFileName();
             File.WriteAllText(devices, "DEV,00-11-22-33-44-99,127.0.0.99,127.0.0.1,255.0.0.0,127.0.0.1,127.0.0.1,127.0.0.1,0000,000,099,SN0099,18,V1.0\n");
@@ -98,7 +102,7 @@ namespace ObviTix.Tests
             // 设备已不在（SDK 答 CONST_ERROR_OFFLINE）
             Assert.Equal(1, FindDevice.SaveDevice("00-11-22-33-44-99", "127.0.0.99", 0, "127.0.0.1", 9400, "255.0.0.0", "127.0.0.1",
                 "127.0.0.1", "127.0.0.1", "0000", "001", "099", "SN0099"));
-            Assert.DoesNotContain("RebootDevice\t00-11-22-33-44-99", Calls());
+            Assert.DoesNotContain("RebootDevice\t00-11-22-33-44-99", Calls(before));
             Assert.Equal(-1, FindDevice.SaveDevice("00-11-22-33-44-97", "127.0.0.97", 0, "127.0.0.1", 9400, "255.0.0.0", "127.0.0.1",
                 "127.0.0.1", "127.0.0.1", "0000", "001", "097", "SN0097"));
         }
