@@ -353,6 +353,8 @@ namespace ObviTix {
         /// </summary>
         [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_LED_SetDateTime")]
         public static extern int TOCS_LED_SetDateTime(string Station, int Year, int Mon, int Day, int Hour, int Min, int Sec, int Weekday);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_SetDateTime")]
+        public static extern int TOCS_TB_SetDateTime(char StationType, string StationNo, int Year, int Month, int Day, int Hour, int Minute, int Second, int Week);
         [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_LED_Reboot")]
         public static extern int TOCS_LED_Reboot(string Station);
         /// <summary>

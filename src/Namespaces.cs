@@ -5,3 +5,4 @@ namespace RALNONO_Parking.Commons.CommonBusiness.DTO { }
 namespace videoDataUpdate.BLL { }
 namespace WxAliLib.BLL { }
 namespace Commons { }
+namespace ObviTix.Entity { }

@@ -8,7 +8,7 @@ namespace ObviTix
     /// 字节 14..13+n：数据；随后 3 字节：校验和（字节 2..13+n 之和的低 8 位）、结束符 0x55 0xAA。总长 n+17。
     /// 目前只打包 ShDateTime（src 只用到它）。
     /// </summary>
-    public class Operate<T>
+    public class Operate<T> where T : chCommand
     {
         /// <summary>
         /// 打包成一帧
@@ -22,7 +22,7 @@ namespace ObviTix
             frame.Add(0xA5);
             frame.Add((byte)body.Count);
             frame.AddRange(new byte[10]);
-            frame.Add(sd.shcommand());
+            frame.Add(data.shcommand());
             frame.AddRange(body);
             byte sum = 0;
             for (int i = 2; i < frame.Count; i++)

@@ -18,6 +18,28 @@ namespace ObviTix
         public static void Start()
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            // 上海停车信息平台（二进制与直传）：参数、超时，断开保存记录的重新上传
+            Send_ParkingInfoPlatformMessage.GetParamInfo();
+            Send_ParkingInfoPlatformMessage.ReadConfig();
+            Send_ParkingInfoPlatformMessageDT.GetParamInfo();
+            Send_ParkingInfoPlatformMessageDT.ReadConfig();
+            Run(UploadAgainShRecords);
+        }
+
+        /// <summary>
+        /// 每 5 秒：连接停车信息平台（接收其指令）并重新上传断开保存的记录，再重新上传直传记录
+        /// </summary>
+        static void UploadAgainShRecords()
+        {
+            while (true)
+            {
+                if (Send_ParkingInfoPlatformMessage.StartSocketConnect())
+                {
+                    Send_ParkingInfoPlatformMessage.UploadAgainParkingRecords();
+                }
+                Send_ParkingInfoPlatformMessageDT.UploadAgainParkingRecords();
+                Thread.Sleep(5000);
+            }
         }
 
         /// <summary>

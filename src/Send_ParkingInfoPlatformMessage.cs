@@ -451,6 +451,7 @@ namespace ObviTix
         /// <summary>
         /// 连接停车信息平台并开启接收线程
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static bool StartSocketConnect()
         {
             bool flag = false;
@@ -488,8 +489,6 @@ namespace ObviTix
                 if (SendSocket != null && SendSocket.Connected)
                 {
                     byte[] byteSend = Encoding.ASCII.GetBytes(StringToByte.byteToHexStr(SendMessage, SendMessage.Length));
-                    //发送信息
-                    SendSocket.Send(byteSend, byteSend.Length, SocketFlags.None);
                     //发送收到信号
                     ShReceiveDataInfo shReceive;
                     lock(dicShreceiveData)
@@ -498,6 +497,8 @@ namespace ObviTix
                         shReceive.Received = new AutoResetEvent(false);
                         dicShreceiveData[Command] = shReceive;
                     }
+                    //发送信息
+                    SendSocket.Send(byteSend, byteSend.Length, SocketFlags.None);
                     LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "发送停车信息平台", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, StringToByte.byteToHexStr(SendMessage, SendMessage.Length)));
                     int i = 1;//重发次数
                     bool flag = false;
@@ -558,14 +559,11 @@ namespace ObviTix
                         if (byteSendStr.Length < 17)
                         {
                             bll_ShInOutRecords.Delete(AgainRecords[i].RecordID);
-                            Util.LogFile.WriteLogMessage("删除不符合要求的混乱停车信息数据！" + byteSendStr);
+                            Util.LogFile.WriteLogMessage("删除不符合要求的混乱停车信息数据！" + AgainRecords[i].SerialData);
                             continue;
                         }
 
                         byte Command = byteSendStr[13];
-
-                        //发送信息
-                        Send_ParkingInfoPlatformMessage.SendSocket.Send(byteSend, byteSend.Length, SocketFlags.None);                   
 
                         //发送收到信号
                         ShReceiveDataInfo shReceiveData;
@@ -575,6 +573,9 @@ namespace ObviTix
                             shReceiveData.Received = new AutoResetEvent(false);
                             dicShreceiveData[Command] = shReceiveData;
                         }
+
+                        //发送信息
+                        Send_ParkingInfoPlatformMessage.SendSocket.Send(byteSend, byteSend.Length, SocketFlags.None);                   
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "重新发送停车信息平台记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, AgainRecords[i].SerialData));
                         int heartBeat = 1;
                         bool heartBeatFalg = false;
@@ -597,19 +598,19 @@ namespace ObviTix
                         RemoveReceiveData(Command);
                         if (shCommandData.Count>0)
                         {
-                            if (shCommandData.Count == 2 && shCommandData[0] == 0x01 && shCommandData[1] == 0x00)
+                            if (shCommandData.Count == 2 && shCommandData[0] == (byte)(Command - 0x80) && shCommandData[1] == 0x00)
                             {
-                                Util.LogFile.WriteLogMessage("重新上传车辆进出信息成功！数据内容：" + shCommandData); 
+                                Util.LogFile.WriteLogMessage("重新上传车辆进出信息成功！数据内容：" + ListToString(shCommandData)); 
                             }
                             else
                             {
-                                Util.LogFile.WriteLogMessage("重新上传车辆进出信息成功,返回失败！数据内容：" + shCommandData); 
+                                Util.LogFile.WriteLogMessage("重新上传车辆进出信息成功,返回失败！数据内容：" + ListToString(shCommandData)); 
                             }
                             Send_ParkingInfoPlatformMessage.bll_ShInOutRecords.Delete(AgainRecords[i].RecordID);                         
                         }
                         else
                         {
-                            Util.LogFile.WriteLogMessage("重新上传车辆进出信息失败，等待下次发送，内容：" + shCommandData);
+                            Util.LogFile.WriteLogMessage("重新上传车辆进出信息失败，等待下次发送，内容：" + ListToString(shCommandData));
                             UploadingAgainRecords = false;
                             return;
                         }
@@ -657,11 +658,15 @@ namespace ObviTix
 
                     if (asyncMessage.Count < 18)
                     {
-                        return;
+                        continue;
                     }
 
                     string str = System.Text.Encoding.ASCII.GetString(asyncMessage.ToArray());
                     byte[] shAscll = StringToByte.strToToHexByte(str);
+                    if (shAscll.Length < shAscll[2] + 17)
+                    {
+                        continue;
+                    }
                     
                     asyncMessage.Clear();
                     asyncMessage = shAscll.ToList();
@@ -825,7 +830,7 @@ namespace ObviTix
                     {
                         foreach (RALNONO_Parking.Model.pb_station ps in lstStation)
                         {
-                            int returnValue = comm_util.TOCS_TB_SetDateTime(char.Parse(ps.StationType), ps.StationNo, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, Convert.ToInt32(DateTime.Now.DayOfWeek));
+                            int returnValue = TOCSSocket.TOCS_TB_SetDateTime(char.Parse(ps.StationType), ps.StationNo, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, Convert.ToInt32(DateTime.Now.DayOfWeek));
                             Util.LogFile.WriteLogMessage("系统校验同步票箱时间,终端号：" + ps.StationNo + " 返回值：" + returnValue);
                         }
                     }

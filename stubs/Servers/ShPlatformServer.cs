@@ -55,8 +55,10 @@ namespace ObviTix.Stubs
         /// <summary>Text received that failed a check (hex text as received).</summary>
         public static ConcurrentQueue<string> Rejected { get; private set; } = new ConcurrentQueue<string>();
 
-        /// <summary>Pause before answering: the program registers its waiter only after it has sent.</summary>
-        public static int ReplyDelayMs = 100;
+        /// <summary>Pause before answering (none: the program registers its waiter before it sends).</summary>
+        public static int ReplyDelayMs = 0;
+        /// <summary>When above 0, each frame's hex text goes out in two writes 100 ms apart, the first of this many characters.</summary>
+        public static int SplitReplyAt = 0;
         /// <summary>Least gap between two frames sent on one connection: the program takes each read as one frame.</summary>
         public static int SendGapMs = 100;
 
@@ -175,7 +177,17 @@ namespace ObviTix.Stubs
                 {
                     double wait = SendGapMs - (DateTime.Now - LastSend).TotalMilliseconds;
                     if (wait > 0) Thread.Sleep((int)wait);
-                    Sock.Send(bytes);
+                    int split = SplitReplyAt;
+                    if (split > 0 && split < bytes.Length)
+                    {
+                        Sock.Send(bytes, 0, split, SocketFlags.None);
+                        Thread.Sleep(100);
+                        Sock.Send(bytes, split, bytes.Length - split, SocketFlags.None);
+                    }
+                    else
+                    {
+                        Sock.Send(bytes);
+                    }
                     LastSend = DateTime.Now;
                 }
                 ShFrame f = new ShFrame { Time = DateTime.Now, Incoming = false, Bytes = frame, Command = frame[13], Data = frame.Skip(14).Take(frame[2]).ToArray(), Hex = hex };

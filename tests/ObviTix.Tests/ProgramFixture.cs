@@ -13,6 +13,8 @@ namespace ObviTix.Tests
         public ProgramFixture()
         {
             ObviTix.Stubs.Program.StartAll();
+            // Application.StartupPath is the test host's folder here: read the ini beside the test assembly
+            ObviTix.FilePathClass.ParkingInfoPlatformFilePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ParkingInfoPlatform.ini");
             ObviTix.Program.Start();
         }
 
