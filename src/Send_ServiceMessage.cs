@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Parking_UploadDataToYouCaiService;
+using CommonData = RALNONO_Parking.Commons.CommonData;
 
 namespace ObviTix
 {
