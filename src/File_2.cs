@@ -423,5 +423,20 @@ namespace ObviTix {
         public static extern int TOCS_LED_Sensor_SetBaseDistance(string Station, int Port, int SensorId, double Distance);
         [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_LED_Sensor_GetBaseDistance")]
         public static extern int TOCS_LED_Sensor_GetBaseDistance(string Station, int Port, int SensorId, out double Distance);
+        /// <summary>
+        /// 票箱（StationType + StationNo 寻址）：条屏两行文字、语音、应收金额、开闸、遥控道闸、发卡间隔。返回 0 为成功
+        /// </summary>
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_ShowLed")]
+        public static extern int TOCS_TB_ShowLed(char StationType, string StationNo, string Order, string Display1, string Text1, string Display2, string Text2);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_PlayVoice")]
+        public static extern int TOCS_TB_PlayVoice(char StationType, string StationNo, int Mode, string Wav);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_ShowAmount")]
+        public static extern int TOCS_TB_ShowAmount(char StationType, string StationNo, string Amount);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_OpenBarrier")]
+        public static extern int TOCS_TB_OpenBarrier(char StationType, string StationNo, int Mode);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_ControlGate")]
+        public static extern int TOCS_TB_ControlGate(char StationType, string StationNo, string Command);
+        [DllImport("TOCSSocket.dll", EntryPoint = "TOCS_TB_SetCardInterval")]
+        public static extern int TOCS_TB_SetCardInterval(char StationType, string StationNo, int Interval);
     }
 }

@@ -53,6 +53,22 @@ namespace RALNONO_SocketManage
         {
         }
 
+        #region 字段读取（本机处理票箱请求时使用）
+        public string StrType { get { return fields[1] as string; } }
+        public string StationNo { get { return fields[3] as string; } }
+        public string StationType { get { return fields[4] as string; } }
+        public string TicketBoxLedOrder { get { return fields[5] as string; } }
+        public string TicketBoxLedDisplay1 { get { return fields[6] as string; } }
+        public string TicketBoxLedText1 { get { return fields[7] as string; } }
+        public string TicketBoxLedDisplay2 { get { return fields[8] as string; } }
+        public string TicketBoxLedText2 { get { return fields[9] as string; } }
+        public string TicketBoxMode { get { return fields[10] as string; } }
+        public string TicketBoxWav { get { return fields[11] as string; } }
+        public string CarCode { get { return fields[20] as string; } }
+        public string Mode { get { return fields[21] as string; } }
+        public int Interval { get { return fields[27] is int ? (int)fields[27] : 0; } }
+        #endregion
+
         /// <summary>
         /// 创建请求构造器
         /// </summary>

@@ -25,6 +25,34 @@ namespace RALNONO_SocketManage
         }
 
         /// <summary>
+        /// 创建应答构造器
+        /// </summary>
+        public static Builder CreateBuilder()
+        {
+            return new Builder();
+        }
+
+        /// <summary>
+        /// 应答构造器
+        /// </summary>
+        public class Builder
+        {
+            private MyResponse result = new MyResponse();
+
+            public string IsSuccess { set { result.IsSuccess = value; } }
+
+            /// <summary>
+            /// 生成应答
+            /// </summary>
+            public MyResponse Build()
+            {
+                MyResponse built = result;
+                result = new MyResponse();
+                return built;
+            }
+        }
+
+        /// <summary>
         /// 从 protobuf 字节解析
         /// </summary>
         public static MyResponse ParseFrom(byte[] data)

@@ -161,6 +161,56 @@ int TOCS_TB_SetDateTime(char StationType, const char *StationNo, int Year, int M
     return 0;
 }
 
+/* ticket boxes (ProcessRequests_TicketBoxTcpService, ModelInfo.GService): each call is written; the box accepts it */
+int TOCS_TB_ShowLed(char StationType, const char *StationNo, const char *Order, const char *Display1, const char *Text1,
+                    const char *Display2, const char *Text2)
+{
+    char b[1][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, Order, Display1, Text1, Display2, Text2};
+    write_call("TOCS_TB_ShowLed", 7, a);
+    return 0;
+}
+
+int TOCS_TB_PlayVoice(char StationType, const char *StationNo, int Mode, const char *Wav)
+{
+    char b[2][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, num(b[1], Mode), Wav};
+    write_call("TOCS_TB_PlayVoice", 4, a);
+    return 0;
+}
+
+int TOCS_TB_ShowAmount(char StationType, const char *StationNo, const char *Amount)
+{
+    char b[1][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, Amount};
+    write_call("TOCS_TB_ShowAmount", 3, a);
+    return 0;
+}
+
+int TOCS_TB_OpenBarrier(char StationType, const char *StationNo, int Mode)
+{
+    char b[2][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, num(b[1], Mode)};
+    write_call("TOCS_TB_OpenBarrier", 3, a);
+    return 0;
+}
+
+int TOCS_TB_ControlGate(char StationType, const char *StationNo, const char *Command)
+{
+    char b[1][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, Command};
+    write_call("TOCS_TB_ControlGate", 3, a);
+    return 0;
+}
+
+int TOCS_TB_SetCardInterval(char StationType, const char *StationNo, int Interval)
+{
+    char b[2][16];
+    const char *a[] = {chr(b[0], StationType), StationNo, num(b[1], Interval)};
+    write_call("TOCS_TB_SetCardInterval", 3, a);
+    return 0;
+}
+
 /* one connected device: accept, its "DEVTYPE DEVID" line raises register, its close raises close */
 static void *device_thread(void *arg)
 {
