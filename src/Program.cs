@@ -18,6 +18,14 @@ namespace ObviTix
         public static void Start()
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            // 服务端推送：道闸控制交给 RemoteOpenWay（票箱优先，失败时相机）
+            Receive_ServerMessage.ProcessOperateGateData = gate =>
+            {
+                RALNONO_Parking.Model.tc_cartriggerrecords trigger = null;
+                return RemoteOpenWay.OpenGate(new RALNONO_Parking.BLL.tc_channel().GetModel(gate.ChannelID), gate.OpenGateType, ref trigger, gate.OperatorID, gate.Reason) == 0;
+            };
+            Run(new Receive_ServerMessage().StartListen_Servier);
+            UpLoadHttpDataService.TimingUpLoadHttpData();
         }
 
         /// <summary>

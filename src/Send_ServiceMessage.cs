@@ -904,6 +904,7 @@ namespace ObviTix
                     // From here on, true only means a reply arrived. Callers that care about the
                     // outcome check State, which stays -1 when no status byte was parsed.
                     returnBol = true;
+                    buffer = list.ToArray();
                     if (!recviceAllData)
                     {
                         //判断命令类型
@@ -912,10 +913,8 @@ namespace ObviTix
                             #region 检测加密狗 3
                             case 3:
                                 State = list[1];
-                                // These offsets index buffer, which holds only the last chunk
-                                // received. They agree with list only when the whole reply arrived
-                                // in one Receive. ToInt32 reads the first 4 bytes of each slice,
-                                // so Daty comes from bytes 2..5 and Count from bytes 6..9.
+                                // ToInt32 reads the first 4 bytes of each slice, so Daty comes
+                                // from bytes 2..5 and Count from bytes 6..9.
                                 byte[] datymax = buffer.Skip<byte>(2).Take<byte>(5).ToArray<byte>();
                                 byte[] countmax = buffer.Skip<byte>(6).Take<byte>(9).ToArray<byte>();
                                 Daty = BitConverter.ToInt32(datymax, 0);
@@ -1275,11 +1274,14 @@ namespace ObviTix
 
                 int State = 0;
                 List<byte> list = Get_RequestMessage("105", "");
-                // The reply body is written straight into the shared connection string. A failed
-                // request leaves it as "", so the method returns false.
-                Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count, out RALNONO_Parking.DBUtility.DbHelperMySQL.connectionString);
-                if (!string.IsNullOrEmpty(RALNONO_Parking.DBUtility.DbHelperMySQL.connectionString))
+                // A failed request gives "": the method returns false and keeps the stored string.
+                string connectionString;
+                Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count, out connectionString);
+                if (!string.IsNullOrEmpty(connectionString))
+                {
+                    RALNONO_Parking.DBUtility.DbHelperMySQL.connectionString = connectionString;
                     result = true;
+                }
                 else
                     result = false;
             }

@@ -55,23 +55,22 @@ namespace ObviTix.Stubs
         public const byte Req_OnLinePay = 112;                    // OnLinPay
         public const byte Req_OnLinePayQuery = 113;               // OnLinePayQuery
 
-        // Push bytes: members of the program's Order enum (Receive_ServerMessage switches on them).
-        // Order is missing in src; these are PLACEHOLDERS until the integrator sets them to Order's values.
-        public const byte Push_SendHeartbeatMessage = 200;        // body "text", width 3
-        public const byte Push_ProcessChargeInfoSuccess = 201;    // "car&start&end", width 3
-        public const byte Push_ProcessCheckDogOk = 202;           // "flag&days&count", width 3 (licence: never flag "0")
-        public const byte Push_SendChargeInfo = 203;              // CarChargeData JSON, width 5
-        public const byte Push_SendCarData = 204;                 // TriggerCarCodeInData JSON, width 5
-        public const byte Push_SendWhiteShowInOut = 205;          // "serial&inOrOut&channelID&showIndex", width 3
-        public const byte Push_ProcessReTriggerCarCode = 206;     // string, width 5
-        public const byte Push_OperateGate = 207;                 // OperateGateData JSON, width 5 (reply [cmd][status][5-digit len][JSON]<OK_EOF>)
-        public const byte Push_ProcessYouCaiPayAfterMessage = 208; // JSON, width 5
-        public const byte Push_ProcessAlertSystemWarning = 209;   // "title&msg", width 3
-        public const byte Push_ProcessRemoteCard = 210;           // "box&type&time", width 3
-        public const byte Push_upSaleTable = 211;                 // table name, width 3 (reply: 1 byte [cmd])
+        // Push bytes: the values of the program's Order enum (src/RALNONO_Parking/Commons/Order.cs), on which
+        // Receive_ServerMessage switches; OperateGate is 17, the same frame as request 17, relayed to the program.
+        public const byte Push_SendHeartbeatMessage = 30;         // body "text", width 3
+        public const byte Push_ProcessChargeInfoSuccess = 31;     // "car&start&end", width 3
+        public const byte Push_ProcessCheckDogOk = 32;            // "flag&days&count", width 3 (licence: never flag "0")
+        public const byte Push_SendChargeInfo = 33;               // CarChargeData JSON, width 5
+        public const byte Push_SendCarData = 34;                  // TriggerCarCodeInData JSON, width 5
+        public const byte Push_SendWhiteShowInOut = 35;           // "serial&inOrOut&channelID&showIndex", width 3
+        public const byte Push_ProcessReTriggerCarCode = 36;      // string, width 5
+        public const byte Push_OperateGate = 17;                  // OperateGateData JSON, width 5 (reply [cmd][status][5-digit len][JSON]<OK_EOF>)
+        public const byte Push_ProcessYouCaiPayAfterMessage = 37; // JSON, width 5
+        public const byte Push_ProcessAlertSystemWarning = 38;    // "title&msg", width 3
+        public const byte Push_ProcessRemoteCard = 39;            // "box&type&time", width 3
+        public const byte Push_upSaleTable = 40;                  // table name, width 3 (reply: 1 byte [cmd])
 
-        // Protobuf field numbers of MyRequest/MyResponse (Send_TicketBoxTcpService). The program's
-        // MyRequest/MyResponse are being written elsewhere: align these numbers with them here.
+        // Protobuf field numbers of MyRequest/MyResponse (Send_TicketBoxTcpService; src/RALNONO_SocketManage lists them all).
         // MyResponse.IsSuccess must stay field 1 (string): its tag byte 0x0A is the '\n' that ends
         // the ASCII length prefix the program reads.
         public const int MyRequest_StrType = 1;

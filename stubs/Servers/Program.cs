@@ -22,6 +22,7 @@ namespace ObviTix.Stubs
             ShPlatformServer.Start(ShPlatformServer.DefaultPort);
             ShPlatformDTServer.Start(ShPlatformDTServer.DefaultPort);
             ShDataWebServiceServer.Start(ShDataWebServiceServer.DefaultPort);
+            XingBeiServer.Start(XingBeiServer.DefaultPort);
         }
     }
 }
