@@ -26,6 +26,7 @@ namespace ObviTix.Stubs
             LedDisplayServer.Start(LedDisplayServer.DefaultPort);
             RV150Server.Start(RV150Server.DefaultPort);
             AndroidDisplayServer.Start(AndroidDisplayServer.DefaultPort);
+            XingBeiServer.Start(XingBeiServer.DefaultPort);
         }
     }
 }
