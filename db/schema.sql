@@ -301,3 +301,32 @@ CREATE TABLE IF NOT EXISTS tc_discountlock (
   CodeValue VARCHAR(255) NOT NULL DEFAULT '',
   AddTime DATETIME NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
+
+-- Tables of issue 4 (PM15 pay stations).
+
+-- 非现金缴费记录（ParkingChargeClass.Save_NotCashPayInfo）
+CREATE TABLE IF NOT EXISTS tc_notcashpayinfo (
+  RecordId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  InTime DATETIME NOT NULL,
+  TradeNo VARCHAR(64) NULL,
+  PayAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  ChargeSource INT NOT NULL DEFAULT 0,
+  InID INT NOT NULL DEFAULT 0,
+  OperatorID INT NOT NULL DEFAULT 0,
+  PayTime DATETIME NOT NULL,
+  Remark VARCHAR(255) NULL,
+  IsSuccess TINYINT(1) NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;
+
+-- 异常入场记录（CarInOutRecords.Save_AlarmInRecord：同一车牌多余的入场记录）
+CREATE TABLE IF NOT EXISTS tc_alarminrecord (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  Crdtm DATETIME NOT NULL,
+  Serial VARCHAR(64) NULL,
+  UserName VARCHAR(64) NULL,
+  ChannelID INT NOT NULL DEFAULT 0,
+  ParkingLotID INT NOT NULL DEFAULT 0,
+  ChargeRuleID INT NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;

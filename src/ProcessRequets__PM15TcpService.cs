@@ -325,7 +325,7 @@ namespace ObviTix
                 temp += searchOrder.Length;
 
                 byte[] searchResult = new byte[1];
-                searchResult = StringToByte.strToToHexByte(pageCount.ToString().PadLeft(2, '0'));
+                searchResult = StringToByte.strToToHexByte(pageCount.ToString("x2").PadLeft(2, '0'));
                 searchResult.CopyTo(data, temp);
                 temp += searchResult.Length;
 
@@ -475,7 +475,7 @@ namespace ObviTix
                 AreaNode Station = RALNONO_Parking.BLL.tc_AreaNode.Instance.FindByRecordId(Convert.ToInt32(DeviceNo));//站点
                 if (cr != null)
                     node = RALNONO_Parking.BLL.tc_AreaNode.Instance.FindByRecordId(cr.NodeID);
-                else
+                else if (ar != null)
                     node = RALNONO_Parking.BLL.tc_AreaNode.Instance.FindByRecordId(Convert.ToInt32(ar.NodeId));
 
                 //卡、条码、账单号
@@ -871,12 +871,12 @@ namespace ObviTix
                 temp += ConvenientRefundbytes.Length;
 
                 byte[] PayStylebytes = new byte[1];
-                PayStylebytes = StringToByte.strToToHexByte(ExemptionDuration.ToString().PadLeft(2, '0'));
+                PayStylebytes = StringToByte.strToToHexByte(((int)ExemptionDuration).ToString("x2").PadLeft(2, '0'));
                 PayStylebytes.CopyTo(data, temp);
                 temp += PayStylebytes.Length;
 
                 byte[] Maklebytes = new byte[1];
-                Maklebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString().PadLeft(2, '0'));
+                Maklebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString("x2").PadLeft(2, '0'));
                 Maklebytes.CopyTo(data, temp);
                 temp += Maklebytes.Length;
 
@@ -2666,6 +2666,7 @@ namespace ObviTix
             }
             catch (Exception err)
             {
+                data[0] = 1;
                 LogFileCode.WriteSfjErrorLogMessage("微信支付宝刷卡支付请求失败，" + err.ToString());
             }
             return data;
@@ -3000,7 +3001,7 @@ namespace ObviTix
                 Array.Copy(recvData, temp, tmpInTimeBytes, 0, tmpInTimeBytes.Length);
                 string str_inTime = StringToByte.byteToHexStr(tmpInTimeBytes, tmpInTimeBytes.Length);
                 InTime = DateTime.ParseExact(str_inTime, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
-                temp += tmpCarCode.Length;
+                temp += tmpInTimeBytes.Length;
 
                 byte[] tmpShopCodeBytes = new byte[15];
                 Array.Copy(recvData, temp, tmpShopCodeBytes, 0, tmpShopCodeBytes.Length);
@@ -3034,7 +3035,7 @@ namespace ObviTix
 
                 byte[] tmpChargeDateBytes = new byte[14];
                 Array.Copy(recvData, temp, tmpChargeDateBytes, 0, tmpChargeDateBytes.Length);
-                string tmpDateTimeStr = StringToByte.byteToHexStr(tmpChargeDateBytes, tmpChargeDateBytes.Length);
+                string tmpDateTimeStr = Encoding.Default.GetString(tmpChargeDateBytes);
                 ChargeDate = DateTime.ParseExact(tmpDateTimeStr, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
                 temp += tmpChargeDateBytes.Length;
 
@@ -3490,7 +3491,7 @@ namespace ObviTix
 
                 byte[] regulationIDbytes = new byte[1];
                 if (model != null)
-                    regulationIDbytes = StringToByte.strToToHexByte(model.ChargeRuleID.ToString().PadLeft(2, '0'));
+                    regulationIDbytes = StringToByte.strToToHexByte(model.ChargeRuleID.ToString("x2").PadLeft(2, '0'));
                 regulationIDbytes.CopyTo(data, temp);
                 temp += regulationIDbytes.Length;
 
@@ -3505,12 +3506,12 @@ namespace ObviTix
                 temp += ConvenientRefundbytes.Length;
 
                 byte[] PayStylebytes = new byte[1];
-                PayStylebytes = StringToByte.strToToHexByte(ExemptionDuration.ToString().PadLeft(2, '0'));
+                PayStylebytes = StringToByte.strToToHexByte(((int)ExemptionDuration).ToString("x2").PadLeft(2, '0'));
                 PayStylebytes.CopyTo(data, temp);
                 temp += PayStylebytes.Length;
 
                 byte[] Maklebytes = new byte[1];
-                Maklebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString().PadLeft(2, '0'));
+                Maklebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString("x2").PadLeft(2, '0'));
                 Maklebytes.CopyTo(data, temp);
                 temp += Maklebytes.Length;
 
@@ -3861,7 +3862,7 @@ namespace ObviTix
 
                 byte[] regulationIDbytes = new byte[1];
                 if (model != null)
-                    regulationIDbytes = StringToByte.strToToHexByte(model.ChargeRuleID.ToString().PadLeft(2, '0'));
+                    regulationIDbytes = StringToByte.strToToHexByte(model.ChargeRuleID.ToString("x2").PadLeft(2, '0'));
                 regulationIDbytes.CopyTo(data, temp);
                 temp += regulationIDbytes.Length;
 
@@ -3876,12 +3877,12 @@ namespace ObviTix
                 temp += ConvenientRefundbytes.Length;
 
                 byte[] PayStylebytes = new byte[1];
-                PayStylebytes = StringToByte.strToToHexByte(ExemptionDuration.ToString().PadLeft(2, '0'));
+                PayStylebytes = StringToByte.strToToHexByte(((int)ExemptionDuration).ToString("x2").PadLeft(2, '0'));
                 PayStylebytes.CopyTo(data, temp);
                 temp += PayStylebytes.Length;
 
                 byte[] Maklebytes = new byte[1];
-                PayStylebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString().PadLeft(2, '0'));
+                PayStylebytes = StringToByte.strToToHexByte(ChargeTypeId.ToString("x2").PadLeft(2, '0'));
                 PayStylebytes.CopyTo(data, temp);
                 temp += PayStylebytes.Length;
 
@@ -4219,9 +4220,9 @@ namespace ObviTix
                         {
                             var invoice = new RALNONO_Parking.Model.tc_electronicinvoice()
                             {
-                                BusinessId = ci[0].RecordId,
-                                CarCode = ci[0].CarCode,
-                                Crdtm = ci[0].InTime,
+                                BusinessId = ci_1[0].RecordId,
+                                CarCode = ci_1[0].CarCode,
+                                Crdtm = ci_1[0].InTime,
                                 InvoiceStatus = 0,
                                 InvoiceType = 1,
                                 IsUpLoad = false,
@@ -4259,9 +4260,9 @@ namespace ObviTix
                         {
                             var invoice = new RALNONO_Parking.Model.tc_electronicinvoice()
                             {
-                                BusinessId = ci[0].RecordId,
-                                CarCode = ci[0].CarCode,
-                                Crdtm = ci[0].InTime,
+                                BusinessId = ci_1[0].RecordId,
+                                CarCode = ci_1[0].CarCode,
+                                Crdtm = ci_1[0].InTime,
                                 InvoiceStatus = 0,
                                 InvoiceType = 1,
                                 IsUpLoad = false,

@@ -35,7 +35,7 @@ namespace ObviTix
 
         private int SearchType = 0;//卡还是车牌查询 卡[0] 车牌1
 
-        private pb_station bll_station = new pb_station();
+        private RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
 
         private static ConcurrentDictionary<string, ProcessRequets__PM15TcpService> InstanceList = new ConcurrentDictionary<string, ProcessRequets__PM15TcpService>();
 
@@ -141,8 +141,8 @@ namespace ObviTix
                         _byteData = new List<byte>();
 
                         #region 处理完整命令
-                        //如果收到的字符数大于11 就处理当前数据
-                        while (priorReceivedLength > 11)
+                        //如果收到的字符数不少于11 就处理当前数据
+                        while (priorReceivedLength >= 11)
                         {
                             Int32 completeCommandStartIndex = 0; Int32 completeCommandStartIndex1 = 0;
                             for (int tempIndex = 0; tempIndex < priorReceivedLength; tempIndex++)
@@ -489,7 +489,8 @@ namespace ObviTix
                     }
                 case 15://车辆进场图片变更响应
                     {
-                        if (revData.Length < 22)
+                        //不是完整的分段（起始4+长度2+结束1+数据）才是图片头
+                        if (revData.Length < 22 && revData.Length != 7 + revData[4] * 256 + revData[5])
                         {
                             Int32 pos = 0;
                             Byte[] bytetype = new Byte[1];
@@ -645,11 +646,16 @@ namespace ObviTix
         {
             try
             {
-                if (ProcessRequets__PM15TcpService.ConnectInfo != null && ProcessRequets__PM15TcpService.ConnectInfo.Count > 0)
+                //PM15(TCP)与自助缴费机(UDP)的心跳都在这里判定
+                List<MachineConnectInfo> connectInfos = new List<MachineConnectInfo>();
+                if (ProcessRequets__PM15TcpService.ConnectInfo != null)
+                    lock (ProcessRequets__PM15TcpService.ConnectInfo) connectInfos.AddRange(ProcessRequets__PM15TcpService.ConnectInfo.Values);
+                if (ProcessRequests_UdpService.ConnectInfo != null)
+                    lock (ProcessRequests_UdpService.ConnectInfo) connectInfos.AddRange(ProcessRequests_UdpService.ConnectInfo.Values);
+                if (connectInfos.Count > 0)
                 {
-                    lock (ProcessRequets__PM15TcpService.ConnectInfo)
                     {
-                        foreach (MachineConnectInfo conInfo in ProcessRequets__PM15TcpService.ConnectInfo.Values)
+                        foreach (MachineConnectInfo conInfo in connectInfos)
                         {
                             string stationNo = conInfo.StationNo;//工作站号
                             DateTime EventTime = conInfo.EventTime;//大于30s无心跳判定断线操作

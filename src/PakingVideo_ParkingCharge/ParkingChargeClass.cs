@@ -184,6 +184,36 @@ namespace PakingVideo_ParkingCharge
         }
 
         /// <summary>
+        /// 保存一条非现金缴费记录到 tc_notcashpayinfo，返回记录编号（写入收费记录的 PayRecordId）
+        /// </summary>
+        /// <param name="CarCode">车牌号</param>
+        /// <param name="InTime">入场时间</param>
+        /// <param name="TradeNo">外部交易号</param>
+        /// <param name="PayAmount">支付金额</param>
+        /// <param name="ChargeSource">支付来源</param>
+        /// <param name="InID">入场记录编号（tc_usercrdtm）</param>
+        /// <param name="OperatorID">操作员编号</param>
+        /// <param name="PayTime">支付时间</param>
+        /// <param name="Remark">备注</param>
+        /// <param name="IsSuccess">是否支付成功</param>
+        public int Save_NotCashPayInfo(string CarCode, DateTime InTime, string TradeNo, decimal PayAmount, int ChargeSource, int InID, int OperatorID,
+            DateTime PayTime, string Remark, bool IsSuccess)
+        {
+            tc_notcashpayinfo model = new tc_notcashpayinfo();
+            model.CarCode = CarCode;
+            model.InTime = InTime;
+            model.TradeNo = TradeNo;
+            model.PayAmount = PayAmount;
+            model.ChargeSource = ChargeSource;
+            model.InID = InID;
+            model.OperatorID = OperatorID;
+            model.PayTime = PayTime;
+            model.Remark = Remark;
+            model.IsSuccess = IsSuccess;
+            return new RALNONO_Parking.BLL.tc_notcashpayinfo().Add(model);
+        }
+
+        /// <summary>
         /// 取收费规则，计算总费用与以往收费，返回应收金额
         /// </summary>
         private decimal Calculate(tc_usercrdtm_in model, DateTime outTime, ref tc_chargerule rule, ref decimal total, ref decimal paid, ref decimal reduction,
