@@ -18,6 +18,7 @@ namespace ObviTix
         public static void Start()
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
+            Run(new Receive_PM15ClientMessage().StartListen_Client);
         }
 
         /// <summary>
