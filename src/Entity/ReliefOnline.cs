@@ -25,9 +25,9 @@ namespace ObviTix.Entity
         Send_ServiceMessage sendServiceMessage = new Send_ServiceMessage();
 
         public ReliefOnline() { }
-        public ReliefOnline(tc_usercrdtm_in model_crdtmIn, decimal chargeMoney, decimal hisChargeMoney, DateTime payTime, int operatorID, int channelID)
+        public ReliefOnline(RALNONO_Parking.Model.tc_usercrdtm_in model_crdtmIn, decimal chargeMoney, decimal hisChargeMoney, DateTime payTime, int operatorID, int channelID)
             : this(model_crdtmIn, chargeMoney, hisChargeMoney, payTime, operatorID, channelID, new List<MallConsumerReliefModel>()) { }
-        public ReliefOnline(tc_usercrdtm_in model_crdtmIn, decimal chargeMoney, decimal hisChargeMoney, DateTime payTime, int operatorID, int channelID, List<MallConsumerReliefModel> MallConsumerReliefModelList)
+        public ReliefOnline(RALNONO_Parking.Model.tc_usercrdtm_in model_crdtmIn, decimal chargeMoney, decimal hisChargeMoney, DateTime payTime, int operatorID, int channelID, List<MallConsumerReliefModel> MallConsumerReliefModelList)
         {
             this.model_crdtmIn = model_crdtmIn;
             this.chargeMoney = chargeMoney;

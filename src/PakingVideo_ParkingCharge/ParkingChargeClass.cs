@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using RALNONO_Parking.Model;
+using RALNONO_Parking.Commons.CommonBusiness;
+using RALNONO_Parking.Commons.CommonData;
 
 namespace PakingVideo_ParkingCharge
 {
@@ -184,6 +186,36 @@ namespace PakingVideo_ParkingCharge
         }
 
         /// <summary>
+        /// 保存一条非现金缴费记录到 tc_notcashpayinfo，返回记录编号（写入收费记录的 PayRecordId）
+        /// </summary>
+        /// <param name="CarCode">车牌号</param>
+        /// <param name="InTime">入场时间</param>
+        /// <param name="TradeNo">外部交易号</param>
+        /// <param name="PayAmount">支付金额</param>
+        /// <param name="ChargeSource">支付来源</param>
+        /// <param name="InID">入场记录编号（tc_usercrdtm）</param>
+        /// <param name="OperatorID">操作员编号</param>
+        /// <param name="PayTime">支付时间</param>
+        /// <param name="Remark">备注</param>
+        /// <param name="IsSuccess">是否支付成功</param>
+        public int Save_NotCashPayInfo(string CarCode, DateTime InTime, string TradeNo, decimal PayAmount, int ChargeSource, int InID, int OperatorID,
+            DateTime PayTime, string Remark, bool IsSuccess)
+        {
+            tc_notcashpayinfo model = new tc_notcashpayinfo();
+            model.CarCode = CarCode;
+            model.InTime = InTime;
+            model.TradeNo = TradeNo;
+            model.PayAmount = PayAmount;
+            model.ChargeSource = ChargeSource;
+            model.InID = InID;
+            model.OperatorID = OperatorID;
+            model.PayTime = PayTime;
+            model.Remark = Remark;
+            model.IsSuccess = IsSuccess;
+            return new RALNONO_Parking.BLL.tc_notcashpayinfo().Add(model);
+        }
+
+        /// <summary>
         /// 取收费规则，计算总费用与以往收费，返回应收金额
         /// </summary>
         private decimal Calculate(tc_usercrdtm_in model, DateTime outTime, ref tc_chargerule rule, ref decimal total, ref decimal paid, ref decimal reduction,
@@ -212,6 +244,154 @@ namespace PakingVideo_ParkingCharge
                 payTimes.Add(item.ChargeDate);
             }
             return total - paid - reduction;
+        }
+
+        /// <summary>
+        /// 计算减免金额：按顺序算出每条减免的实际减免金额（JMMoney），合计不超过应收金额。
+        /// 全部免费减免余下应收；按时间减免为计费截止时间提前（累计减免小时）后少收的停车费；
+        /// 按折扣减免余下应收的（10 − 折数）/10；按金额减免面额（JMMoneyLY）。
+        /// </summary>
+        /// <param name="model">入场记录</param>
+        /// <param name="chargeMoney">应收金额</param>
+        /// <param name="hisChargeMoney">历史金额（不参与计算）</param>
+        /// <param name="payTime">缴费时间</param>
+        /// <param name="list">减免信息，带回各条实际减免金额</param>
+        /// <param name="JMTimeLessMoney">带回减免时间合计（小时）</param>
+        /// <returns>减免金额合计</returns>
+        public decimal GetJMMoneyByMallConsumerReliefModelList(tc_usercrdtm_in model, decimal chargeMoney, decimal hisChargeMoney, DateTime payTime,
+            ref List<MallConsumerReliefModel> list, ref decimal JMTimeLessMoney)
+        {
+            decimal totalJMMoney = 0;
+            JMTimeLessMoney = 0;
+            if (model == null || list == null)
+                return 0;
+            tc_chargerule rule = GetChargeRule(model);
+            decimal totalCost = JiSCost.GetCost(rule, model.Crdtm, payTime);
+            decimal timeMoney = 0;
+            foreach (MallConsumerReliefModel item in list)
+            {
+                decimal left = chargeMoney - totalJMMoney;
+                decimal money;
+                if (item.isAllFree)
+                    money = left;
+                else if (item.JMTime > 0)
+                {
+                    JMTimeLessMoney += item.JMTime;
+                    decimal newTimeMoney = totalCost - JiSCost.GetCost(rule, model.Crdtm, payTime.AddHours(-(double)JMTimeLessMoney));
+                    money = newTimeMoney - timeMoney;
+                    timeMoney = newTimeMoney;
+                }
+                else if (item.JMDiscountRate < 10)
+                    money = Math.Round(left * (10 - item.JMDiscountRate) / 10, 2);
+                else
+                    money = item.JMMoneyLY;
+                item.JMMoney = Math.Max(0, Math.Min(money, left));
+                totalJMMoney += item.JMMoney;
+            }
+            return totalJMMoney;
+        }
+
+        /// <summary>
+        /// 保存减免记录（tc_Charge_JMRecord），每条减免一条
+        /// </summary>
+        /// <param name="model">入场记录</param>
+        /// <param name="list">减免信息</param>
+        /// <param name="OperatorDate">操作时间</param>
+        /// <param name="chargeRecordID">收费记录编号</param>
+        /// <param name="chargeMoney">应收金额</param>
+        /// <param name="DeviceId">设备编号</param>
+        public void AddJMRecordsByMallConsumerReliefModelList(tc_usercrdtm_in model, List<MallConsumerReliefModel> list, DateTime OperatorDate, int chargeRecordID, decimal chargeMoney, int DeviceId)
+        {
+            if (model == null || list == null)
+                return;
+            RALNONO_Parking.BLL.tc_Charge_JMRecord bll = new RALNONO_Parking.BLL.tc_Charge_JMRecord();
+            foreach (MallConsumerReliefModel item in list)
+            {
+                tc_Charge_JMRecord record = new tc_Charge_JMRecord();
+                record.ChargeRecordID = chargeRecordID;
+                record.CarCode = model.CarCode;
+                record.Serial = model.Serial;
+                record.InTime = model.Crdtm;
+                record.JMTypeID = item.JMTypeID;
+                record.JMKind = item.JMKind;
+                record.JMTypeName = item.JMTypeName;
+                record.JMNumber = item.JMNumber;
+                record.JMTime = item.JMTime;
+                record.JMMoney = item.JMMoney;
+                record.ChargeMoney = chargeMoney;
+                record.DiscountRoleID = item.DiscountRoleID;
+                record.DeptID = item.DeptID;
+                record.DiscountDataSource = item.DiscountDataSource;
+                record.OperatorID = item.JMOperatorID;
+                record.OperatorDate = OperatorDate;
+                record.DeviceId = DeviceId;
+                bll.Add(record);
+            }
+        }
+
+        /// <summary>
+        /// 减免名称：在给定名称后依次加上各条减免的名称（逗号分隔）
+        /// </summary>
+        public string GetReductionNameByMallConsumerReliefModelList(string ReductionName, List<MallConsumerReliefModel> list)
+        {
+            if (list != null)
+            {
+                foreach (MallConsumerReliefModel item in list)
+                {
+                    if (!string.IsNullOrEmpty(item.JMTypeName))
+                        ReductionName = string.IsNullOrEmpty(ReductionName) ? item.JMTypeName : ReductionName + "," + item.JMTypeName;
+                }
+            }
+            return ReductionName;
+        }
+
+        /// <summary>
+        /// 保存账单（非现金缴费）：非现金缴费记录、收费记录（收费时间为 OutTime，缴费单号为支付单号）及减免记录
+        /// </summary>
+        /// <param name="billData">账单</param>
+        /// <param name="sureChargeData">收费方式、设备、通道与支付信息</param>
+        /// <returns>收费记录保存成功（或已存在）</returns>
+        public bool AddBillDataRecord(BillData billData, ref SureChargeData sureChargeData)
+        {
+            int PayRecordId = Save_NotCashPayInfo(billData.CarCode, billData.InTime, sureChargeData.TradeNo, sureChargeData.PaidAmount, sureChargeData.ChargeSource,
+                bll_usercrdtm.Get_InIDByCarCodeAndTime(billData.CarCode, billData.InTime), sureChargeData.OperatorID, billData.OutTime, "", true);
+
+            ChargeClassModelEx cm = new ChargeClassModelEx();
+            cm.IsInner = sureChargeData.IsOut == 0;
+            cm.DeviceId = sureChargeData.DeviceID;
+            cm.ChargeSource = sureChargeData.ChargeSource.ToString();
+            cm.PayRecordId = PayRecordId;
+            string reductionName = billData.ReductionName ?? GetReductionNameByMallConsumerReliefModelList("", billData.ReliefList);
+            bool result = Save_BusinessByCarCode((int)CardType.临时车, billData.PaidAmount, billData.ReliefAmount, reductionName, billData.OutTime, billData.CarCode,
+                sureChargeData.OperatorID, sureChargeData.ChargeType, sureChargeData.ChannelID, sureChargeData.ParkingLotID, billData.InTime, billData.ChargeRuleID,
+                PublicClass.Get_StopTime(billData.OutTime, billData.InTime), sureChargeData.TradeNo, billData.ReceivableAmount, 0, 0, cm, billData.Serial);
+
+            if (result && !cm.isExistsRecord)
+            {
+                tc_usercrdtm_in model = new tc_usercrdtm_in();
+                model.CarCode = billData.CarCode;
+                model.Serial = billData.Serial;
+                model.Crdtm = billData.InTime;
+                model.UserName = billData.UserName;
+                model.ChargeRuleID = billData.ChargeRuleID;
+                AddJMRecordsByMallConsumerReliefModelList(model, billData.ReliefList, billData.OutTime, cm.BusinessId, billData.ReceivableAmount, sureChargeData.DeviceID);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 入场记录所用收费规则（同计费：入场记录的规则、长期用户的规则、默认规则）
+        /// </summary>
+        private tc_chargerule GetChargeRule(tc_usercrdtm_in model)
+        {
+            tc_chargerule rule = JiSCost.GetRule(model.ChargeRuleID);
+            if (rule == null)
+            {
+                tc_userinfo user = bll_userinfo.GetModelByCarCode(model.CarCode);
+                if (user != null)
+                    rule = JiSCost.GetRule(user.ChargeRuleID);
+            }
+            return rule ?? JiSCost.GetDefaultRule();
         }
     }
 }

@@ -22,5 +22,31 @@ namespace RALNONO_Parking.BLL
             object obj = DbHelperMySQL.GetSingle(strSql, new MySqlParameter("@JMNumber", barCode));
             return Convert.ToInt32(obj) > 0;
         }
+
+        /// <summary>
+        /// 增加一条减免记录
+        /// </summary>
+        public void Add(RALNONO_Parking.Model.tc_Charge_JMRecord model)
+        {
+            DbHelperMySQL.ExecuteSql("insert into tc_Charge_JMRecord(ChargeRecordID,CarCode,Serial,InTime,JMTypeID,JMKind,JMTypeName,JMNumber,JMTime,JMMoney,ChargeMoney,DiscountRoleID,DeptID,DiscountDataSource,OperatorID,OperatorDate,DeviceId)"
+                + " values(@ChargeRecordID,@CarCode,@Serial,@InTime,@JMTypeID,@JMKind,@JMTypeName,@JMNumber,@JMTime,@JMMoney,@ChargeMoney,@DiscountRoleID,@DeptID,@DiscountDataSource,@OperatorID,@OperatorDate,@DeviceId)",
+                new MySqlParameter("@ChargeRecordID", model.ChargeRecordID),
+                new MySqlParameter("@CarCode", model.CarCode),
+                new MySqlParameter("@Serial", model.Serial),
+                new MySqlParameter("@InTime", model.InTime),
+                new MySqlParameter("@JMTypeID", model.JMTypeID),
+                new MySqlParameter("@JMKind", model.JMKind),
+                new MySqlParameter("@JMTypeName", model.JMTypeName),
+                new MySqlParameter("@JMNumber", model.JMNumber),
+                new MySqlParameter("@JMTime", model.JMTime),
+                new MySqlParameter("@JMMoney", model.JMMoney),
+                new MySqlParameter("@ChargeMoney", model.ChargeMoney),
+                new MySqlParameter("@DiscountRoleID", model.DiscountRoleID),
+                new MySqlParameter("@DeptID", model.DeptID),
+                new MySqlParameter("@DiscountDataSource", model.DiscountDataSource),
+                new MySqlParameter("@OperatorID", model.OperatorID),
+                new MySqlParameter("@OperatorDate", model.OperatorDate),
+                new MySqlParameter("@DeviceId", model.DeviceId));
+        }
     }
 }
