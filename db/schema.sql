@@ -301,3 +301,16 @@ CREATE TABLE IF NOT EXISTS tc_discountlock (
   CodeValue VARCHAR(255) NOT NULL DEFAULT '',
   AddTime DATETIME NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
+
+-- 异常入场记录（同车牌多余的入场记录转存，CarInOutRecords.Save_AlarmInRecord）
+CREATE TABLE IF NOT EXISTS tc_usercrdtm_in_alarm (
+  RecordID INT NOT NULL PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  Crdtm DATETIME NOT NULL,
+  Serial VARCHAR(64) NULL,
+  UserName VARCHAR(64) NULL,
+  ChannelID INT NOT NULL DEFAULT 0,
+  ParkingLotID INT NOT NULL DEFAULT 0,
+  ChargeRuleID INT NOT NULL DEFAULT 0,
+  ImagePath VARCHAR(255) NULL
+) DEFAULT CHARSET=utf8mb4;

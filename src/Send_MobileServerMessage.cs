@@ -450,15 +450,12 @@ namespace ObviTix
             strJson = strJson.Replace("k__BackingField", "").Replace("<", "").Replace(">", "");
             string strData = GetJsonDataFormat("clearData", "request", GetSerialNumber(), strJson);
             string result = SendServerMessage("clearData", strData);
-            if (result == "")
+            if (result != "")
             {
                 UpKeepAliveDateTime = DateTime.Now;
-                blClear = true;
-            }
-            else
-            {
                 result = result.Replace("\0", "");
                 JSONObject strResult = JSONConvert.DeserializeObject(result);
+                blClear = strResult["result"].ToString() == "0";
                 if (strResult["result"].ToString() == "3")
                 {
                     LoginKey = string.Empty;
@@ -493,10 +490,7 @@ namespace ObviTix
                     intSNumber = 1;
                 }
                 intSNumber++;
-                if (intSNumber >= 9)
-                {
-                    FileClass.WritePrivateProfileString("MobileServer", "TcpSerialNumber", intSNumber.ToString(), FilePathClass.MobileFilePath);
-                }
+                FileClass.WritePrivateProfileString("MobileServer", "TcpSerialNumber", intSNumber.ToString(), FilePathClass.MobileFilePath);
 
             }
             return intSNumber;
@@ -728,12 +722,6 @@ namespace ObviTix
                 {
                     //发送消息到手机平台
                     byte[] byData = Encoding.UTF8.GetBytes(SendMessage);
-                    // Sends are serialized on the socket object so frames written from different
-                    // threads are not interleaved.
-                    lock (SendSocket)
-                    {
-                        SendSocket.Send(byData, byData.Length, SocketFlags.None);
-                    }
                     ReviceDataInfo itemInfo;
                     lock (dicReviceData)
                     {
@@ -744,6 +732,12 @@ namespace ObviTix
                         // same command replaces this entry, and the first caller then times out
                         // with an empty result.
                         dicReviceData[Command] = itemInfo;
+                    }
+                    // Sends are serialized on the socket object so frames written from different
+                    // threads are not interleaved.
+                    lock (SendSocket)
+                    {
+                        SendSocket.Send(byData, byData.Length, SocketFlags.None);
                     }
 
                     LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "发送手机平台", serverIP + ":" + ServerPort, SendMessage));
@@ -829,16 +823,15 @@ namespace ObviTix
                         string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
-                        lock (SendSocket)
-                        {
-                            SendSocket.Send(byData, byData.Length, SocketFlags.None);
-                        }
-
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
                             dicReviceData[Url] = itemInfo;
+                        }
+                        lock (SendSocket)
+                        {
+                            SendSocket.Send(byData, byData.Length, SocketFlags.None);
                         }
 
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "重新发送手机平台记录", serverIP + ":" + ServerPort, sendData));
@@ -915,15 +908,15 @@ namespace ObviTix
                         string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
-                        lock (SendSocket)
-                        {
-                            SendSocket.Send(byData, byData.Length, SocketFlags.None);
-                        }
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
                             dicReviceData[Url] = itemInfo;
+                        }
+                        lock (SendSocket)
+                        {
+                            SendSocket.Send(byData, byData.Length, SocketFlags.None);
                         }
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "重新发送手机平台纠正车牌记录", serverIP + ":" + ServerPort, sendData));
 
@@ -986,7 +979,7 @@ namespace ObviTix
                 UpLoadInRecordsInfo objModel = new UpLoadInRecordsInfo();
                 objModel.parkId = parkId;
                 objModel.record_id = model.InOutRecordID.ToString();
-                objModel.inTime = model.InOutTime.ToString();
+                objModel.inTime = model.InOutTime.ToString("yyyy-MM-dd HH:mm:ss");
                 objModel.licensePlateNumber = model.licensePlateNumber;
                 objModel.imgName = model.ImgName;
                 objModel.key = LoginKey;
@@ -997,7 +990,7 @@ namespace ObviTix
                 UpLoadOutRecordsInfo objModel = new UpLoadOutRecordsInfo();
                 objModel.parkId = parkId;
                 objModel.record_id = model.InOutRecordID.ToString();
-                objModel.outTime = model.InOutTime.ToString();
+                objModel.outTime = model.InOutTime.ToString("yyyy-MM-dd HH:mm:ss");
                 objModel.licensePlateNumber = model.licensePlateNumber;
                 objModel.imgName = model.ImgName;
                 objModel.key = LoginKey;
@@ -1024,7 +1017,7 @@ namespace ObviTix
                 UpLoadInRecordsInfo objModel = new UpLoadInRecordsInfo();
                 objModel.parkId = parkId;
                 objModel.record_id = model.InOutRecordID.ToString();
-                objModel.inTime = model.InTime.ToString();
+                objModel.inTime = model.InTime.ToString("yyyy-MM-dd HH:mm:ss");
                 objModel.licensePlateNumber = model.licensePlateNumber;
                 objModel.imgName = "";
                 objModel.key = LoginKey;
@@ -1066,7 +1059,7 @@ namespace ObviTix
                     //***************************
                     if (receiveString.Length < 13)
                         return;
-                    if (receiveString.Substring(0, 13) == "reformer-park" && receiveString.Split('&').Length >= 5)
+                    if (receiveString.Substring(0, 13) == "reformer-park" && receiveString.Split('&').Length >= 6)
                     {
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "接收", ipep, receiveString));
                         //接收数据包解析
@@ -1196,7 +1189,7 @@ namespace ObviTix
                     //***************************
                     if (receiveString.Length < 13)
                         return;
-                    if (receiveString.Substring(0, 13) == "reformer-park" && receiveString.Split('&').Length >= 5)
+                    if (receiveString.Substring(0, 13) == "reformer-park" && receiveString.Split('&').Length >= 6)
                     {
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "接收", ipep, receiveString));
                         //接收数据包解析
@@ -1699,7 +1692,6 @@ namespace ObviTix
                     string strData = GetJsonDataFormat(url, "request", GetSerialNumber(), strJson);
 
                     byte[] byData = Encoding.UTF8.GetBytes(strData);
-                    SendSocket.Send(byData, byData.Length, SocketFlags.None);
                     ReviceDataInfo itemInfo;
                     lock (dicReviceData)
                     {
@@ -1707,6 +1699,7 @@ namespace ObviTix
                         itemInfo.Received = new AutoResetEvent(false);
                         dicReviceData[url] = itemInfo;
                     }
+                    SendSocket.Send(byData, byData.Length, SocketFlags.None);
 
                     LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "重新发送手机平台记录", serverIP + ":" + ServerPort, strData));
 

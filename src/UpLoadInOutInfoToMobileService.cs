@@ -330,9 +330,10 @@ namespace ObviTix
             // This flag keeps the timer from starting an overlapping retry; the finally block
             // always clears it, even on early return or error.
             UploadingAgainImage = true;
-            CarParkEntranceService.CarParkEntranceClient proxy = new CarParkEntranceService.CarParkEntranceClient();
+            CarParkEntranceService.CarParkEntranceClient proxy = null;
             try
             {
+                proxy = new CarParkEntranceService.CarParkEntranceClient();
                 RALNONO_Parking.BLL.tc_notuploadimagerecords Notuploadimagerecordsbll = new RALNONO_Parking.BLL.tc_notuploadimagerecords();
                 // At most 100 queued rows are taken per round, ordered by RecordID; the rest wait
                 // for later rounds.
@@ -394,7 +395,7 @@ namespace ObviTix
             finally
             {
                 UploadingAgainImage = false;
-                proxy.Close();
+                if (proxy != null) proxy.Close();
             }
         }
 

@@ -245,6 +245,19 @@ namespace ObviTix.Stubs
             return Push("KeepAlive", new JObject(), timeoutMs);
         }
 
+        /// <summary>Sends text as it is (UTF-8) to the connected program; false when it is not connected.</summary>
+        public static bool SendRaw(string text)
+        {
+            Connection c = current;
+            if (c == null || !c.Open) return false;
+            lock (c.SendLock)
+            {
+                c.Sock.Send(Encoding.UTF8.GetBytes(text));
+                c.LastSend = DateTime.Now;
+            }
+            return true;
+        }
+
         /// <summary>Sends one request frame to the connected program and waits for its response of the same command and serial.</summary>
         private static JObject Push(string command, JObject body, int timeoutMs)
         {
@@ -444,9 +457,6 @@ namespace ObviTix.Stubs
                 return;
             }
             JObject answer = Answer(f);
-            // The program takes a reply only while its request waits (1.5 s); an answer sent before it
-            // registers its wait is lost, so the platform answers after a short pause.
-            Thread.Sleep(30);
             c.SendFrame(f.Command, "response", f.Serial, answer.ToString(Newtonsoft.Json.Formatting.None));
         }
 
@@ -474,12 +484,12 @@ namespace ObviTix.Stubs
         }
 
         /// <summary>
-        /// A field by its name; also under the names a field-based serializer gives the program's
-        /// [Serializable] classes (private field "nameP", or "&lt;name&gt;k__BackingField").
+        /// A field by its name (the program's payload classes put their public property names on the wire;
+        /// a private field name such as "nameP" is not taken).
         /// </summary>
         private static string Field(JObject b, string name)
         {
-            JToken t = b[name] ?? b[name + "P"] ?? b["<" + name + ">k__BackingField"];
+            JToken t = b[name];
             if (t == null || t.Type == JTokenType.Null) return null;
             return t.ToString();
         }
@@ -530,8 +540,9 @@ namespace ObviTix.Stubs
                 Key = Field(b, "key")
             };
             DateTime t;
+            // inTime/outTime: "YYYY-MM-DD HH24:MI:SS" (UpLoadInRecordsInfo.inTime)
             if (string.IsNullOrEmpty(r.ParkId) || string.IsNullOrEmpty(r.RecordId) || r.LicensePlateNumber == null
-                || !(DateTime.TryParse(r.InOutTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out t) || DateTime.TryParse(r.InOutTime, out t)))
+                || !DateTime.TryParseExact(r.InOutTime, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out t))
                 return Result("1");
             (isIn ? Entries : Exits)[r.ParkId + "/" + r.RecordId] = r;
             return Result("0");
