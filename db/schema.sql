@@ -274,10 +274,26 @@ CREATE TABLE IF NOT EXISTS tc_Charge_JM (
   IsVisible TINYINT(1) NOT NULL DEFAULT 1
 ) DEFAULT CHARSET=utf8mb4;
 
--- 减免记录（这里只查条码；写入见收费记录一方）
+-- 减免记录（按条码查是否用过；缴费保存时每条减免写一条）
 CREATE TABLE IF NOT EXISTS tc_Charge_JMRecord (
   RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ChargeRecordID INT NOT NULL DEFAULT 0,
+  CarCode VARCHAR(32) NULL,
+  Serial VARCHAR(64) NULL,
+  InTime DATETIME NULL,
+  JMTypeID INT NOT NULL DEFAULT 0,
+  JMKind INT NOT NULL DEFAULT 0,
+  JMTypeName VARCHAR(50) NULL,
   JMNumber VARCHAR(255) NOT NULL DEFAULT '',
+  JMTime DECIMAL(18,2) NOT NULL DEFAULT 0,
+  JMMoney DECIMAL(10,2) NOT NULL DEFAULT 0,
+  ChargeMoney DECIMAL(10,2) NOT NULL DEFAULT 0,
+  DiscountRoleID INT NOT NULL DEFAULT 0,
+  DeptID INT NOT NULL DEFAULT 0,
+  DiscountDataSource VARCHAR(8) NULL,
+  OperatorID INT NOT NULL DEFAULT 0,
+  OperatorDate DATETIME NULL,
+  DeviceId INT NOT NULL DEFAULT 0,
   KEY ix_jmnumber (JMNumber)
 ) DEFAULT CHARSET=utf8mb4;
 
@@ -302,15 +318,31 @@ CREATE TABLE IF NOT EXISTS tc_discountlock (
   AddTime DATETIME NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
 
--- 异常入场记录（同车牌多余的入场记录转存，CarInOutRecords.Save_AlarmInRecord）
-CREATE TABLE IF NOT EXISTS tc_usercrdtm_in_alarm (
-  RecordID INT NOT NULL PRIMARY KEY,
+-- Tables of issue 4 (PM15 pay stations).
+
+-- 非现金缴费记录（ParkingChargeClass.Save_NotCashPayInfo）
+CREATE TABLE IF NOT EXISTS tc_notcashpayinfo (
+  RecordId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CarCode VARCHAR(32) NULL,
+  InTime DATETIME NOT NULL,
+  TradeNo VARCHAR(64) NULL,
+  PayAmount DECIMAL(10,2) NOT NULL DEFAULT 0,
+  ChargeSource INT NOT NULL DEFAULT 0,
+  InID INT NOT NULL DEFAULT 0,
+  OperatorID INT NOT NULL DEFAULT 0,
+  PayTime DATETIME NOT NULL,
+  Remark VARCHAR(255) NULL,
+  IsSuccess TINYINT(1) NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;
+
+-- 异常入场记录（CarInOutRecords.Save_AlarmInRecord：同一车牌多余的入场记录）
+CREATE TABLE IF NOT EXISTS tc_alarminrecord (
+  RecordID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   CarCode VARCHAR(32) NULL,
   Crdtm DATETIME NOT NULL,
   Serial VARCHAR(64) NULL,
   UserName VARCHAR(64) NULL,
   ChannelID INT NOT NULL DEFAULT 0,
   ParkingLotID INT NOT NULL DEFAULT 0,
-  ChargeRuleID INT NOT NULL DEFAULT 0,
-  ImagePath VARCHAR(255) NULL
+  ChargeRuleID INT NOT NULL DEFAULT 0
 ) DEFAULT CHARSET=utf8mb4;

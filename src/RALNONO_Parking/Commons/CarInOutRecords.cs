@@ -9,22 +9,18 @@ namespace RALNONO_Parking.Commons
     public static class CarInOutRecords
     {
         /// <summary>
-        /// 入场记录转存为异常入场记录（tc_usercrdtm_in_alarm）
+        /// 把一条入场记录另存为异常入场记录（tc_alarminrecord）
         /// </summary>
-        public static void Save_AlarmInRecord(Model.tc_usercrdtm_in model)
+        public static void Save_AlarmInRecord(RALNONO_Parking.Model.tc_usercrdtm_in model)
         {
-            string strSql = "insert into tc_usercrdtm_in_alarm(RecordID,CarCode,Crdtm,Serial,UserName,ChannelID,ParkingLotID,ChargeRuleID,ImagePath)"
-                + " values (@RecordID,@CarCode,@Crdtm,@Serial,@UserName,@ChannelID,@ParkingLotID,@ChargeRuleID,@ImagePath)";
-            DbHelperMySQL.ExecuteSql(strSql,
-                new MySqlParameter("@RecordID", model.RecordID),
+            DbHelperMySQL.ExecuteSql("insert into tc_alarminrecord(CarCode,Crdtm,Serial,UserName,ChannelID,ParkingLotID,ChargeRuleID) values(@CarCode,@Crdtm,@Serial,@UserName,@ChannelID,@ParkingLotID,@ChargeRuleID)",
                 new MySqlParameter("@CarCode", model.CarCode),
                 new MySqlParameter("@Crdtm", model.Crdtm),
                 new MySqlParameter("@Serial", model.Serial),
                 new MySqlParameter("@UserName", model.UserName),
                 new MySqlParameter("@ChannelID", model.ChannelID),
                 new MySqlParameter("@ParkingLotID", model.ParkingLotID),
-                new MySqlParameter("@ChargeRuleID", model.ChargeRuleID),
-                new MySqlParameter("@ImagePath", model.ImagePath));
+                new MySqlParameter("@ChargeRuleID", model.ChargeRuleID));
         }
     }
 }
