@@ -12,7 +12,7 @@ namespace ObviTix
         /// MobileServer.ini sits next to the application binaries; the other two paths use the
         /// Windows Forms startup folder.
         /// </summary>
-        public static string MobileFilePath = AppDomain.CurrentDomain.BaseDirectory + "MobileServer.ini";
+        public static string MobileFilePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileServer.ini");
         public static string ParkingInfoPlatformFilePath = Application.StartupPath+"\\ParkingInfoPlatform.ini";
         public static string HzDataFilePath = Application.StartupPath + "\\HzData.ini";
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading;
 using Util;
 
@@ -19,6 +20,11 @@ namespace ObviTix
         {
             LogFile.WriteLogMessage("ObviTix 通讯服务启动");
             Run(new Receive_PM15ClientMessage().StartListen_Client);
+            Send_MobileServerMessage.GetParamInfo();
+            Send_MobileServerMessage.ProcessChargeInfoSuccess = new Send_ServiceMessage().SendChargeInfoSuccessInfo;
+            Run(() => Send_MobileServerMessage.StartSocketConnect());
+            Run(() => Send_MobileServerMessage.TimingCheckConnect(int.Parse(ConfigurationManager.AppSettings["MobileCheckConnectTime"])));
+            Run(() => UpLoadInOutInfoToMobileService.TimingUpLoadParkingImageRecords(int.Parse(ConfigurationManager.AppSettings["UploadMobileIntervalTime"])));
         }
 
         /// <summary>
