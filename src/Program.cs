@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading;
 using Util;
 
@@ -40,6 +41,11 @@ namespace ObviTix
             };
             Run(new Receive_ServerMessage().StartListen_Servier);
             UpLoadHttpDataService.TimingUpLoadHttpData();
+            Send_MobileServerMessage.GetParamInfo();
+            Send_MobileServerMessage.ProcessChargeInfoSuccess = new Send_ServiceMessage().SendChargeInfoSuccessInfo;
+            Run(() => Send_MobileServerMessage.StartSocketConnect());
+            Run(() => Send_MobileServerMessage.TimingCheckConnect(int.Parse(ConfigurationManager.AppSettings["MobileCheckConnectTime"])));
+            Run(() => UpLoadInOutInfoToMobileService.TimingUpLoadParkingImageRecords(int.Parse(ConfigurationManager.AppSettings["UploadMobileIntervalTime"])));
         }
 
         /// <summary>
