@@ -172,6 +172,11 @@ namespace ObviTix.Entity
                     return result;
                 }
 
+                RALNONO_Parking.BLL.tc_discountrule bll_ruleCode = new RALNONO_Parking.BLL.tc_discountrule();
+                RALNONO_Parking.Model.tc_discountrule model_ruleCode = bll_ruleCode.GetModelByCode(ruleCode);
+                if (time == 9999 && model_ruleCode != null)
+                    time = (int)model_ruleCode.amounts;
+
                 //超过减免上限不让减免
                 if (ConfigInfo.ReductionMaxTime != 0)
                 {
@@ -189,8 +194,6 @@ namespace ObviTix.Entity
                 DateTime dtBegin = DateTime.Parse("2016-01-01").AddDays(dateBegin);
                 DateTime dtEnd = DateTime.Parse("2016-01-01").AddDays(dateEnd);
 
-                RALNONO_Parking.BLL.tc_discountrule bll_ruleCode = new RALNONO_Parking.BLL.tc_discountrule();
-                RALNONO_Parking.Model.tc_discountrule model_ruleCode = bll_ruleCode.GetModelByCode(ruleCode);
                 if (model_ruleCode != null && model_crdtmIn != null)
                 {
                     DateTime crdtm = DateTime.Parse(model_crdtmIn.Crdtm.ToShortDateString() + " " + model_crdtmIn.Crdtm.ToShortTimeString());
