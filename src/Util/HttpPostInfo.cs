@@ -2,7 +2,6 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Web;
 
 namespace Util
 {
@@ -87,8 +86,21 @@ namespace Util
                 return true;
             }
             baseUrl = url.Substring(0, index);
-            nvc = HttpUtility.ParseQueryString(url.Substring(index + 1));
+            // 不用 HttpUtility.ParseQueryString：在 Mono 的测试宿主里它会使 ConfigurationManager.AppSettings 变空
+            nvc = new NameValueCollection();
+            foreach (string pair in url.Substring(index + 1).Split('&'))
+            {
+                if (pair.Length == 0)
+                    continue;
+                int eq = pair.IndexOf('=');
+                nvc.Add(eq < 0 ? null : UrlDecode(pair.Substring(0, eq)), UrlDecode(pair.Substring(eq + 1)));
+            }
             return true;
+        }
+
+        private static string UrlDecode(string s)
+        {
+            return System.Uri.UnescapeDataString(s.Replace('+', ' '));
         }
     }
 }
