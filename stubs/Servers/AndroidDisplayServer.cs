@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace ObviTix.Stubs
 {
@@ -20,50 +18,19 @@ namespace ObviTix.Stubs
         /// <summary>Port written in the program (Send_AndroidMessage.SendMessage).</summary>
         public const int DefaultPort = 8090;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every message received, in order.</summary>
         public static ConcurrentQueue<byte[]> Messages { get; private set; } = new ConcurrentQueue<byte[]>();
         /// <summary>Folder of the cmd.exe and adb stand-ins (they write cmd_calls.txt and adb_calls.txt there).</summary>
         public static readonly string StubBinDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubbin");
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
 
         /// <summary>Starts listening on 127.0.0.1:port and puts StubBinDir first on this process's PATH; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                Environment.SetEnvironmentVariable("PATH", StubBinDir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-                listener = new TcpListener(IPAddress.Loopback, port);
-                listener.Start();
-                Port = port;
-                TcpListener l = listener;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "AndroidDisplayServer" }.Start();
-            }
-        }
-
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "AndroidDisplayServer.Client" }.Start();
-            }
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer, int offset)
-        {
-            while (offset < buffer.Length)
-            {
-                int n = stream.Read(buffer, offset, buffer.Length - offset);
-                if (n <= 0) return false;
-                offset += n;
-            }
-            return true;
+            server.Tcp(port, "AndroidDisplayServer", s => StandIn.Background("AndroidDisplayServer.Client", () => Serve(s)),
+                () => Environment.SetEnvironmentVariable("PATH", StubBinDir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH")));
         }
 
         /// <summary>BCD bytes as a number; -1 if a nibble is not a digit.</summary>
@@ -88,24 +55,24 @@ namespace ObviTix.Stubs
                     while (true)
                     {
                         byte[] head = new byte[4];
-                        if (!ReadExactly(stream, head, 0)) return;
+                        if (!StandIn.ReadExactly(stream, head, 0)) return;
                         long length = Bcd(head, 0, 4);
                         if (length >= 1031)
                         {
                             byte[] frame = new byte[length];
                             Array.Copy(head, frame, 4);
-                            if (!ReadExactly(stream, frame, 4)) return;
+                            if (!StandIn.ReadExactly(stream, frame, 4)) return;
                             Messages.Enqueue(frame);
                             continue;
                         }
                         byte[] fields = new byte[25];
                         Array.Copy(head, fields, 4);
-                        if (!ReadExactly(stream, fields, 4)) return;
+                        if (!StandIn.ReadExactly(stream, fields, 4)) return;
                         long imageLength = Bcd(fields, 21, 4);
                         if (imageLength < 0) return;
                         byte[] message = new byte[25 + imageLength];
                         Array.Copy(fields, message, 25);
-                        if (!ReadExactly(stream, message, 25)) return;
+                        if (!StandIn.ReadExactly(stream, message, 25)) return;
                         Messages.Enqueue(message);
                         stream.Write(new byte[] { 0x01, fields[17], fields[18], fields[19], fields[20] }, 0, 5);
                     }

@@ -63,9 +63,8 @@ namespace ObviTix.Stubs
     {
         public const int DefaultPort = 9210;
         public const string ContractNamespace = "http://webservice.parking.example/";
-        private const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>What getVersion answers.</summary>
         public static string Version = "1.0";
         /// <summary>Every call, in order.</summary>
@@ -76,33 +75,18 @@ namespace ObviTix.Stubs
         /// <summary>Images stored, in order.</summary>
         public static ConcurrentQueue<CarParkEntranceImage> Images { get; private set; } = new ConcurrentQueue<CarParkEntranceImage>();
 
-        private static readonly object startLock = new object();
-        private static HttpListener listener;
+        private static readonly StandIn server = new StandIn();
         private static int keyCounter;
 
         /// <summary>Starts listening on http://127.0.0.1:port/; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                HttpListener l = new HttpListener();
-                l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                l.Start();
-                listener = l;
-                Port = port;
-                new Thread(() => Loop(l)) { IsBackground = true, Name = "CarParkEntranceServer" }.Start();
-            }
+            server.Http(port, "CarParkEntranceServer", Serve);
         }
 
         public static void Stop()
         {
-            lock (startLock)
-            {
-                if (listener == null) return;
-                listener.Close();
-                listener = null;
-            }
+            server.Stop();
         }
 
         /// <summary>Forgets every call, login, key and image.</summary>
@@ -112,17 +96,6 @@ namespace ObviTix.Stubs
             Logins = new ConcurrentQueue<CarParkEntranceLogin>();
             Keys = new ConcurrentDictionary<string, CarParkEntranceLogin>();
             Images = new ConcurrentQueue<CarParkEntranceImage>();
-        }
-
-        private static void Loop(HttpListener l)
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try { ctx = l.GetContext(); }
-                catch { return; }
-                ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
-            }
         }
 
         private static void Serve(HttpListenerContext ctx)
@@ -138,14 +111,13 @@ namespace ObviTix.Stubs
             int status = 200;
             try
             {
-                string text;
-                using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) text = r.ReadToEnd();
-                XElement op = ReadOperation(text, call);
+                XElement op = StandIn.SoapOperation(StandIn.Text(ctx), call.Args, "no SOAP Body");
+                call.Operation = op.Name.LocalName;
                 if (op.Name.NamespaceName != ContractNamespace)
                     throw new InvalidDataException("body element not in namespace " + ContractNamespace);
                 string ret = Answer(call);
                 call.Return = ret;
-                reply = "<S:Envelope xmlns:S=\"" + SoapNs + "\"><S:Body><ns2:" + call.Operation + "Response xmlns:ns2=\"" + ContractNamespace + "\">"
+                reply = "<S:Envelope xmlns:S=\"" + StandIn.SoapNs + "\"><S:Body><ns2:" + call.Operation + "Response xmlns:ns2=\"" + ContractNamespace + "\">"
                     + (ret == null ? "" : "<return>" + System.Security.SecurityElement.Escape(ret) + "</return>")
                     + "</ns2:" + call.Operation + "Response></S:Body></S:Envelope>";
             }
@@ -154,40 +126,11 @@ namespace ObviTix.Stubs
                 status = 500;
                 call.Fault = true;
                 call.Return = ex.Message;
-                reply = "<S:Envelope xmlns:S=\"" + SoapNs + "\"><S:Body><S:Fault><faultcode>S:Client</faultcode><faultstring>"
+                reply = "<S:Envelope xmlns:S=\"" + StandIn.SoapNs + "\"><S:Body><S:Fault><faultcode>S:Client</faultcode><faultstring>"
                     + System.Security.SecurityElement.Escape(ex.Message) + "</faultstring></S:Fault></S:Body></S:Envelope>";
             }
             Calls.Enqueue(call);
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "text/xml; charset=utf-8";
-                ctx.Response.ContentLength64 = bytes.Length;
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.OutputStream.Close();
-            }
-            catch { }
-        }
-
-        /// <summary>Reads Envelope/Body/op and its children into the call; throws on anything else.</summary>
-        private static XElement ReadOperation(string text, CarParkEntranceCall call)
-        {
-            XDocument doc = XDocument.Parse(text);
-            XNamespace s = SoapNs;
-            if (doc.Root == null || doc.Root.Name != s + "Envelope") throw new InvalidDataException("not a SOAP 1.1 envelope");
-            XElement body = doc.Root.Element(s + "Body");
-            if (body == null) throw new InvalidDataException("no SOAP Body");
-            XElement op = body.Elements().FirstOrDefault();
-            if (op == null) throw new InvalidDataException("empty SOAP Body");
-            call.Operation = op.Name.LocalName;
-            XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
-            foreach (XElement a in op.Elements())
-            {
-                bool nil = (string)a.Attribute(xsi + "nil") == "true";
-                call.Args[a.Name.LocalName] = nil ? null : a.Value;
-            }
-            return op;
+            StandIn.Reply(ctx, status, "text/xml; charset=utf-8", reply);
         }
 
         private static string Arg(CarParkEntranceCall call, string name)

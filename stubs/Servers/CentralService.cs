@@ -182,21 +182,13 @@ namespace ObviTix.Stubs
         /// <summary>Answer to request 105.</summary>
         public static string ConnectionString = "Server=127.0.0.1;Port=3306;Database=parking;Uid=obvitix;Pwd=obvitix;CharSet=utf8mb4;SslMode=None;AllowPublicKeyRetrieval=true";
 
-        private static readonly object StartLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
         private static int tradeSeq;
 
         /// <summary>Starts listening on 127.0.0.1:9100 (once).</summary>
         public static void Start()
         {
-            lock (StartLock)
-            {
-                if (listener != null)
-                    return;
-                listener = new TcpListener(IPAddress.Loopback, Port);
-                listener.Start(100);
-                new Thread(AcceptLoop) { IsBackground = true, Name = "CentralService" }.Start();
-            }
+            server.Tcp(Port, "CentralService", s => ThreadPool.QueueUserWorkItem(_ => Serve(s)), backlog: 100);
         }
 
         /// <summary>Marks a trade paid (a test's own call; nothing else pays a trade).</summary>
@@ -237,15 +229,6 @@ namespace ObviTix.Stubs
                 }
                 catch (SocketException) { }
                 return reply.ToArray();
-            }
-        }
-
-        private static void AcceptLoop()
-        {
-            while (true)
-            {
-                Socket s = listener.AcceptSocket();
-                ThreadPool.QueueUserWorkItem(_ => Serve(s));
             }
         }
 

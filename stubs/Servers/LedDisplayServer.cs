@@ -1,10 +1,7 @@
 // Stand-in for the combined LED/voice display ("一体屏", Socket_SendLedMessage.SendClientMessage, TCP): keeps the bytes of each connection; the display answers nothing.
-using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace ObviTix.Stubs
 {
@@ -17,36 +14,16 @@ namespace ObviTix.Stubs
     {
         public const int DefaultPort = 9411;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>The bytes of each connection that sent any, in order.</summary>
         public static ConcurrentQueue<byte[]> Received { get; private set; } = new ConcurrentQueue<byte[]>();
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
 
         /// <summary>Starts listening on 127.0.0.1:port; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                listener = new TcpListener(IPAddress.Loopback, port);
-                listener.Start();
-                Port = port;
-                TcpListener l = listener;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "LedDisplayServer" }.Start();
-            }
-        }
-
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "LedDisplayServer.Client" }.Start();
-            }
+            server.Tcp(port, "LedDisplayServer", s => StandIn.Background("LedDisplayServer.Client", () => Serve(s)));
         }
 
         private static void Serve(Socket s)

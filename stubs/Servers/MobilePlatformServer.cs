@@ -4,8 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -82,7 +80,7 @@ namespace ObviTix.Stubs
         /// <summary>The program reads at most 512 bytes per Receive and takes each read as one frame.</summary>
         public const int ProgramReadSize = 512;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every frame received and sent, in order.</summary>
         public static ConcurrentQueue<MobileFrame> Frames { get; private set; } = new ConcurrentQueue<MobileFrame>();
         /// <summary>Every login request answered.</summary>
@@ -107,48 +105,31 @@ namespace ObviTix.Stubs
         /// <summary>Least gap between two frames sent on one connection, so the program's reads never join them.</summary>
         public static int SendGapMs = 100;
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
         private static Timer keepAliveTimer;
         private static int serialCounter = 1000;
         private static int keyCounter;
-        private static Connection current;
-        private static readonly ConcurrentDictionary<Connection, bool> connections = new ConcurrentDictionary<Connection, bool>();
+        private static readonly StandInConnections<Connection> connections = new StandInConnections<Connection>();
 
         /// <summary>True while the program holds a connection.</summary>
-        public static bool Connected
-        {
-            get { Connection c = current; return c != null && c.Open; }
-        }
+        public static bool Connected => connections.Connected;
 
         /// <summary>Starts listening on 127.0.0.1:port; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                TcpListener l = new TcpListener(IPAddress.Loopback, port);
-                l.Start();
-                listener = l;
-                Port = port;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "MobilePlatformServer" }.Start();
-                keepAliveTimer = new Timer(_ => TimedKeepAlive(), null, 1000, 1000);
-            }
+            server.Tcp(port, "MobilePlatformServer", s => connections.Accept(s, "MobilePlatformServer.Receive", ReceiveLoop),
+                () => keepAliveTimer = new Timer(_ => TimedKeepAlive(), null, 1000, 1000));
         }
 
         /// <summary>Stops listening and closes the program's connection.</summary>
         public static void Stop()
         {
-            lock (startLock)
+            server.Stop(() =>
             {
-                if (listener == null) return;
-                listener.Stop();
-                listener = null;
                 keepAliveTimer.Dispose();
                 keepAliveTimer = null;
-                foreach (Connection c in connections.Keys) c.Close();
-                current = null;
-            }
+                connections.CloseAll();
+            });
         }
 
         /// <summary>Forgets everything kept (frames, logins, keys, records).</summary>
@@ -248,7 +229,7 @@ namespace ObviTix.Stubs
         /// <summary>Sends text as it is (UTF-8) to the connected program; false when it is not connected.</summary>
         public static bool SendRaw(string text)
         {
-            Connection c = current;
+            Connection c = connections.Current;
             if (c == null || !c.Open) return false;
             lock (c.SendLock)
             {
@@ -261,7 +242,7 @@ namespace ObviTix.Stubs
         /// <summary>Sends one request frame to the connected program and waits for its response of the same command and serial.</summary>
         private static JObject Push(string command, JObject body, int timeoutMs)
         {
-            Connection c = current;
+            Connection c = connections.Current;
             if (c == null || !c.Open) return null;
             if (!c.PushGate.Wait(timeoutMs)) return null;
             try
@@ -311,12 +292,8 @@ namespace ObviTix.Stubs
             public MobileFrame Frame;
         }
 
-        private class Connection
+        private class Connection : StandInConnection
         {
-            public Socket Sock;
-            public volatile bool Open = true;
-            public readonly object SendLock = new object();
-            public DateTime LastSend = DateTime.MinValue;
             public readonly SemaphoreSlim PushGate = new SemaphoreSlim(1, 1);
             public readonly ConcurrentDictionary<string, Waiter> Waiters = new ConcurrentDictionary<string, Waiter>();
 
@@ -327,34 +304,11 @@ namespace ObviTix.Stubs
                 byte[] bytes = Encoding.UTF8.GetBytes(text);
                 lock (SendLock)
                 {
-                    double wait = SendGapMs - (DateTime.Now - LastSend).TotalMilliseconds;
-                    if (wait > 0) Thread.Sleep((int)wait);
+                    WaitGap(SendGapMs);
                     Sock.Send(bytes);
                     LastSend = DateTime.Now;
                 }
                 Frames.Enqueue(new MobileFrame { Time = DateTime.Now, Incoming = false, Command = command, Type = type, Serial = serial, Json = json, Body = ParseBody(json) });
-            }
-
-            public void Close()
-            {
-                Open = false;
-                try { Sock.Shutdown(SocketShutdown.Both); } catch { }
-                try { Sock.Close(); } catch { }
-            }
-        }
-
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                s.NoDelay = true;
-                Connection c = new Connection { Sock = s };
-                connections[c] = true;
-                current = c;
-                new Thread(() => ReceiveLoop(c)) { IsBackground = true, Name = "MobilePlatformServer.Receive" }.Start();
             }
         }
 
@@ -364,28 +318,17 @@ namespace ObviTix.Stubs
         {
             List<byte> buffer = new List<byte>();
             byte[] chunk = new byte[4096];
-            try
+            while (true)
             {
-                while (true)
+                int n = c.Sock.Receive(chunk);
+                if (n <= 0) break;
+                buffer.AddRange(chunk.Take(n));
+                MobileFrame f;
+                while ((f = TakeFrame(buffer)) != null)
                 {
-                    int n = c.Sock.Receive(chunk);
-                    if (n <= 0) break;
-                    buffer.AddRange(chunk.Take(n));
-                    MobileFrame f;
-                    while ((f = TakeFrame(buffer)) != null)
-                    {
-                        Frames.Enqueue(f);
-                        Handle(c, f);
-                    }
+                    Frames.Enqueue(f);
+                    Handle(c, f);
                 }
-            }
-            catch { }
-            finally
-            {
-                c.Close();
-                bool b;
-                connections.TryRemove(c, out b);
-                if (current == c) current = null;
             }
         }
 

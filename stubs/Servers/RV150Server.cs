@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -38,48 +37,16 @@ namespace ObviTix.Stubs
         /// <summary>Audio bytes per packet.</summary>
         public const int PacketSize = 1024;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every command received, in order.</summary>
         public static ConcurrentQueue<RV150Command> Commands { get; private set; } = new ConcurrentQueue<RV150Command>();
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
 
         /// <summary>Starts listening on 127.0.0.1:port; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                listener = new TcpListener(IPAddress.Loopback, port);
-                listener.Start();
-                Port = port;
-                TcpListener l = listener;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "RV150Server" }.Start();
-            }
-        }
-
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "RV150Server.Client" }.Start();
-            }
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            int got = 0;
-            while (got < buffer.Length)
-            {
-                int n = stream.Read(buffer, got, buffer.Length - got);
-                if (n <= 0) return false;
-                got += n;
-            }
-            return true;
+            server.Tcp(port, "RV150Server", s => StandIn.Background("RV150Server.Client", () => Serve(s)));
         }
 
         private static void Serve(Socket s)
@@ -92,12 +59,12 @@ namespace ObviTix.Stubs
                 using (NetworkStream stream = new NetworkStream(s, true))
                 {
                     byte[] head = new byte[3];
-                    if (!ReadExactly(stream, head) || head[0] != 0x1B || head[1] != 0x0D) return;
+                    if (!StandIn.ReadExactly(stream, head) || head[0] != 0x1B || head[1] != 0x0D) return;
                     c = new RV150Command { Time = DateTime.Now, Command = head[2], Bytes = head };
                     if (c.Command == 0x00)
                     {
                         byte[] len = new byte[4];
-                        if (!ReadExactly(stream, len)) return;
+                        if (!StandIn.ReadExactly(stream, len)) return;
                         c.Bytes = new byte[] { head[0], head[1], head[2], len[0], len[1], len[2], len[3] };
                         c.Length = (len[0] << 24) | (len[1] << 16) | (len[2] << 8) | len[3];
                         stream.Write(new byte[] { 0x1B, 0x0D, 0x00, 0x30 }, 0, 4);
@@ -109,7 +76,7 @@ namespace ObviTix.Stubs
                         {
                             stream.Write(new byte[] { 0x1B, 0x0D, 0x01, (byte)(i >> 8), (byte)i }, 0, 5);
                             byte[] packet = new byte[7 + PacketSize];
-                            if (!ReadExactly(stream, packet)) { ok = false; break; }
+                            if (!StandIn.ReadExactly(stream, packet)) { ok = false; break; }
                             ok &= packet[0] == 0x1B && packet[1] == 0x0D && packet[2] == 0x01 && packet[3] == (byte)(i >> 8) && packet[4] == (byte)i
                                 && packet[5] == 0x04 && packet[6] == 0x00;
                             audio.Write(packet, 7, Math.Min(PacketSize, c.Length - i * PacketSize));

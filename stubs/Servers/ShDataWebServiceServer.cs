@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace ObviTix.Stubs
@@ -38,7 +36,6 @@ namespace ObviTix.Stubs
     {
         public const int DefaultPort = 9310;
         public const string ContractNamespace = "http://tempuri.org/";
-        private const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
 
         /// <summary>Parameters of each operation in contract order; true = int.</summary>
         private static readonly Dictionary<string, KeyValuePair<string, bool>[]> Operations = new Dictionary<string, KeyValuePair<string, bool>[]>
@@ -48,36 +45,21 @@ namespace ObviTix.Stubs
             ["UpLoadTrafficCardChargeDT"] = Params("OperatorId:int", "batchCode", "bizSn", "tradeType:int", "recordType:int", "consumeType:int", "consumeCardRecordsId:int"),
         };
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every call, accepted or not, in order.</summary>
         public static ConcurrentQueue<ShDataCall> Calls { get; private set; } = new ConcurrentQueue<ShDataCall>();
 
-        private static readonly object startLock = new object();
-        private static HttpListener listener;
+        private static readonly StandIn server = new StandIn();
 
         /// <summary>Starts listening on http://127.0.0.1:port/; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                HttpListener l = new HttpListener();
-                l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                l.Start();
-                listener = l;
-                Port = port;
-                new Thread(() => Loop(l)) { IsBackground = true, Name = "ShDataWebServiceServer" }.Start();
-            }
+            server.Http(port, "ShDataWebServiceServer", Serve);
         }
 
         public static void Stop()
         {
-            lock (startLock)
-            {
-                if (listener == null) return;
-                listener.Close();
-                listener = null;
-            }
+            server.Stop();
         }
 
         /// <summary>Forgets every call.</summary>
@@ -89,17 +71,6 @@ namespace ObviTix.Stubs
         private static KeyValuePair<string, bool>[] Params(params string[] names)
         {
             return names.Select(n => new KeyValuePair<string, bool>(n.Split(':')[0], n.EndsWith(":int"))).ToArray();
-        }
-
-        private static void Loop(HttpListener l)
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try { ctx = l.GetContext(); }
-                catch { return; }
-                ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
-            }
         }
 
         private static void Serve(HttpListenerContext ctx)
@@ -115,48 +86,26 @@ namespace ObviTix.Stubs
             int status = 200;
             try
             {
-                string text;
-                using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) text = r.ReadToEnd();
-                Check(text, call);
+                Check(StandIn.Text(ctx), call);
                 call.Accepted = true;
-                reply = "<s:Envelope xmlns:s=\"" + SoapNs + "\"><s:Body><" + call.Operation + "Response xmlns=\"" + ContractNamespace + "\"/></s:Body></s:Envelope>";
+                reply = "<s:Envelope xmlns:s=\"" + StandIn.SoapNs + "\"><s:Body><" + call.Operation + "Response xmlns=\"" + ContractNamespace + "\"/></s:Body></s:Envelope>";
             }
             catch (Exception ex)
             {
                 status = 500;
                 call.Error = ex.Message;
-                reply = "<s:Envelope xmlns:s=\"" + SoapNs + "\"><s:Body><s:Fault><faultcode>s:Client</faultcode><faultstring xml:lang=\"en-US\">"
+                reply = "<s:Envelope xmlns:s=\"" + StandIn.SoapNs + "\"><s:Body><s:Fault><faultcode>s:Client</faultcode><faultstring xml:lang=\"en-US\">"
                     + System.Security.SecurityElement.Escape(ex.Message) + "</faultstring></s:Fault></s:Body></s:Envelope>";
             }
             Calls.Enqueue(call);
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "text/xml; charset=utf-8";
-                ctx.Response.ContentLength64 = bytes.Length;
-                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                ctx.Response.OutputStream.Close();
-            }
-            catch { }
+            StandIn.Reply(ctx, status, "text/xml; charset=utf-8", reply);
         }
 
         /// <summary>Reads the call into call.Operation/Args; throws with the reason when it is not well-formed.</summary>
         private static void Check(string text, ShDataCall call)
         {
-            XDocument doc = XDocument.Parse(text);
-            XNamespace s = SoapNs;
-            if (doc.Root == null || doc.Root.Name != s + "Envelope") throw new InvalidDataException("not a SOAP 1.1 envelope");
-            XElement body = doc.Root.Element(s + "Body");
-            XElement op = body == null ? null : body.Elements().FirstOrDefault();
-            if (op == null) throw new InvalidDataException("empty SOAP Body");
+            XElement op = StandIn.SoapOperation(text, call.Args, "empty SOAP Body");
             call.Operation = op.Name.LocalName;
-            XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
-            foreach (XElement a in op.Elements())
-            {
-                bool nil = (string)a.Attribute(xsi + "nil") == "true";
-                call.Args[a.Name.LocalName] = nil ? null : a.Value;
-            }
             KeyValuePair<string, bool>[] parameters;
             if (op.Name.NamespaceName != ContractNamespace || !Operations.TryGetValue(call.Operation, out parameters))
                 throw new InvalidDataException("unknown operation {" + op.Name.NamespaceName + "}" + call.Operation);

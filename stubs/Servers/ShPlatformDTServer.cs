@@ -1,11 +1,8 @@
 // Stand-in for the Shanghai parking-info platform's direct ("DT") JSON service (Send_ParkingInfoPlatformMessageDT): TCP frames of len(4, little-endian) 00 + UTF-8 JSON.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace ObviTix.Stubs
@@ -39,40 +36,29 @@ namespace ObviTix.Stubs
         /// <summary>The program reads one reply of at most this many bytes.</summary>
         public const int ProgramReadSize = 1024;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every request received, in order.</summary>
         public static ConcurrentQueue<ShDTRequest> Requests { get; private set; } = new ConcurrentQueue<ShDTRequest>();
         /// <summary>Headers that failed the check (hex).</summary>
         public static ConcurrentQueue<string> Rejected { get; private set; } = new ConcurrentQueue<string>();
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
+        private static readonly StandIn server = new StandIn();
         private static readonly ConcurrentDictionary<Socket, bool> clients = new ConcurrentDictionary<Socket, bool>();
 
         /// <summary>Starts listening on 127.0.0.1:port; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
+            server.Tcp(port, "ShPlatformDTServer", s =>
             {
-                if (listener != null) return;
-                TcpListener l = new TcpListener(IPAddress.Loopback, port);
-                l.Start();
-                listener = l;
-                Port = port;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "ShPlatformDTServer" }.Start();
-            }
+                clients[s] = true;
+                StandIn.Background("ShPlatformDTServer.Client", () => Serve(s));
+            });
         }
 
         /// <summary>Stops listening and closes open connections.</summary>
         public static void Stop()
         {
-            lock (startLock)
-            {
-                if (listener == null) return;
-                listener.Stop();
-                listener = null;
-                foreach (Socket s in clients.Keys) { try { s.Close(); } catch { } }
-            }
+            server.Stop(() => { foreach (Socket s in clients.Keys) { try { s.Close(); } catch { } } });
         }
 
         /// <summary>Forgets every request kept.</summary>
@@ -96,30 +82,6 @@ namespace ObviTix.Stubs
             return frame;
         }
 
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                clients[s] = true;
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "ShPlatformDTServer.Client" }.Start();
-            }
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            int got = 0;
-            while (got < buffer.Length)
-            {
-                int n = stream.Read(buffer, got, buffer.Length - got);
-                if (n <= 0) return false;
-                got += n;
-            }
-            return true;
-        }
-
         private static void Serve(Socket s)
         {
             try
@@ -127,7 +89,7 @@ namespace ObviTix.Stubs
                 using (NetworkStream stream = new NetworkStream(s, true))
                 {
                     byte[] header = new byte[5];
-                    while (ReadExactly(stream, header))
+                    while (StandIn.ReadExactly(stream, header))
                     {
                         int length = header[0] | (header[1] << 8) | (header[2] << 16) | (header[3] << 24);
                         if (header[4] != 0 || length < 0 || length > 16 * 1024 * 1024)
@@ -136,7 +98,7 @@ namespace ObviTix.Stubs
                             return;
                         }
                         byte[] body = new byte[length];
-                        if (!ReadExactly(stream, body)) return;
+                        if (!StandIn.ReadExactly(stream, body)) return;
                         ShDTRequest r = Answer(Encoding.UTF8.GetString(body));
                         Requests.Enqueue(r);
                         byte[] reply = BuildFrame(r.Answer);

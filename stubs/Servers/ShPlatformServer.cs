@@ -3,7 +3,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -39,7 +38,7 @@ namespace ObviTix.Stubs
     {
         public const int DefaultPort = 9300;
 
-        public static int Port { get; private set; }
+        public static int Port => server.Port;
         /// <summary>Every well-formed frame received and every frame sent, in order.</summary>
         public static ConcurrentQueue<ShFrame> Frames { get; private set; } = new ConcurrentQueue<ShFrame>();
         /// <summary>Well-formed frames received with 0x81 (entry records).</summary>
@@ -62,44 +61,24 @@ namespace ObviTix.Stubs
         /// <summary>Least gap between two frames sent on one connection: the program takes each read as one frame.</summary>
         public static int SendGapMs = 100;
 
-        private static readonly object startLock = new object();
-        private static TcpListener listener;
-        private static Connection current;
-        private static readonly ConcurrentDictionary<Connection, bool> connections = new ConcurrentDictionary<Connection, bool>();
+        private static readonly StandIn server = new StandIn();
+        private static readonly StandInConnections<Connection> connections = new StandInConnections<Connection>();
         /// <summary>Header bytes 3..12 of the last frame received, used for frames the platform starts.</summary>
         private static byte[] lastHeader = new byte[10];
 
         /// <summary>True while the program holds a connection.</summary>
-        public static bool Connected
-        {
-            get { Connection c = current; return c != null && c.Open; }
-        }
+        public static bool Connected => connections.Connected;
 
         /// <summary>Starts listening on 127.0.0.1:port; a second call does nothing.</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                TcpListener l = new TcpListener(IPAddress.Loopback, port);
-                l.Start();
-                listener = l;
-                Port = port;
-                new Thread(() => AcceptLoop(l)) { IsBackground = true, Name = "ShPlatformServer" }.Start();
-            }
+            server.Tcp(port, "ShPlatformServer", s => connections.Accept(s, "ShPlatformServer.Receive", ReceiveLoop));
         }
 
         /// <summary>Stops listening and closes the program's connection.</summary>
         public static void Stop()
         {
-            lock (startLock)
-            {
-                if (listener == null) return;
-                listener.Stop();
-                listener = null;
-                foreach (Connection c in connections.Keys) c.Close();
-                current = null;
-            }
+            server.Stop(connections.CloseAll);
         }
 
         /// <summary>Forgets every frame kept.</summary>
@@ -121,7 +100,7 @@ namespace ObviTix.Stubs
         /// </summary>
         public static ShFrame SendClockCommand(DateTime time)
         {
-            Connection c = current;
+            Connection c = connections.Current;
             if (c == null || !c.Open) return null;
             byte[] data = { (byte)(time.Year - 2000), (byte)time.Month, (byte)time.Day, (byte)time.Hour, (byte)time.Minute, (byte)time.Second };
             return c.SendFrame(BuildFrame(lastHeader, 0x05, data));
@@ -162,21 +141,15 @@ namespace ObviTix.Stubs
 
         #region connection and framing
 
-        private class Connection
+        private class Connection : StandInConnection
         {
-            public Socket Sock;
-            public volatile bool Open = true;
-            public readonly object SendLock = new object();
-            public DateTime LastSend = DateTime.MinValue;
-
             public ShFrame SendFrame(byte[] frame)
             {
                 string hex = ToHex(frame);
                 byte[] bytes = Encoding.ASCII.GetBytes(hex);
                 lock (SendLock)
                 {
-                    double wait = SendGapMs - (DateTime.Now - LastSend).TotalMilliseconds;
-                    if (wait > 0) Thread.Sleep((int)wait);
+                    WaitGap(SendGapMs);
                     int split = SplitReplyAt;
                     if (split > 0 && split < bytes.Length)
                     {
@@ -194,13 +167,6 @@ namespace ObviTix.Stubs
                 Frames.Enqueue(f);
                 return f;
             }
-
-            public void Close()
-            {
-                Open = false;
-                try { Sock.Shutdown(SocketShutdown.Both); } catch { }
-                try { Sock.Close(); } catch { }
-            }
         }
 
         private static string ToHex(byte[] b)
@@ -208,46 +174,20 @@ namespace ObviTix.Stubs
             return string.Concat(b.Select(x => x.ToString("X2")));
         }
 
-        private static void AcceptLoop(TcpListener l)
-        {
-            while (true)
-            {
-                Socket s;
-                try { s = l.AcceptSocket(); }
-                catch { return; }
-                s.NoDelay = true;
-                Connection c = new Connection { Sock = s };
-                connections[c] = true;
-                current = c;
-                new Thread(() => ReceiveLoop(c)) { IsBackground = true, Name = "ShPlatformServer.Receive" }.Start();
-            }
-        }
-
         private static void ReceiveLoop(Connection c)
         {
             StringBuilder text = new StringBuilder();
             byte[] chunk = new byte[4096];
-            try
+            while (true)
             {
-                while (true)
+                int n = c.Sock.Receive(chunk);
+                if (n <= 0) break;
+                text.Append(Encoding.ASCII.GetString(chunk, 0, n));
+                byte[] frame;
+                while ((frame = TakeFrame(text)) != null)
                 {
-                    int n = c.Sock.Receive(chunk);
-                    if (n <= 0) break;
-                    text.Append(Encoding.ASCII.GetString(chunk, 0, n));
-                    byte[] frame;
-                    while ((frame = TakeFrame(text)) != null)
-                    {
-                        Handle(c, frame);
-                    }
+                    Handle(c, frame);
                 }
-            }
-            catch { }
-            finally
-            {
-                c.Close();
-                bool b;
-                connections.TryRemove(c, out b);
-                if (current == c) current = null;
             }
         }
 

@@ -1,10 +1,7 @@
 // Stands in for the XingBei (行呗) cloud's no-plate WeChat sign-in endpoints (ConfigInfo.publicParam.xb_create_qrcode and xb_get_openid, here http://127.0.0.1:9110/xb/createQrcode and /xb/getOpenId), which the central service POSTs to for NoPlateLongUser (request 18). Keeps every POST, the QR codes it made and the sign-ins a test makes; answers from them.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Net;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -35,21 +32,12 @@ namespace ObviTix.Stubs
         /// <summary>Open id of the WeChat user signed in on each uuid's code.</summary>
         public static readonly ConcurrentDictionary<string, string> OpenIds = new ConcurrentDictionary<string, string>();
 
-        private static readonly object startLock = new object();
-        private static HttpListener listener;
+        private static readonly StandIn server = new StandIn();
 
         /// <summary>Starts listening on http://127.0.0.1:port/ (once).</summary>
         public static void Start(int port = DefaultPort)
         {
-            lock (startLock)
-            {
-                if (listener != null) return;
-                HttpListener l = new HttpListener();
-                l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                l.Start();
-                listener = l;
-                new Thread(() => Loop(l)) { IsBackground = true, Name = "XingBeiServer" }.Start();
-            }
+            server.Http(port, "XingBeiServer", Serve);
         }
 
         /// <summary>A WeChat user scans the code made for uuid (a test's own call); false when no code was made for it.</summary>
@@ -60,26 +48,13 @@ namespace ObviTix.Stubs
             return true;
         }
 
-        private static void Loop(HttpListener l)
-        {
-            while (true)
-            {
-                HttpListenerContext ctx;
-                try { ctx = l.GetContext(); }
-                catch { return; }
-                ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
-            }
-        }
-
         private static void Serve(HttpListenerContext ctx)
         {
             int status = 200;
             string reply;
             try
             {
-                string body;
-                using (var rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                    body = rd.ReadToEnd();
+                string body = StandIn.Text(ctx);
                 string path = ctx.Request.Url.AbsolutePath;
                 Calls.Enqueue(new Call { Path = path, ContentType = ctx.Request.ContentType, Body = body });
                 string uuid = null;
@@ -110,16 +85,7 @@ namespace ObviTix.Stubs
                 status = 500;
                 reply = ex.Message;
             }
-            try
-            {
-                byte[] b = Encoding.UTF8.GetBytes(reply);
-                ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json;charset=utf-8";
-                ctx.Response.ContentLength64 = b.Length;
-                ctx.Response.OutputStream.Write(b, 0, b.Length);
-                ctx.Response.Close();
-            }
-            catch (Exception) { }
+            StandIn.Reply(ctx, status, "application/json;charset=utf-8", reply);
         }
     }
 }
