@@ -95,7 +95,7 @@ namespace ObviTix
                         if (queryModel == null || charge.GetReceivableAmount(queryModel, chargeMachinePayInfo.payTime, 0) <= 0)
                         {
                             // 撤销扫码交易
-                            WxAliLib.PayOnLineRet retCancelInfo = ayOnLine?.Cancel(chargeMachinePayInfo.tradeNo);
+                            WxAliLib.PayOnLineRet retCancelInfo = ayOnLine.Cancel(chargeMachinePayInfo.tradeNo);
                             if (retCancelInfo != null && retCancelInfo.IsSuccess)
                             {
                                 if (queryModel == null)

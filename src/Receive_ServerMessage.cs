@@ -155,7 +155,7 @@ namespace ObviTix
                                         operatename = "心跳报警信息";
                                         string heartbeatMessage = GetMessage(DataList.ToArray());
                                         if (!string.IsNullOrEmpty(heartbeatMessage))
-                                            SendHeartbeatMessagega?.Invoke(heartbeatMessage);
+                                            SendHeartbeatMessagega(heartbeatMessage);
                                         break;
                                     case (byte)Order.ProcessChargeInfoSuccess:
                                         operatename = "手机缴费信息";
@@ -166,7 +166,7 @@ namespace ObviTix
                                             string carcode = arry[0];
                                             DateTime startime = DateTime.Parse(arry[1]);
                                             DateTime endTime = DateTime.Parse(arry[2]);
-                                            ProcessChargeInfoSuccess?.Invoke(carcode, startime, endTime);
+                                            ProcessChargeInfoSuccess(carcode, startime, endTime);
                                         }
                                         break;
                                     case (byte)Order.ProcessCheckDogOk:
@@ -222,7 +222,7 @@ namespace ObviTix
                                             int inOrOut = int.Parse(arry[1]);
                                             int channelID = int.Parse(arry[2]);
                                             int showIndex = int.Parse(arry[3]);
-                                            SendInOrOutEvent?.Invoke(serial, inOrOut, channelID, showIndex);
+                                            SendInOrOutEvent(serial, inOrOut, channelID, showIndex);
                                         }
                                         break;
                                     case (byte)Order.ProcessReTriggerCarCode:
@@ -274,7 +274,7 @@ namespace ObviTix
                                             string txtBoxNo = txtBoxNoTemp.Split('&')[0];
                                             string msgType = txtBoxNoTemp.Split('&')[1];
                                             string timeStamp= txtBoxNoTemp.Split('&')[2];
-                                            ProcessRemoteCard?.Invoke();
+                                            ProcessRemoteCard();
                                         }
                                         break;
                                     case (byte)Order.upSaleTable:

@@ -451,7 +451,6 @@ namespace ObviTix
         /// <summary>
         /// 连接停车信息平台并开启接收线程
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static bool StartSocketConnect()
         {
             bool flag = false;
