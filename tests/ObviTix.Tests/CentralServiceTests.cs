@@ -12,6 +12,7 @@ using RALNONO_Parking.Commons.VideoRecognition;
 using RALNONO_SocketManage;
 using Util;
 using Xunit;
+using static ObviTix.Tests.ProgramFixture;
 
 namespace ObviTix.Tests
 {
@@ -25,20 +26,13 @@ namespace ObviTix.Tests
 
         static CentralServiceTests()
         {
-            // the push listener serves each connection on a pool thread; on a 2-core machine running tests the pool starts too small
+            // the push listener serves each connection on a pool thread
             ThreadPool.SetMinThreads(16, 16);
         }
 
         private static CentralService.Request Received(byte order, string bodyPart)
         {
             return CentralService.Requests.LastOrDefault(r => !r.IsTicketBox && r.Order == order && r.Body != null && r.Body.Contains(bodyPart));
-        }
-
-        private static bool WaitFor(Func<bool> done, int ms = 15000)
-        {
-            for (int i = 0; i < ms / 100 && !done(); i++)
-                Thread.Sleep(100);
-            return done();
         }
 
         [Fact]
@@ -185,8 +179,8 @@ namespace ObviTix.Tests
         [Fact]
         public void C2_OperateGatePush_OpensThroughRemoteOpenWay_AndRepliesStatus()
         {
-            ProgramFixture.Sql("insert into tc_channel (ChannelID, CameraID) values (9511, 9511)");
-            ProgramFixture.Sql("insert into tc_recognitioncamera (CameraID, CameraBrandType) values (9511, 3)");
+            Sql("insert into tc_channel (ChannelID, CameraID) values (9511, 9511)");
+            Sql("insert into tc_recognitioncamera (CameraID, CameraBrandType) values (9511, 3)");
             TableDataCache.UpdateTableCacle("tc_recognitioncamera");
             byte[] reply = CentralService.Push(CentralService.Push_OperateGate, "{\"ChannelID\":9511,\"OpenGateType\":1,\"OperatorID\":4,\"Reason\":\"push" + Id + "\"}");
             // [17][status 1][5-digit length][JSON]<OK_EOF>
@@ -221,10 +215,10 @@ namespace ObviTix.Tests
         [Fact]
         public void C4_OpenGate_ThroughTicketBox_ElseThroughCamera()
         {
-            ProgramFixture.Sql("insert into tc_channel (ChannelID, CameraID) values (9501, 9501), (9502, 9502)");
-            ProgramFixture.Sql("insert into tc_recognitioncamera (CameraID, CameraBrandType) values (9501, 2), (9502, 1)");
-            ProgramFixture.Sql("insert into pb_station (StationNo, StationType, ChannelID) values ('9501', 'E', 9501)");
-            ProgramFixture.Sql("insert into tc_cartriggerrecords (ChannelID, CarCode, CarImage, TriggerDate) values (9501, '沪O" + Id.Substring(5) + "', 'a.jpg', now()), (9502, '沪Q" + Id.Substring(5) + "', 'b.jpg', now())");
+            Sql("insert into tc_channel (ChannelID, CameraID) values (9501, 9501), (9502, 9502)");
+            Sql("insert into tc_recognitioncamera (CameraID, CameraBrandType) values (9501, 2), (9502, 1)");
+            Sql("insert into pb_station (StationNo, StationType, ChannelID) values ('9501', 'E', 9501)");
+            Sql("insert into tc_cartriggerrecords (ChannelID, CarCode, CarImage, TriggerDate) values (9501, '沪O" + Id.Substring(5) + "', 'a.jpg', now()), (9502, '沪Q" + Id.Substring(5) + "', 'b.jpg', now())");
             TableDataCache.UpdateTableCacle("pb_station");
             TableDataCache.UpdateTableCacle("tc_recognitioncamera");
 
@@ -259,9 +253,9 @@ namespace ObviTix.Tests
         public void O1_QueuedHttpRow_IsReplayedAndDeleted()
         {
             string uuid = "replay-" + Id;
-            ProgramFixture.Sql("insert into tc_upload_httprequest (Url, Headers, ContentType, Data, AddDate) values ('http://127.0.0.1:9110/xb/createQrcode', '', 'application/json', '{\"uuid\":\"" + uuid + "\"}', now())");
+            Sql("insert into tc_upload_httprequest (Url, Headers, ContentType, Data, AddDate) values ('http://127.0.0.1:9110/xb/createQrcode', '', 'application/json', '{\"uuid\":\"" + uuid + "\"}', now())");
             Assert.True(WaitFor(() => XingBeiServer.QRCodes.ContainsKey(uuid)));
-            Assert.True(WaitFor(() => ProgramFixture.Rows("select RecordID from tc_upload_httprequest where Data like '%" + uuid + "%'").Rows.Count == 0));
+            Assert.True(WaitFor(() => Rows("select RecordID from tc_upload_httprequest where Data like '%" + uuid + "%'").Rows.Count == 0));
         }
     }
 }

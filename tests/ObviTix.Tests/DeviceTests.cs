@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using ObviTix.Entity;
 using ObviTix.Events;
@@ -15,6 +14,7 @@ using RALNONO_Parking.Commons.ShareMem;
 using RALNONO_Parking.Model;
 using Util;
 using Xunit;
+using static ObviTix.Tests.ProgramFixture;
 
 namespace ObviTix.Tests
 {
@@ -27,22 +27,14 @@ namespace ObviTix.Tests
         private const string Ip = "127.0.0.1";
         private static readonly string CallsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tocs_calls.txt");
 
-        private static bool WaitFor(Func<bool> done, int ms = 5000)
-        {
-            for (int i = 0; i < ms / 50 && !done(); i++)
-                Thread.Sleep(50);
-            return done();
-        }
-
         /// <summary>SDK 替身记录的调用（从第 skip 行起）</summary>
         private static string[] Calls(int skip = 0)
         {
             return File.Exists(CallsFile) ? File.ReadAllLines(CallsFile).Skip(skip).ToArray() : new string[0];
         }
 
-        // D1: 发现设备并配置（DeviceConfigUtil）
         [Fact]
-        public void DeviceConfigUtil_FindsStandInDevicesAndConfiguresOne()
+        public void D1_DeviceConfigUtil_FindsDevicesAndConfiguresOne()
         {
             int before = Calls().Length;
             List<DeviceModel> found = DeviceConfigUtil.FindDevices();
@@ -59,9 +51,8 @@ namespace ObviTix.Tests
             Assert.Contains("RebootDeviceEx\t00-11-22-33-44-02", calls);
         }
 
-        // D1: 发现设备并保存配置（FindDevice，TCP 设备）
         [Fact]
-        public void FindDevice_KeepsParkingDevicesAndSavesTcpDevice()
+        public void D1_FindDevice_KeepsParkingDevicesAndSavesTcpDevice()
         {
             int before = Calls().Length;
             new FindDevice().Find_Device();
@@ -79,9 +70,9 @@ namespace ObviTix.Tests
             Assert.Contains("RebootDevice\t00-11-22-33-44-01", calls);
         }
 
-        // 配置失败（SDK 返回错误）时报失败、不重启；未发现的 MAC 为 -1
+        /// <summary>配置失败（SDK 返回错误）时报失败、不重启；未发现的 MAC 为 -1</summary>
         [Fact]
-        public void Configuration_FailureIsReported()
+        public void D1_ConfigurationFailure_IsReported()
         {
             int before = Calls().Length;
             Assert.False(DeviceConfigUtil.ConfigDevice(new DeviceModel { MAC = "00-11-22-33-44-98", IPAddress = "127.0.0.98" }));
@@ -107,9 +98,9 @@ namespace ObviTix.Tests
                 "127.0.0.1", "127.0.0.1", "0000", "001", "097", "SN0097"));
         }
 
-        // D2: 设备连上 SDK 端口并报站号 → 注册事件；断开 → 断开事件
+        /// <summary>设备连上 SDK 端口并报站号 → 注册事件；断开 → 断开事件</summary>
         [Fact]
-        public void DeviceConnecting_RaisesRegisterWithStationNo()
+        public void D2_DeviceConnecting_RaisesRegisterAndClose()
         {
             DevicePropertys registered = null, closed = null;
             EventHandler<DeviceRegisteEventArgs> onRegister = (s, e) => { if (e.DevicePropertys.DevId == 37) registered = e.DevicePropertys; };
@@ -137,9 +128,8 @@ namespace ObviTix.Tests
             }
         }
 
-        // D3: 共享内存中的在线设备表 → 计数与表格
         [Fact]
-        public void OnlineDeviceMonitor_ReadsSharedMemory()
+        public void D3_OnlineDeviceMonitor_ReadsSharedMemory()
         {
             OnlineDeviceList list = new OnlineDeviceList();
             list.onlinedevs["1"] = new OnlineDeviceNode { devicetype = "T01" };
@@ -168,9 +158,9 @@ namespace ObviTix.Tests
                 fs.Write(data, 0, data.Length);
         }
 
-        // D4: 新协议 LED 屏各命令（UDP）
+        /// <summary>新协议 LED 屏各命令；不足 8 字节的中文车牌按字节补足 8 位</summary>
         [Fact]
-        public void NewLed_CommandsReachScreen()
+        public void D4_NewLed_CommandsReachScreen()
         {
             int port = NewLedServer.DefaultPort;
             Assert.Equal(0, Socket_NewLed.led_check_online('b', 41, Ip, port));
@@ -179,26 +169,18 @@ namespace ObviTix.Tests
             Assert.Equal(0, Socket_NewLed.led_set_balance('b', 41, Ip, port, 10, 1, 5000));
             Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 42, Ip, port, 5, "AB12345X"));
             Assert.Equal(0, Socket_NewLed.led_set_yuwei(42, Ip, port, 12));
+            Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 43, Ip, port, 5, "沪A12"));
 
-            NewLedFrame[] frames = NewLedServer.Frames.Where(f => f.Station == 41 || f.Station == 42).ToArray();
+            NewLedFrame[] frames = NewLedServer.Frames.Where(f => f.Station >= 41 && f.Station <= 43).ToArray();
             Assert.All(frames, f => Assert.True(f.Valid));
             Assert.Equal(new[] { "b E7 ", "b 03 012C0102000004D203030303", "b 0B 000A0100001388", "s A5 00200601000002000508" + Hex("AB12345X"),
-                    "s A5 052018010000" + string.Concat(Enumerable.Repeat("02FFFF", 7)) + "0A" + Hex("余位0012") },
+                    "s A5 052018010000" + string.Concat(Enumerable.Repeat("02FFFF", 7)) + "0A" + Hex("余位0012"), "s A5 00200601000002000508" + Hex("  沪A12") },
                 frames.Select(f => f.Type + " " + f.Command.ToString("X2") + " " + Hex(f.Body)));
         }
 
-        // 不足 8 字节的中文车牌按字节补足 8 位，仍为静态显示
+        /// <summary>一体屏组合帧（文字、显示方式、语音报金额）</summary>
         [Fact]
-        public void NewLed_ShortChinesePlatePaddedToEightBytes()
-        {
-            Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 43, Ip, NewLedServer.DefaultPort, 5, "沪A12"));
-            NewLedFrame frame = NewLedServer.Frames.Last(f => f.Station == 43);
-            Assert.Equal("00200601000002000508" + Hex("  沪A12"), Hex(frame.Body));
-        }
-
-        // D5: 一体屏组合帧（文字、显示方式、语音报金额）经 TCP 送达
-        [Fact]
-        public void LedDisplay_CombinedFramesReachDisplay()
+        public void D5_LedDisplay_CombinedFramesReachDisplay()
         {
             string voice = Socket_SendLedMessage.GetReplayDate(12.5m);
             Assert.Equal("1B020007" + "12" + "010D020E050F", voice.Replace(" ", ""));  // 请付款 壹拾贰元伍角
@@ -211,9 +193,9 @@ namespace ObviTix.Tests
             Assert.True(WaitFor(() => LedDisplayServer.Received.Any(r => r.SequenceEqual(packet))));
         }
 
-        // D6: RV150 播放提示音与金额（逐包应答设备请求）
+        /// <summary>RV150 播放提示音与金额（逐包应答设备请求）</summary>
         [Fact]
-        public void RV150_PlaysPromptAndAmount()
+        public void D6_RV150_PlaysPromptAndAmount()
         {
             string dir = Path.Combine(Application.StartupPath, "RV150VideoFile");
             Directory.CreateDirectory(dir);
@@ -235,18 +217,17 @@ namespace ObviTix.Tests
             Assert.Equal(expected.ToArray(), play.Audio);
         }
 
-        // RV150 发送成功时报成功
         [Fact]
-        public void RV150_SendReportsSuccess()
+        public void D6_RV150_Stop_ReportsSuccess()
         {
             int before = RV150Server.Commands.Count(c => c.Command == 2);
             Assert.True(new Send_RV150PlayVoideMessage().Send_RV150ClientRequestTcp(Ip, RV150Server.DefaultPort, Send_RV150PlayVoideMessage.GetStopVoiceDate(), new byte[0]));
             Assert.True(WaitFor(() => RV150Server.Commands.Count(c => c.Command == 2) > before));
         }
 
-        // D7: 安卓收费屏：adb 端口转发后经 TCP 送达
+        /// <summary>安卓收费屏：adb 端口转发后经 TCP 送达</summary>
         [Fact]
-        public void AndroidDisplay_MessageReachesDisplay()
+        public void D7_AndroidDisplay_MessageReachesDisplay()
         {
             string cmdCalls = Path.Combine(AndroidDisplayServer.StubBinDir, "cmd_calls.txt");
             string adbCalls = Path.Combine(AndroidDisplayServer.StubBinDir, "adb_calls.txt");
@@ -262,9 +243,9 @@ namespace ObviTix.Tests
             Assert.Contains("adb forward tcp:8001 tcp:8090", File.ReadAllLines(cmdCalls));
         }
 
-        // 安卓屏确认图片传送完毕 → TransferFinished(车辆 ID)
+        /// <summary>安卓屏确认图片传送完毕 → TransferFinished(车辆 ID)</summary>
         [Fact]
-        public void AndroidDisplay_ConfirmationRaisesTransferFinished()
+        public void D7_AndroidDisplay_ConfirmationRaisesTransferFinished()
         {
             string image = Path.GetTempFileName();
             File.WriteAllBytes(image, new byte[2000]);
@@ -283,9 +264,9 @@ namespace ObviTix.Tests
             }
         }
 
-        // O2: 当前班次：日班与夜班（夜班开始的第一个小时内也能找到）
+        /// <summary>当前班次：日班与夜班（夜班开始的第一个小时内也能找到）</summary>
         [Fact]
-        public void DutyShift_FoundForDayAndOvernightShift()
+        public void O2_DutyShift_FoundForDayAndOvernightShift()
         {
             string saved = ModelInfo.DutyTime;
             try

@@ -1,9 +1,9 @@
 using System;
 using System.Data;
-using System.Text;
 using Util;
 using Xunit;
 using static ObviTix.Tests.PayStationWire;
+using static ObviTix.Tests.ProgramFixture;
 
 namespace ObviTix.Tests
 {
@@ -16,7 +16,7 @@ namespace ObviTix.Tests
         public HandheldTests()
         {
             InsertRule();
-            ProgramFixture.Sql("replace into pb_operator(OperatorID,Password) values(9301,'i3pwd')");
+            Sql("replace into pb_operator(OperatorID,Password) values(9301,'i3pwd')");
         }
 
         private static string Ascii(string text, int bytes)
@@ -57,7 +57,7 @@ namespace ObviTix.Tests
 
             Assert.Equal("0301", Data(Tcp(SaveFrame("58" + PlateHex(plate), inTime.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now)), 2));
 
-            DataRow row = ProgramFixture.Rows("select * from tc_chargerecordinfo where CarCode='" + plate + "'").Rows[0];
+            DataRow row = Rows("select * from tc_chargerecordinfo where CarCode='" + plate + "'").Rows[0];
             Assert.Equal(3, Convert.ToInt32(row["ChargeType"]));
             Assert.Equal(9m, Convert.ToDecimal(row["ReceivableAmount"]));
             Assert.Equal(8m, Convert.ToDecimal(row["RealChargeAmount"]));
@@ -65,7 +65,7 @@ namespace ObviTix.Tests
             Assert.Equal(9301, Convert.ToInt32(row["OperatorID"]));
             Assert.Equal(31, Convert.ToInt32(row["ChannelID"]));
             Assert.Equal("0000000000005678", row["PayNo"]);
-            Assert.Equal(0, ProgramFixture.Rows("select * from tc_usercrdtm_in where CarCode='" + plate + "'").Rows.Count);
+            Assert.Equal(0, Rows("select * from tc_usercrdtm_in where CarCode='" + plate + "'").Rows.Count);
         }
 
         [Fact]
@@ -77,7 +77,7 @@ namespace ObviTix.Tests
 
             Assert.Equal("0301", Data(Tcp(SaveFrame("4C" + serial + "2455", inTime.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now)), 2));
 
-            DataRow row = ProgramFixture.Rows("select * from tc_chargerecordinfo where CarCode='" + plate + "'").Rows[0];
+            DataRow row = Rows("select * from tc_chargerecordinfo where CarCode='" + plate + "'").Rows[0];
             Assert.Equal(32, Convert.ToInt32(row["ChannelID"]));
             Assert.Equal(1, Convert.ToInt32(row["ParkingLotID"]));
         }
@@ -94,8 +94,8 @@ namespace ObviTix.Tests
         [Fact]
         public void H5_PromptText()
         {
-            ProgramFixture.Sql("delete from tc_mobileinfo");
-            ProgramFixture.Sql("insert into tc_mobileinfo(MainInfo,ChargeInfo) values('欢迎使用','请出示小票')");
+            Sql("delete from tc_mobileinfo");
+            Sql("insert into tc_mobileinfo(MainInfo,ChargeInfo) values('欢迎使用','请出示小票')");
 
             Assert.Equal(StringToByte.Get_StrTo16No("欢迎使用"), Data(Tcp("0800"), 2));
             Assert.Equal(StringToByte.Get_StrTo16No("请出示小票"), Data(Tcp("0801"), 2));
@@ -117,7 +117,7 @@ namespace ObviTix.Tests
             string plate = NewPlate("H7");
             string serial = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpper();
             DateTime inTime = InsertEntry(plate, serial);
-            ProgramFixture.Sql(string.Format("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount) values('{0}','{1:yyyy-MM-dd HH:mm:ss}',now(),3)", plate, inTime));
+            Sql(string.Format("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount) values('{0}','{1:yyyy-MM-dd HH:mm:ss}',now(),3)", plate, inTime));
 
             foreach (string request in new[] { "10" + serial, "11" + PlateHex(plate) })
             {
@@ -130,7 +130,7 @@ namespace ObviTix.Tests
         }
 
         [Fact]
-        public void WrongInputs_GetTheCodesOwnAnswer()
+        public void Handheld_WrongInputs_GetTheCodesOwnAnswer()
         {
             Assert.Equal("0100", Data(Tcp("01" + "0001" + "2455" + Ascii("wrong", 10)), 2));
             Assert.Equal("0300", Data(Tcp(SaveFrame("58" + PlateHex(NewPlate("NO")), "not a time", DateTime.Now)), 2));

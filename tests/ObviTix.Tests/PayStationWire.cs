@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using PakingVideo_ParkingCharge;
 using RALNONO_Parking.Commons;
 using Util;
@@ -57,12 +56,12 @@ namespace ObviTix.Tests
         }
 
         /// <summary>Sends one datagram to the UDP listener; the reply as hex, or null if none within the timeout.</summary>
-        public static string Udp(string hex, int timeout = 3000)
+        public static string Udp(string hex)
         {
             WaitListeners();
             using (UdpClient client = new UdpClient(0))
             {
-                client.Client.ReceiveTimeout = timeout;
+                client.Client.ReceiveTimeout = 3000;
                 byte[] data = StringToByte.strToToHexByte(hex + "0000");
                 client.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, Host.Get_ServicePort_Udp()));
                 try
@@ -124,21 +123,7 @@ namespace ObviTix.Tests
         /// <summary>Waits until Program.Start's listeners accept (the handheld one starts right after the UDP one).</summary>
         private static void WaitListeners()
         {
-            for (int i = 0; !ready && i < 50; i++)
-            {
-                try
-                {
-                    using (TcpClient client = new TcpClient())
-                    {
-                        client.Connect(IPAddress.Loopback, Host.Get_MobileService_Port());
-                        ready = true;
-                    }
-                }
-                catch (SocketException)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-            }
+            ready = ready || ProgramFixture.WaitFor(() => ProgramFixture.Accepts(Host.Get_MobileService_Port()), 5000);
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.Net.Sockets;
+using System.Threading;
+using MySqlConnector;
 using RALNONO_Parking.DBUtility;
 using Xunit;
 
@@ -18,15 +21,35 @@ namespace ObviTix.Tests
             ObviTix.Program.Start();
         }
 
-        /// <summary>Runs SQL against the program's database (test data).</summary>
-        public static void Sql(string sql)
+        public static void Sql(string sql, params MySqlParameter[] p)
         {
-            DbHelperMySQL.ExecuteSql(sql);
+            DbHelperMySQL.ExecuteSql(sql, p);
         }
 
-        public static DataTable Rows(string sql)
+        public static DataTable Rows(string sql, params MySqlParameter[] p)
         {
-            return DbHelperMySQL.Query(sql).Tables[0];
+            return DbHelperMySQL.Query(sql, p).Tables[0];
+        }
+
+        /// <summary>Polls until done() or the timeout; returns done().</summary>
+        public static bool WaitFor(Func<bool> done, int ms = 15000)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !done() && DateTime.Now < end;)
+                Thread.Sleep(50);
+            return done();
+        }
+
+        public static bool Accepts(int port)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", port).Close();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
     }
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -13,6 +12,7 @@ using RALNONO_Parking.Commons;
 using Util;
 using Xunit;
 using static ObviTix.Tests.PayStationWire;
+using static ObviTix.Tests.ProgramFixture;
 
 namespace ObviTix.Tests
 {
@@ -28,8 +28,8 @@ namespace ObviTix.Tests
         public SelfServiceUdpTests()
         {
             InsertRule();
-            ProgramFixture.Sql("delete from pb_station where StationNo='225'");
-            ProgramFixture.Sql("insert into pb_station(StationNo,StationName,StationType,ChannelID) values('225','自助机225','S',7225)");
+            Sql("delete from pb_station where StationNo='225'");
+            Sql("insert into pb_station(StationNo,StationName,StationType,ChannelID) values('225','自助机225','S',7225)");
         }
 
         [Fact]
@@ -64,15 +64,15 @@ namespace ObviTix.Tests
 
             Assert.Equal("0200", Data(Udp(frame), 4));
 
-            DataRow row = ProgramFixture.Rows("select r.*, s.RecordID StationRecordID from tc_chargerecordinfo r, pb_station s where s.StationNo='225' and r.CarCode='" + plate + "'").Rows[0];
+            DataRow row = Rows("select r.*, s.RecordID StationRecordID from tc_chargerecordinfo r, pb_station s where s.StationNo='225' and r.CarCode='" + plate + "'").Rows[0];
             Assert.Equal(2, Convert.ToInt32(row["ChargeType"]));
             Assert.Equal(9m, Convert.ToDecimal(row["ReceivableAmount"]));
             Assert.Equal(8m, Convert.ToDecimal(row["RealChargeAmount"]));
             Assert.Equal(RuleID, Convert.ToInt32(row["ChargeRuleID"]));
             Assert.Equal(row["StationRecordID"].ToString(), row["ChannelID"].ToString());
             Assert.Equal("0000000000001234", row["PayNo"]);
-            Assert.Equal(0, ProgramFixture.Rows("select * from tc_usercrdtm_in where CarCode='" + plate + "'").Rows.Count);
-            Assert.Equal(1, ProgramFixture.Rows("select * from tc_usercrdtm where IsOut=1 and CarCode='" + plate + "'").Rows.Count);
+            Assert.Equal(0, Rows("select * from tc_usercrdtm_in where CarCode='" + plate + "'").Rows.Count);
+            Assert.Equal(1, Rows("select * from tc_usercrdtm where IsOut=1 and CarCode='" + plate + "'").Rows.Count);
         }
 
         [Fact]
@@ -84,8 +84,8 @@ namespace ObviTix.Tests
             Assert.Equal("0300", Data(Udp(Terminal + "0000" + "13" + "03" + "01" + time + number), 4));
             Assert.Equal("0300", Data(Udp(Terminal + "0000" + "13" + "03" + "04" + time + number), 4));
 
-            Assert.Equal(1, ProgramFixture.Rows("select * from tc_systemalarm where AlarmType=113 and ChannleID=7225 and AlarmDesc='非法开门' and AlarmDate>now()-interval 1 minute").Rows.Count);
-            DataRow door = ProgramFixture.Rows("select * from tc_chargemachineopendoorrecords where Serial='" + number.PadLeft(16, '0') + "'").Rows[0];
+            Assert.Equal(1, Rows("select * from tc_systemalarm where AlarmType=113 and ChannleID=7225 and AlarmDesc='非法开门' and AlarmDate>now()-interval 1 minute").Rows.Count);
+            DataRow door = Rows("select * from tc_chargemachineopendoorrecords where Serial='" + number.PadLeft(16, '0') + "'").Rows[0];
             Assert.Equal(4, Convert.ToInt32(door["OPenType"]));
             Assert.Equal("正常开门", door["Description"]);
             Assert.Equal(225, Convert.ToInt32(door["StationNo"]));
@@ -104,30 +104,20 @@ namespace ObviTix.Tests
                 Assert.StartsWith("0402", data);
                 DateTime clock = DateTime.ParseExact(data.Substring(4), "yyyyMMddHHmmss", null);
                 Assert.InRange((DateTime.Now - clock).TotalSeconds, -2, 5);
-                DataTable alarms = ProgramFixture.Rows("select AlarmType from tc_systemalarm where StationNo='225' and ChannleID=7225 and AlarmDate>now()-interval 1 minute");
+                DataTable alarms = Rows("select AlarmType from tc_systemalarm where StationNo='225' and ChannleID=7225 and AlarmDate>now()-interval 1 minute");
                 Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 101);
                 Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 103);
 
-                // pushed to the monitoring client: [30][3-digit length][text]<Data_EOF>
+                // pushed to the monitoring client (one connection a message): [30][3-digit length][text]<Data_EOF>
                 string expected = "自助机225(自助缴费终端:打印机离线)";
                 string pushed = null;
-                for (int i = 0; i < 5 && pushed == null; i++)
-                {
-                    DateTime deadline = DateTime.Now.AddSeconds(5);
-                    while (!monitor.Pending() && DateTime.Now < deadline)
-                        Thread.Sleep(50);
-                    if (!monitor.Pending())
-                        break;
-                    using (Socket s = monitor.AcceptSocket())
+                while (pushed == null && WaitFor(monitor.Pending, 5000))
+                    using (TcpClient c = monitor.AcceptTcpClient())
                     {
-                        byte[] buf = new byte[4096];
-                        int n = 0, r;
-                        while ((r = s.Receive(buf, n, buf.Length - n, SocketFlags.None)) > 0) n += r;
-                        string text = Encoding.UTF8.GetString(buf, 0, n);
+                        string text = new StreamReader(c.GetStream(), Encoding.UTF8).ReadToEnd();
                         if (text.Contains(expected))
                             pushed = text;
                     }
-                }
                 Assert.Equal((char)Order.SendHeartbeatMessage + Encoding.UTF8.GetByteCount(expected).ToString("D3") + expected + "<Data_EOF>", pushed);
             }
             finally
@@ -161,7 +151,7 @@ namespace ObviTix.Tests
         {
             string plate = NewPlate("U6");
             DateTime inTime = InsertEntry(plate);
-            ProgramFixture.Sql(string.Format("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount) values('{0}','{1:yyyy-MM-dd HH:mm:ss}',now(),3)", plate, inTime));
+            Sql(string.Format("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount) values('{0}','{1:yyyy-MM-dd HH:mm:ss}',now(),3)", plate, inTime));
 
             string reply = Udp("00" + "0B" + "08" + PlateHex(plate));
 

@@ -3,17 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using ObviTix;
 using ObviTix.Stubs;
 using Util;
 using Xunit;
+using static ObviTix.Tests.ProgramFixture;
 
 namespace ObviTix.Tests
 {
     /// <summary>
-    /// SH1–SH5: the Shanghai parking-info platform (binary and DT) and the SH data web service, through the
-    /// program as started against the stand-ins.
+    /// SH1–SH5: the Shanghai parking-info platform (binary and DT) and the SH data web service.
     /// </summary>
     [Collection("Program")]
     public class ShPlatformTests
@@ -44,18 +42,7 @@ namespace ObviTix.Tests
 
         static int Queued(string like)
         {
-            return ProgramFixture.Rows("select RecordID from tc_notuploadshinoutrecords where SerialData like '%" + like + "%'").Rows.Count;
-        }
-
-        static bool WaitFor(Func<bool> ok, int ms)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (DateTime.Now < end)
-            {
-                if (ok()) return true;
-                Thread.Sleep(200);
-            }
-            return ok();
+            return Rows("select RecordID from tc_notuploadshinoutrecords where SerialData like '%" + like + "%'").Rows.Count;
         }
 
         static string LogFileName()
@@ -65,7 +52,7 @@ namespace ObviTix.Tests
 
         static long LogLength()
         {
-            return File.Exists(LogFileName()) ? new FileInfo(LogFileName()).Length : 0;
+            return new FileInfo(LogFileName()).Length;
         }
 
         /// <summary>The program's log written since offset.</summary>
@@ -154,7 +141,7 @@ namespace ObviTix.Tests
         public void SH3_ClockCommand_SetsClock_PushesTicketBoxes_Answers0x85()
         {
             string stationNo = "SH8" + rnd.Next(100000, 999999);
-            ProgramFixture.Sql("insert into pb_station(StationNo,StationName,StationType) values ('" + stationNo + "','sh8','B')");
+            Sql("insert into pb_station(StationNo,StationName,StationType) values ('" + stationNo + "','sh8','B')");
             DateTime time = new DateTime(2031, rnd.Next(1, 13), rnd.Next(1, 29), rnd.Next(0, 24), rnd.Next(0, 60), rnd.Next(0, 60));
             Assert.True(WaitFor(() => ShPlatformServer.Connected, 10000));
 
@@ -167,11 +154,6 @@ namespace ObviTix.Tests
             ShFrame answer = ShPlatformServer.WaitClockAnswer(45000);
             Assert.NotNull(answer);
             Assert.Equal(6, answer.Data.Length);
-        }
-
-        static string Json(object request)
-        {
-            return JSONConvert.GetJson(request);
         }
 
         [Fact]
@@ -191,7 +173,7 @@ namespace ObviTix.Tests
             string[] codes = { "131", "132", "141", "151", "321", "012" };
             for (int i = 0; i < requests.Length; i++)
             {
-                Send_ParkingInfoPlatformMessageDT.UpLoadRecords(new object[] { codes[i], Json(requests[i]) });
+                Send_ParkingInfoPlatformMessageDT.UpLoadRecords(new object[] { codes[i], JSONConvert.GetJson(requests[i]) });
             }
 
             foreach (string code in codes)
@@ -205,12 +187,12 @@ namespace ObviTix.Tests
         public void SH4_DTServiceDown_RequestQueued_ResentWhenBack()
         {
             string m = "SH8" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            string json = Json(new ShDTUpLoadInRecordRequest { seqno = 7, commRequest = Send_ParkingInfoPlatformMessageDT.GetCommRequest(), uid = m });
+            string json = JSONConvert.GetJson(new ShDTUpLoadInRecordRequest { seqno = 7, commRequest = Send_ParkingInfoPlatformMessageDT.GetCommRequest(), uid = m });
             ShPlatformDTServer.Stop();
             try
             {
                 Send_ParkingInfoPlatformMessageDT.UpLoadRecords(new object[] { "131", json });
-                Assert.Equal(1, ProgramFixture.Rows("select RecordID from tc_notuploadshinoutrecords where Flag=1 and Command='131' and SerialData like '%" + m + "%'").Rows.Count);
+                Assert.Equal(1, Rows("select RecordID from tc_notuploadshinoutrecords where Flag=1 and Command='131' and SerialData like '%" + m + "%'").Rows.Count);
             }
             finally
             {
