@@ -86,7 +86,7 @@ namespace ObviTix.Tests
         }
 
         [Fact]
-        public void P6_Cmd16_PaidTrade_BookedPushedAcknowledged_P5_Cmd28Confirms()
+        public void P6_Cmd16_PaidTrade_BookedPushedAcknowledged_ThenCmd28Confirms()
         {
             using (TcpClient st = Connect())
             {
