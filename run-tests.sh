@@ -12,7 +12,7 @@ fi
 bash db/setup.sh --fresh
 dotnet build src/ObviTix.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
-dotnet test tests/ObviTix.Tests -c Release -nologo -v q | tee /tmp/obvitix-test.out
+dotnet test tests/ObviTix.Tests -c Release -nologo -v q --logger "console;verbosity=normal" | tee /tmp/obvitix-test.out
 rc=${PIPESTATUS[0]}
-sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' /tmp/obvitix-test.out | tail -1
+awk '/^ *Passed: *[0-9]+/{p=$2} /^ *Failed: *[0-9]+/{f=$2} END{print p+0 " passed, " f+0 " failed"}' /tmp/obvitix-test.out
 exit $rc
