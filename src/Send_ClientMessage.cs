@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using System.Text;
 using RALNONO_Parking.Commons;
 using Util;
 
@@ -43,12 +42,7 @@ namespace ObviTix
         /// </summary>
         private void Send_ClientRequest(byte RequestType, string Message)
         {
-            List<byte> list = new List<byte>();
-            list.Add(RequestType);
-            byte[] messagebyte = Encoding.UTF8.GetBytes(Message);
-            list.AddRange(Encoding.UTF8.GetBytes(messagebyte.Length.ToString().PadLeft(3, '0')));
-            list.AddRange(messagebyte);
-            list.AddRange(Encoding.UTF8.GetBytes("<Data_EOF>"));
+            List<byte> list = new Send_ServiceMessage().Get_RequestMessage(RequestType.ToString(), Message);
             try
             {
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))

@@ -54,23 +54,11 @@ namespace Util
 
         /// <summary>
         /// CRC-16/XMODEM：多项式 0x1021，初值 0x0000，不反转，无结果异或；
-        /// 帧中按高字节在前写入（与 Socket_NewLed 的 cal_crc16 相同）
+        /// 帧中按高字节在前写入（即 Socket_NewLed 的 cal_crc16）
         /// </summary>
         public static int GetCRC16(byte[] data, int length)
         {
-            int crc = 0;
-            for (int i = 0; i < length; i++)
-            {
-                crc ^= data[i] << 8;
-                for (int j = 0; j < 8; j++)
-                {
-                    if ((crc & 0x8000) != 0)
-                        crc = ((crc << 1) ^ 0x1021) & 0xFFFF;
-                    else
-                        crc = (crc << 1) & 0xFFFF;
-                }
-            }
-            return crc;
+            return ObviTix.Socket_NewLed.cal_crc16(data, length);
         }
     }
 }

@@ -1,8 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Reflection;
-using RALNONO_Parking.DBUtility;
 
 namespace RALNONO_Parking.Commons
 {
@@ -22,7 +18,7 @@ namespace RALNONO_Parking.Commons
             get
             {
                 if (allStationInfoList == null)
-                    allStationInfoList = LoadTable<RALNONO_Parking.Model.pb_station>("pb_station");
+                    allStationInfoList = new RALNONO_Parking.BLL.pb_station().GetModelList("");
                 return allStationInfoList;
             }
         }
@@ -35,7 +31,7 @@ namespace RALNONO_Parking.Commons
             get
             {
                 if (recognitioncameraList == null)
-                    recognitioncameraList = LoadTable<RALNONO_Parking.Model.tc_recognitioncamera>("tc_recognitioncamera");
+                    recognitioncameraList = new RALNONO_Parking.BLL.tc_recognitioncamera().GetModelList("");
                 return recognitioncameraList;
             }
         }
@@ -48,35 +44,12 @@ namespace RALNONO_Parking.Commons
             switch (tableName.Trim().ToLower())
             {
                 case "pb_station":
-                    allStationInfoList = LoadTable<RALNONO_Parking.Model.pb_station>("pb_station");
+                    allStationInfoList = new RALNONO_Parking.BLL.pb_station().GetModelList("");
                     break;
                 case "tc_recognitioncamera":
-                    recognitioncameraList = LoadTable<RALNONO_Parking.Model.tc_recognitioncamera>("tc_recognitioncamera");
+                    recognitioncameraList = new RALNONO_Parking.BLL.tc_recognitioncamera().GetModelList("");
                     break;
             }
-        }
-
-        /// <summary>
-        /// 读取整表，按列名填入同名属性
-        /// </summary>
-        private static List<T> LoadTable<T>(string tableName) where T : new()
-        {
-            DataSet ds = DbHelperMySQL.Query("select * from " + tableName);
-            List<T> list = new List<T>();
-            foreach (DataRow row in ds.Tables[0].Rows)
-            {
-                T model = new T();
-                foreach (DataColumn col in ds.Tables[0].Columns)
-                {
-                    PropertyInfo prop = typeof(T).GetProperty(col.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                    if (prop == null || !prop.CanWrite || row[col] == DBNull.Value)
-                        continue;
-                    Type type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
-                    prop.SetValue(model, Convert.ChangeType(row[col], type), null);
-                }
-                list.Add(model);
-            }
-            return list;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Web;
 using MySqlConnector;
 using RALNONO_Parking.DBUtility;
@@ -26,7 +25,7 @@ namespace RALNONO_Parking.Commons.CommonBusiness
         /// </summary>
         public static string BuildInvoiceQRCode(string carCode, DateTime inTime)
         {
-            return ConfigurationManager.AppSettings["qrcode_main_url"] + "?carCode=" + HttpUtility.UrlEncode(carCode) + "&inTime=" + inTime.ToString("yyyyMMddHHmmss");
+            return ConfigInfo.publicParam.qrcode_main_url + "?carCode=" + HttpUtility.UrlEncode(carCode) + "&inTime=" + inTime.ToString("yyyyMMddHHmmss");
         }
 
         /// <summary>
