@@ -221,16 +221,7 @@ namespace PakingVideo_ParkingCharge
         private decimal Calculate(tc_usercrdtm_in model, DateTime outTime, ref tc_chargerule rule, ref decimal total, ref decimal paid, ref decimal reduction,
             ref decimal notChange, ref List<DateTime> payTimes)
         {
-            rule = JiSCost.GetRule(model.ChargeRuleID);
-            if (rule == null)
-            {
-                tc_userinfo user = bll_userinfo.GetModelByCarCode(model.CarCode);
-                if (user != null)
-                    rule = JiSCost.GetRule(user.ChargeRuleID);
-            }
-            if (rule == null)
-                rule = JiSCost.GetDefaultRule();
-
+            rule = GetChargeRule(model);
             total = JiSCost.GetCost(rule, model.Crdtm, outTime);
             paid = 0;
             reduction = 0;
