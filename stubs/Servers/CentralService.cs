@@ -84,11 +84,6 @@ namespace ObviTix.Stubs
         /// <summary>QueryRet.tradeResult for a trade that is not paid ("still to query"; 1 = paid).</summary>
         public const int TradeUnpaid = 2;
         public const int TradePaid = 1;
-        /// <summary>Candidate JSON names of HttpPostInfo's url, data, content type and time-out (request 18), matched ignoring case.</summary>
-        public static readonly string[] HttpPostUrlNames = { "url" };
-        public static readonly string[] HttpPostDataNames = { "dataStr", "data" };
-        public static readonly string[] HttpPostContentTypeNames = { "ContentType" };
-        public static readonly string[] HttpPostTimeOutNames = { "timeOut" };
 
         #endregion
 
@@ -389,15 +384,11 @@ namespace ObviTix.Stubs
             return list.ToArray();
         }
 
-        private static string Prop(JObject o, string[] names)
+        /// <summary>A property of a request's JSON, matched ignoring case; null when absent.</summary>
+        private static string Prop(JObject o, string name)
         {
-            foreach (string name in names)
-            {
-                JToken t = o.GetValue(name, StringComparison.OrdinalIgnoreCase);
-                if (t != null && t.Type != JTokenType.Null)
-                    return t.ToString();
-            }
-            return null;
+            JToken t = o.GetValue(name, StringComparison.OrdinalIgnoreCase);
+            return t == null || t.Type == JTokenType.Null ? null : t.ToString();
         }
 
         /// <summary>The service performs the POST (only to this machine) and answers the response body; state 0 and empty body when it cannot.</summary>
@@ -406,16 +397,16 @@ namespace ObviTix.Stubs
             try
             {
                 JObject o = JObject.Parse(r.Body);
-                var uri = new Uri(Prop(o, HttpPostUrlNames));
+                var uri = new Uri(Prop(o, "url"));
                 if (!uri.IsLoopback)
                     return Answer(r, 0, "");
                 var web = (HttpWebRequest)WebRequest.Create(uri);
                 web.Method = "POST";
-                web.ContentType = Prop(o, HttpPostContentTypeNames) ?? "application/json;charset=utf-8";
+                web.ContentType = Prop(o, "ContentType") ?? "application/json;charset=utf-8";
                 int timeOut;
-                if (int.TryParse(Prop(o, HttpPostTimeOutNames), out timeOut) && timeOut > 0)
+                if (int.TryParse(Prop(o, "timeOut"), out timeOut) && timeOut > 0)
                     web.Timeout = timeOut;
-                byte[] data = Encoding.UTF8.GetBytes(Prop(o, HttpPostDataNames) ?? "");
+                byte[] data = Encoding.UTF8.GetBytes(Prop(o, "dataStr") ?? "");
                 using (Stream st = web.GetRequestStream())
                     st.Write(data, 0, data.Length);
                 using (var resp = (HttpWebResponse)web.GetResponse())
@@ -446,7 +437,7 @@ namespace ObviTix.Stubs
         private static byte[] GetTradeNo(Request r)
         {
             JObject o = ParseJson(r.Body);
-            string tradeNo = "T" + DateTime.Now.ToString("yyyyMMddHHmmss") + (Prop(o, new[] { "stationNo" }) ?? "") + Interlocked.Increment(ref tradeSeq).ToString("D4");
+            string tradeNo = "T" + DateTime.Now.ToString("yyyyMMddHHmmss") + (Prop(o, "stationNo") ?? "") + Interlocked.Increment(ref tradeSeq).ToString("D4");
             Trades[tradeNo] = false;
             return Answer(r, 1, new JObject(new JProperty("tradeNo", tradeNo)).ToString(Newtonsoft.Json.Formatting.None));
         }
@@ -459,7 +450,7 @@ namespace ObviTix.Stubs
         /// <summary>PayOnLineRet JSON: payments fail unless a test marked the trade paid.</summary>
         private static byte[] OnLinePay(Request r)
         {
-            string tradeNo = Prop(ParseJson(r.Body), new[] { "tradeNo" });
+            string tradeNo = Prop(ParseJson(r.Body), "tradeNo");
             bool paid = IsPaid(tradeNo);
             var ret = new JObject(new JProperty("TradeNo", tradeNo ?? ""), new JProperty("IsSuccess", paid), new JProperty("Message", paid ? "已支付" : "未支付"));
             return Answer(r, 1, ret.ToString(Newtonsoft.Json.Formatting.None));
@@ -468,7 +459,7 @@ namespace ObviTix.Stubs
         /// <summary>QueryRet JSON: tradeResult 2 (unpaid) unless a test marked the trade paid (1).</summary>
         private static byte[] OnLinePayQuery(Request r)
         {
-            string tradeNo = Prop(ParseJson(r.Body), new[] { "tradeNo" });
+            string tradeNo = Prop(ParseJson(r.Body), "tradeNo");
             bool paid = IsPaid(tradeNo);
             var ret = new JObject(new JProperty("TradeNo", tradeNo ?? ""), new JProperty("tradeResult", paid ? TradePaid : TradeUnpaid), new JProperty("Message", paid ? "已支付" : "未支付"));
             return Answer(r, 1, ret.ToString(Newtonsoft.Json.Formatting.None));
