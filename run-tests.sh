@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Installs what a new machine lacks, starts MariaDB, loads db/schema.sql, builds and runs the tests.
+# Installs what a new machine lacks, starts MariaDB, loads db/schema.sql, builds and runs the tests
+# under the locale zh_CN.GBK (locale.sh).
 set -e
 cd "$(dirname "$0")"
 need=""
@@ -12,6 +13,7 @@ fi
 bash db/setup.sh --fresh
 dotnet build src/ObviTix.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
+source ./locale.sh
 dotnet test tests/ObviTix.Tests -c Release -nologo -v q --logger "console;verbosity=normal" | tee /tmp/obvitix-test.out
 rc=${PIPESTATUS[0]}
 awk '/^ *Passed: *[0-9]+/{p=$2} /^ *Failed: *[0-9]+/{f=$2} END{print p+0 " passed, " f+0 " failed"}' /tmp/obvitix-test.out

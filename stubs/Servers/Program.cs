@@ -27,6 +27,7 @@ namespace ObviTix.Stubs
             RV150Server.Start(RV150Server.DefaultPort);
             AndroidDisplayServer.Start(AndroidDisplayServer.DefaultPort);
             XingBeiServer.Start(XingBeiServer.DefaultPort);
+            MonitorClientServer.Start(MonitorClientServer.DefaultPort);
         }
     }
 }

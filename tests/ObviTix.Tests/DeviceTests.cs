@@ -158,7 +158,7 @@ namespace ObviTix.Tests
                 fs.Write(data, 0, data.Length);
         }
 
-        /// <summary>新协议 LED 屏各命令；不足 8 字节的中文车牌按字节补足 8 位</summary>
+        /// <summary>新协议 LED 屏各命令；车牌按 GBK 编码，8 字节静态显示，不足 8 字节的按字节补足 8 位</summary>
         [Fact]
         public void D4_NewLed_CommandsReachScreen()
         {
@@ -167,14 +167,14 @@ namespace ObviTix.Tests
             Assert.Equal(0, Socket_NewLed.led_reboot('b', 41, Ip, port));
             Assert.Equal(0, Socket_NewLed.led_set_shownumber('b', 41, Ip, port, 300, 1, 2, 1234, 3));
             Assert.Equal(0, Socket_NewLed.led_set_balance('b', 41, Ip, port, 10, 1, 5000));
-            Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 42, Ip, port, 5, "AB12345X"));
+            Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 42, Ip, port, 5, "沪A12345"));
             Assert.Equal(0, Socket_NewLed.led_set_yuwei(42, Ip, port, 12));
             Assert.Equal(0, Socket_NewLed.led_set_carcode('s', 43, Ip, port, 5, "沪A12"));
 
             NewLedFrame[] frames = NewLedServer.Frames.Where(f => f.Station >= 41 && f.Station <= 43).ToArray();
             Assert.All(frames, f => Assert.True(f.Valid));
-            Assert.Equal(new[] { "b E7 ", "b 03 012C0102000004D203030303", "b 0B 000A0100001388", "s A5 00200601000002000508" + Hex("AB12345X"),
-                    "s A5 052018010000" + string.Concat(Enumerable.Repeat("02FFFF", 7)) + "0A" + Hex("余位0012"), "s A5 00200601000002000508" + Hex("  沪A12") },
+            Assert.Equal(new[] { "b E7 ", "b 03 012C0102000004D203030303", "b 0B 000A0100001388", "s A5 00200601000002000508" + "BBA6413132333435",
+                    "s A5 052018010000" + string.Concat(Enumerable.Repeat("02FFFF", 7)) + "08" + PayStationWire.GbkHex("余位0012"), "s A5 00200601000002000508" + "202020BBA6413132" },
                 frames.Select(f => f.Type + " " + f.Command.ToString("X2") + " " + Hex(f.Body)));
         }
 
@@ -188,6 +188,7 @@ namespace ObviTix.Tests
                 .Concat(Socket_SendLedMessage.SetShowModel(1, 1, "01"))
                 .Concat(StringToByte.strToToHexByte(voice)).ToArray();
 
+            Assert.Equal("1B01000108BBB6D3ADB9E2C1D9", Hex(packet.Take(13).ToArray()));  // 第 1 行，8 字节 GBK 文字
             Assert.True(Socket_SendLedMessage.SendClientMessage(packet, Ip, LedDisplayServer.DefaultPort));
 
             Assert.True(WaitFor(() => LedDisplayServer.Received.Any(r => r.SequenceEqual(packet))));
@@ -234,7 +235,7 @@ namespace ObviTix.Tests
             File.Delete(cmdCalls);
             File.Delete(adbCalls);
             byte[] message = Send_AndroidMessage.Get_SendMessage(3, "沪A12345", new DateTime(2024, 3, 5, 8, 0, 0), new DateTime(2024, 3, 5, 10, 30, 0), 12.5m, "", "会员九折");
-            Assert.Equal("0000103103", Hex(message.Take(5).ToArray()));  // 长度 1031（BCD）、命令 03
+            Assert.Equal("0000103103" + "BBA6413132333435" + "0000", Hex(message.Take(15).ToArray()));  // 长度 1031（BCD）、命令 03、车牌（GBK，10 字节）
 
             Send_AndroidMessage.Send_AndroidServer(message);
 
@@ -302,11 +303,6 @@ namespace ObviTix.Tests
         private static string Hex(byte[] bytes)
         {
             return bytes == null ? "" : StringToByte.byteToHexStr(bytes, bytes.Length);
-        }
-
-        private static string Hex(string text)
-        {
-            return StringToByte.Get_StrTo16No(text);
         }
     }
 }

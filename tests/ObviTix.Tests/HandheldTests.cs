@@ -97,8 +97,8 @@ namespace ObviTix.Tests
             Sql("delete from tc_mobileinfo");
             Sql("insert into tc_mobileinfo(MainInfo,ChargeInfo) values('欢迎使用','请出示小票')");
 
-            Assert.Equal(StringToByte.Get_StrTo16No("欢迎使用"), Data(Tcp("0800"), 2));
-            Assert.Equal(StringToByte.Get_StrTo16No("请出示小票"), Data(Tcp("0801"), 2));
+            Assert.Equal(GbkHex("欢迎使用"), Data(Tcp("0800"), 2));
+            Assert.Equal(GbkHex("请出示小票"), Data(Tcp("0801"), 2));
         }
 
         [Fact]

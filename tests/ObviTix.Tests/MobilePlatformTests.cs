@@ -61,7 +61,7 @@ namespace ObviTix.Tests
             Assert.Equal(logins, MobilePlatformServer.Logins.Count);
         }
 
-        /// <summary>Also ProcessChargeInfoSuccess → central service request 14.</summary>
+        /// <summary>Books only what is still due after an earlier charge of the stay; also ProcessChargeInfoSuccess → central service request 14, and the notice to the monitoring client.</summary>
         [Fact]
         public void M2_PushedPayment_WritesChargeRow()
         {
@@ -69,18 +69,20 @@ namespace ObviTix.Tests
             string plate = "I7PAY01";
             DateTime inTime = new DateTime(2026, 3, 1, 8, 0, 0), payTime = new DateTime(2026, 3, 1, 10, 30, 0);
             Sql("insert into tc_usercrdtm_in(CarCode,Crdtm,ChargeRuleID) values ('" + plate + "','2026-03-01 08:00:00',0)");
+            Sql("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount,ReductionAmount,ChargeType) values ('" + plate + "','2026-03-01 08:00:00','2026-03-01 09:00:00',5,2,2)");
 
-            JObject answer = MobilePlatformServer.PushPayment(plate, 1250, 2000, payTime, inTime);
+            JObject answer = MobilePlatformServer.PushPayment(plate, 1300, 2000, payTime, inTime);
             Assert.Equal("0", (string)answer["result"]);
 
-            var rows = Rows("select RealChargeAmount,ReceivableAmount,ReductionAmount,ReductionName,ChargeType,InTime,LastOutTime from tc_chargerecordinfo where CarCode='" + plate + "'");
+            var rows = Rows("select RealChargeAmount,ReceivableAmount,ReductionAmount,ReductionName,ChargeType,InTime,LastOutTime from tc_chargerecordinfo where ChargeType=4 and CarCode='" + plate + "'");
             Assert.Equal(1, rows.Rows.Count);
             var r = rows.Rows[0];
-            Assert.Equal(new object[] { 12.50m, 20.00m, 7.50m, "手机app减免", 4, inTime, payTime },
+            Assert.Equal(new object[] { 13.00m, 13.00m, 0.00m, "手机app减免", 4, inTime, payTime },
                 new object[] { r["RealChargeAmount"], r["ReceivableAmount"], r["ReductionAmount"], r["ReductionName"], Convert.ToInt32(r["ChargeType"]), r["InTime"], r["LastOutTime"] });
 
-            Assert.True(WaitFor(() => CentralService.Requests.Any(q => q.Order == CentralService.Req_ChargeInfoSuccess
-                && q.Body == plate + "&2026-03-01 08:00:00&2026-03-01 10:30:00")));
+            string notice = plate + "&2026-03-01 08:00:00&2026-03-01 10:30:00";
+            Assert.True(WaitFor(() => CentralService.Requests.Any(q => q.Order == CentralService.Req_ChargeInfoSuccess && q.Body == notice)));
+            Assert.True(WaitFor(() => MonitorClientServer.Frames.Any(f => f.Order == (byte)RALNONO_Parking.Commons.Order.ProcessChargeInfoSuccess && f.Content == notice)));
         }
 
         [Fact]

@@ -14,6 +14,9 @@ namespace ObviTix.Tests
     /// </summary>
     public static class PM15Wire
     {
+        /// <summary>The stations' text encoding: the ANSI code page of the lot's Chinese Windows PC.</summary>
+        public static readonly Encoding Gbk = Encoding.GetEncoding(936);
+
         public static TcpClient Connect()
         {
             TcpClient client = new TcpClient("127.0.0.1", Host.Get_PM15Sercice_Port());
@@ -70,13 +73,13 @@ namespace ObviTix.Tests
         public static byte[] Text(string s, int size)
         {
             byte[] b = new byte[size];
-            Encoding.Default.GetBytes(s).CopyTo(b, 0);
+            Gbk.GetBytes(s).CopyTo(b, 0);
             return b;
         }
 
         public static string Text(byte[] b, int offset, int size)
         {
-            return Encoding.Default.GetString(b, offset, size).Replace("\0", "");
+            return Gbk.GetString(b, offset, size).Replace("\0", "");
         }
 
         public static byte[] Bcd(DateTime t)
@@ -94,14 +97,14 @@ namespace ObviTix.Tests
             return b[offset] << 24 | b[offset + 1] << 16 | b[offset + 2] << 8 | b[offset + 3];
         }
 
-        /// <summary>Concatenates byte arrays, strings (ANSI) and single bytes.</summary>
+        /// <summary>Concatenates byte arrays, strings (GBK) and single bytes.</summary>
         public static byte[] Cat(params object[] parts)
         {
             List<byte> list = new List<byte>();
             foreach (object p in parts)
             {
                 if (p is byte[] bytes) list.AddRange(bytes);
-                else if (p is string s) list.AddRange(Encoding.Default.GetBytes(s));
+                else if (p is string s) list.AddRange(Gbk.GetBytes(s));
                 else list.Add(Convert.ToByte(p));
             }
             return list.ToArray();

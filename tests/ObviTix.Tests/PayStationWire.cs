@@ -37,10 +37,17 @@ namespace ObviTix.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
         }
 
-        /// <summary>Plate as ANSI (UTF-8 here) bytes, NUL-padded to 10 bytes, as hex.</summary>
+        /// <summary>Plate as GBK bytes, NUL-padded to 10 bytes, as hex.</summary>
         public static string PlateHex(string carCode)
         {
-            return StringToByte.Get_StrTo16No(carCode).PadRight(20, '0');
+            return GbkHex(carCode).PadRight(20, '0');
+        }
+
+        /// <summary>Text as GBK bytes (the ANSI code page of the lot's PC and its devices), as hex.</summary>
+        public static string GbkHex(string text)
+        {
+            byte[] bytes = PM15Wire.Gbk.GetBytes(text);
+            return StringToByte.byteToHexStr(bytes, bytes.Length);
         }
 
         /// <summary>7-byte time: year(2) month day hour minute second, binary.</summary>

@@ -5,9 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
+using ObviTix.Stubs;
 using RALNONO_Parking.Commons;
 using Util;
 using Xunit;
@@ -94,36 +92,18 @@ namespace ObviTix.Tests
         [Fact]
         public void U4_Heartbeat_AlarmsClockAndMonitorPush()
         {
-            TcpListener monitor = new TcpListener(IPAddress.Loopback, ConfigInfo.MonitorClientPort);
-            monitor.Start();
-            try
-            {
-                // door open, printer offline (bit 1)
-                string data = Data(Udp(Terminal + "0000" + "0D" + "04" + "00" + "01" + "00" + "02" + "00" + "00" + "00" + "00"), 4);
+            // door open, printer offline (bit 1)
+            string data = Data(Udp(Terminal + "0000" + "0D" + "04" + "00" + "01" + "00" + "02" + "00" + "00" + "00" + "00"), 4);
 
-                Assert.StartsWith("0402", data);
-                DateTime clock = DateTime.ParseExact(data.Substring(4), "yyyyMMddHHmmss", null);
-                Assert.InRange((DateTime.Now - clock).TotalSeconds, -2, 5);
-                DataTable alarms = Rows("select AlarmType from tc_systemalarm where StationNo='225' and ChannleID=7225 and AlarmDate>now()-interval 1 minute");
-                Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 101);
-                Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 103);
+            Assert.StartsWith("0402", data);
+            DateTime clock = DateTime.ParseExact(data.Substring(4), "yyyyMMddHHmmss", null);
+            Assert.InRange((DateTime.Now - clock).TotalSeconds, -2, 5);
+            DataTable alarms = Rows("select AlarmType from tc_systemalarm where StationNo='225' and ChannleID=7225 and AlarmDate>now()-interval 1 minute");
+            Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 101);
+            Assert.Contains(alarms.Rows.Cast<DataRow>(), r => Convert.ToInt32(r[0]) == 103);
 
-                // pushed to the monitoring client (one connection a message): [30][3-digit length][text]<Data_EOF>
-                string expected = "自助机225(自助缴费终端:打印机离线)";
-                string pushed = null;
-                while (pushed == null && WaitFor(monitor.Pending, 5000))
-                    using (TcpClient c = monitor.AcceptTcpClient())
-                    {
-                        string text = new StreamReader(c.GetStream(), Encoding.UTF8).ReadToEnd();
-                        if (text.Contains(expected))
-                            pushed = text;
-                    }
-                Assert.Equal((char)Order.SendHeartbeatMessage + Encoding.UTF8.GetByteCount(expected).ToString("D3") + expected + "<Data_EOF>", pushed);
-            }
-            finally
-            {
-                monitor.Stop();
-            }
+            // pushed to the monitoring client (stand-in): order 30, the alarm text
+            Assert.True(WaitFor(() => MonitorClientServer.Frames.Any(f => f.Order == (byte)Order.SendHeartbeatMessage && f.Content == "自助机225(自助缴费终端:打印机离线)")));
         }
 
         [Fact]
