@@ -19,6 +19,8 @@ namespace ObviTix.Tests
             // Application.StartupPath is the test host's folder here: read the ini beside the test assembly
             ObviTix.FilePathClass.ParkingInfoPlatformFilePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ParkingInfoPlatform.ini");
             ObviTix.Program.Start();
+            // the listeners start on threads of their own: the central service's pushes need theirs up
+            WaitFor(() => Accepts(ObviTix.Stubs.CentralService.ProgramPushPort));
         }
 
         public static void Sql(string sql, params MySqlParameter[] p)
