@@ -41,7 +41,9 @@ namespace ObviTix
             p.StandardInput.WriteLine("adb forward tcp:8001 tcp:8090");
             
             SendMessage(sendByte);
-            
+            p.StandardInput.Close();
+            p.WaitForExit();
+            p.Close();
         }
 
         /// <summary>
@@ -120,11 +122,14 @@ namespace ObviTix
                     Array.Copy(InImage, 0, messageBytes, 1031, InImage.Length);
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                messageBytes = null;
+                LogFile.WriteErrorLogMessage("创建安卓收费屏发送内容失败，" + ex.ToString());
+            }
 
-            // Any failure while building the message is swallowed. The caller may then get null or
-            // a partly filled array.
+            // Any failure while building the message is logged and null is returned, so no partly
+            // filled array reaches the display.
             return messageBytes;
         }
         /// <summary>
@@ -182,6 +187,7 @@ namespace ObviTix
             }
             catch (Exception ex)
             {
+                toServerSocket.Close();
                 toServerSocket = null;
                 LogFile.WriteErrorLogMessage("发送到安卓收费屏信息失败，" + ex.ToString());
             }
@@ -199,7 +205,8 @@ namespace ObviTix
                 string ReceiveUpD = string.Empty;
                 byte[] data = new byte[1024];
                 int length = 0;
-                // The loop ends when the display closes the connection and Receive returns 0.
+                // The loop ends when the display closes the connection and Receive returns 0; the
+                // socket is then closed in the finally block.
                 while ((length = toServerSocket.Receive(data)) != 0)//当服务器发送数据过来时,Receive判断就成立
                 {
                     ReceiveUpD = Util.StringToByte.byteToHexStr(data, 10);
@@ -217,6 +224,10 @@ namespace ObviTix
             catch (Exception ex)
             {
                 LogFile.WriteErrorLogMessage("接收安卓收费屏返回信息失败，" + ex.ToString());
+            }
+            finally
+            {
+                ((Socket)objSocket).Close();
             }
         }
 

@@ -142,11 +142,13 @@ namespace ObviTix
             catch (SocketException sockE)
             {
                 LogFile.WriteErrorLogMessage("客户端socket套接字错误," + sockE.ToString());
+                socket.Close();
                 isSuccess = false;
             }
             catch (Exception ee)
             {
                 LogFile.WriteErrorLogMessage("客户端发送抓拍图片失败，服务IP:" + Ip + " | " + ee.ToString());
+                socket.Close();
                 isSuccess = false;
             }
             return isSuccess;
@@ -327,7 +329,7 @@ namespace ObviTix
             }
             finally
             {
-                if (sokObj.clientSocket != null && sokObj.clientSocket.Connected)
+                if (sokObj.clientSocket != null)
                 {
                     sokObj.clientSocket.Close();
                 }

@@ -216,8 +216,9 @@ namespace ObviTix
                 String Str = "1B0502" + Line.ToString("X").PadLeft(2, '0') + "07";
                 // Year takes two bytes, the other fields one byte each, all in hex: 2024-03-05
                 // 14:07:09 becomes "07E803050E0709".
-                String Time = DateTime.Now.Year.ToString("X").PadLeft(4, '0') + DateTime.Now.Month.ToString("X").PadLeft(2, '0') + DateTime.Now.Day.ToString("X").PadLeft(2, '0') +
-                    DateTime.Now.Hour.ToString("X").PadLeft(2, '0') + DateTime.Now.Minute.ToString("X").PadLeft(2, '0') + DateTime.Now.Second.ToString("X").PadLeft(2, '0');
+                DateTime now = DateTime.Now;
+                String Time = now.Year.ToString("X").PadLeft(4, '0') + now.Month.ToString("X").PadLeft(2, '0') + now.Day.ToString("X").PadLeft(2, '0') +
+                    now.Hour.ToString("X").PadLeft(2, '0') + now.Minute.ToString("X").PadLeft(2, '0') + now.Second.ToString("X").PadLeft(2, '0');
                 Str += Time;
 
                 SendData = StringToByte.strToToHexByte(Str);

@@ -238,6 +238,7 @@ namespace ObviTix.Tests
             Assert.Equal("0000103103" + "BBA6413132333435" + "0000", Hex(message.Take(15).ToArray()));  // 长度 1031（BCD）、命令 03、车牌（GBK，10 字节）
 
             Send_AndroidMessage.Send_AndroidServer(message);
+            Assert.Empty(CmdShells());  // 转发用的 cmd.exe 已结束
 
             Assert.True(WaitFor(() => AndroidDisplayServer.Messages.Any(m => m.SequenceEqual(message))));
             Assert.True(WaitFor(() => File.Exists(adbCalls) && File.ReadAllText(adbCalls).Contains("forward tcp:8001 tcp:8090")));
@@ -298,6 +299,17 @@ namespace ObviTix.Tests
             {
                 ModelInfo.DutyTime = saved;
             }
+        }
+
+        /// <summary>仍在运行的 cmd.exe 替身（/proc 中命令行含其路径）</summary>
+        private static string[] CmdShells()
+        {
+            string cmd = Path.Combine(AndroidDisplayServer.StubBinDir, "cmd.exe");
+            return Directory.GetDirectories("/proc").Where(d => char.IsDigit(Path.GetFileName(d)[0])).Where(d =>
+            {
+                try { return File.ReadAllText(Path.Combine(d, "cmdline")).Contains(cmd); }
+                catch (Exception) { return false; }
+            }).ToArray();
         }
 
         private static string Hex(byte[] bytes)
