@@ -95,7 +95,7 @@ namespace ObviTix
                         if (queryModel == null || charge.GetReceivableAmount(queryModel, chargeMachinePayInfo.payTime, 0) <= 0)
                         {
                             // 撤销扫码交易
-                            WxAliLib.PayOnLineRet retCancelInfo = ayOnLine.Cancel(chargeMachinePayInfo.tradeNo);
+                            WxAliLib.PayOnLineRet retCancelInfo = ayOnLine?.Cancel(chargeMachinePayInfo.tradeNo);
                             if (retCancelInfo != null && retCancelInfo.IsSuccess)
                             {
                                 if (queryModel == null)
@@ -109,9 +109,14 @@ namespace ObviTix
                                     Util.LogFile.WriteLogMessage(string.Format("车牌：{0} 场内实体为空，取消轮询订单：{1}", chargeMachinePayInfo.carCode, chargeMachinePayInfo.tradeNo));
                                 else
                                     Util.LogFile.WriteLogMessage(string.Format("车牌：{0} 支付金额为零，取消轮询订单：{1}", chargeMachinePayInfo.carCode, chargeMachinePayInfo.tradeNo));
+                                // 撤单失败（如刚好已支付）时再查一次，已支付的照常保存收费记录并通知自助机
+                                WxAliLib.QueryRet lastTradeInfo = ayOnLine?.Query(chargeMachinePayInfo.tradeNo);
+                                if (lastTradeInfo != null && lastTradeInfo.tradeResult == 1)
+                                    DoQueryResult(chargeMachinePayInfo, true, lastTradeInfo.ChargeSource);
                             }
-                            // The loop ends whether or not the cancel succeeded. The cancel result
-                            // only changes which log line is written.
+                            // The loop ends whether or not the cancel succeeded. A failed cancel
+                            // is followed by one last query, so a trade paid meanwhile is still
+                            // saved and reported to the pay station.
                             break;
                         }
                     }

@@ -53,7 +53,7 @@ namespace ObviTix
         /// <summary>
         /// 收费机连接信息
         /// </summary>
-        public static ConcurrentDictionary<string, MachineConnectInfo> ConnectInfo;
+        public static ConcurrentDictionary<string, MachineConnectInfo> ConnectInfo = new ConcurrentDictionary<string, MachineConnectInfo>();
 
         RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
 
@@ -193,6 +193,8 @@ namespace ObviTix
                 }
 
                 AllURecords = new Collection<UserCrdtm_In>(AllURecords.OrderByDescending(b => b.CrdTm).ToList());
+                for (int i = 0; i < AllURecords.Count; i++)
+                    AllURecords[i].orderId = i + 1;//分页按排序后的序号取
                 data = StringToByte.strToToHexByte(AllURecords.Count.ToString("X2").PadLeft(4, '0'));
             }
             catch (Exception err)
@@ -341,6 +343,7 @@ namespace ObviTix
                     DateTime = StringToByte.strToToHexByte(Convert.ToDateTime(ui.CrdTm).ToString("yyyyMMddHHmmss"));//yyMMddHHmmss
                     DateTime.CopyTo(data, temp);
                     temp += DateTime.Length;
+                    int recordEnd = temp + (Command == 56 ? 44 : 12);//本条记录车行区、车位号（及区域）之后的位置
                     try
                     {
                         if (ui.CarCode != "无车牌" && ui.AreaName == null)
@@ -424,6 +427,7 @@ namespace ObviTix
                     }
                     catch (Exception)
                     {
+                        temp = recordEnd;//字段写不下时留空，下一条记录仍从自己的位置开始
                     }
                 }
 

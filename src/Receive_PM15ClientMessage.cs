@@ -33,8 +33,6 @@ namespace ObviTix
 
         public static string LastRecMessage;
 
-        private int SearchType = 0;//卡还是车牌查询 卡[0] 车牌1
-
         private RALNONO_Parking.BLL.pb_station bll_station = new RALNONO_Parking.BLL.pb_station();
 
         private static ConcurrentDictionary<string, ProcessRequets__PM15TcpService> InstanceList = new ConcurrentDictionary<string, ProcessRequets__PM15TcpService>();
@@ -320,6 +318,7 @@ namespace ObviTix
             bool resultSend = true;
 
             int command = baseData[8];
+            int SearchType = 0;//卡还是车牌查询 卡[0] 车牌1（每个请求各自一份，连接之间不共用）
             switch (command)
             {
                 #region PM15扩展协议版UDP通讯
@@ -586,7 +585,7 @@ namespace ObviTix
         private void CloseSocket(Socket soc)
         {
             Thread.Sleep(200);
-            if (soc != null && soc.Connected)
+            if (soc != null)//连接被重置后Connected已为false，也要关闭释放
             {
                 soc.Close();
                 soc.Dispose();
