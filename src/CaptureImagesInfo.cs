@@ -46,10 +46,10 @@ namespace ObviTix
                     resultdata[i] = (byte)(data[4 + datalength + i]);
                 }
 
-                FileStream fs = new FileStream(FilePathName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-                fs.Write(resultdata, 0, resultdata.Length - 10);
-                fs.Close();
-                fs.Dispose();
+                using (FileStream fs = new FileStream(FilePathName, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    fs.Write(resultdata, 0, resultdata.Length - 10);
+                }
                 LogFile.WriteLogMessage("保存抓拍图片成功，路径：" + FilePathName);
 
             }

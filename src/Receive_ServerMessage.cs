@@ -104,6 +104,7 @@ namespace ObviTix
             {
                 string Loginfo = "侦听服务端请求失败,客户监听ip：" + HostIP + " | " + ex.ToString();
                 LogFile.WriteLogMessage(Loginfo);
+                client_server_Socket.Close();
             }
         }
 
@@ -145,10 +146,15 @@ namespace ObviTix
 
                         try
                         {
-                            message += Encoding.UTF8.GetString(DataList.ToArray());
+                            message = Encoding.UTF8.GetString(DataList.ToArray());
                             if (message.IndexOf("<Data_EOF>") > -1)
                             {
                                 string operatename = string.Empty;
+                                //只执行服务端（ServiceIP）发来的命令
+                                if (serverIP != ModelInfo.ServiceIP)
+                                {
+                                    break;
+                                }
                                 switch (DataList[0])
                                 {
                                     case (byte)Order.SendHeartbeatMessage:
@@ -295,6 +301,9 @@ namespace ObviTix
                                 {
                                     clientSocket.Send(SendClientBuff.ToArray());
                                 } 
+                                //清空已处理的命令，同一连接上的下一条命令重新接收
+                                DataList.Clear();
+                                SendClientBuff.Clear();
                             }
                             if (message.IndexOf("<OK_EOF>") > -1 || GateStatus)
                             {
@@ -316,7 +325,7 @@ namespace ObviTix
             }
             finally
             {
-                if (clientSocket != null && clientSocket.Connected)
+                if (clientSocket != null)
                 {
                     clientSocket.Dispose();
                     clientSocket = null;

@@ -623,8 +623,9 @@ namespace ObviTix
                 if (Send_NewServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out msg,120000))
                 {
                     // The deserialized reply replaces the object as a whole, so the TradeNo preset
-                    // above is kept only if the server echoes it.
-                    payResult = JSONConvert.Newtonsoft_JsonDeserialize<WxAliLib.PayOnLineRet>(msg);
+                    // above is kept only if the server echoes it. An empty body keeps the preset
+                    // object, which is not successful.
+                    payResult = JSONConvert.Newtonsoft_JsonDeserialize<WxAliLib.PayOnLineRet>(msg) ?? payResult;
                     LogFile.WriteLogMessage("接收服务器,支付宝微信支付:" + msg);
                 }
                 else
@@ -680,7 +681,7 @@ namespace ObviTix
                 // set.
                 if (Send_NewServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out msg, 60000))
                 {
-                    queryResult = JSONConvert.Newtonsoft_JsonDeserialize<WxAliLib.QueryRet>(msg);
+                    queryResult = JSONConvert.Newtonsoft_JsonDeserialize<WxAliLib.QueryRet>(msg) ?? queryResult;
                     LogFile.WriteLogMessage("接收服务器,支付宝微信刷卡查询查询:" + msg);
                 }
                 else
@@ -1027,9 +1028,7 @@ namespace ObviTix
             }
             finally
             {
-                // The socket is disposed only while still connected. A failed Connect leaves it
-                // undisposed.
-                if (sender != null && sender.Connected)
+                if (sender != null)
                 {
                     sender.Dispose();
                     sender = null;
@@ -1151,9 +1150,10 @@ namespace ObviTix
             }
             finally
             {
-                if (sender != null && sender.Connected)
+                if (sender != null)
                 {
-                    sender.Shutdown(SocketShutdown.Both);
+                    if (sender.Connected)
+                        sender.Shutdown(SocketShutdown.Both);
                     sender.Dispose();
                     sender = null;
                 }

@@ -101,8 +101,9 @@ namespace ObviTix
                     }
                 }
             }
-            catch (SocketException)
+            catch (SocketException ex)
             {
+                LogFile.WriteErrorLogMessage("客户端请求发送失败，ACS服务IP:" + str_ip + " | " + ex.ToString());
             }
             catch (Exception ex)
             {
@@ -136,10 +137,10 @@ namespace ObviTix
         /// </summary>
         private void CloseSocket(Socket SocketClient)
         {
-            // Sockets that never connected are not closed here.
-            if (SocketClient != null && SocketClient.Connected)
+            if (SocketClient != null)
             {
-                SocketClient.Shutdown(SocketShutdown.Both);
+                if (SocketClient.Connected)
+                    SocketClient.Shutdown(SocketShutdown.Both);
                 SocketClient.Close();
                 SocketClient.Dispose();
             }

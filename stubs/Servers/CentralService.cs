@@ -195,24 +195,16 @@ namespace ObviTix.Stubs
         /// <summary>
         /// Sends one push to the program's listener: [order][ASCII length, width 3 or 5 by order][UTF-8 body]"&lt;Data_EOF&gt;",
         /// then closes its sending side and returns every byte the program answered before it closed (empty when it answers nothing).
-        /// A ProcessCheckDogOk push with flag "0" (dongle OK) is never sent.
+        /// A ProcessCheckDogOk push with flag "0" (dongle OK) is never sent. <paramref name="from"/>: the local address to send from (default any).
         /// </summary>
-        public static byte[] Push(byte order, string body, string host = "127.0.0.1", int port = ProgramPushPort)
+        public static byte[] Push(byte order, string body, string host = "127.0.0.1", int port = ProgramPushPort, string from = null)
         {
-            if (order == Push_ProcessCheckDogOk && body.Split('&')[0] == "0")
-                throw new InvalidOperationException("licence: the stand-in never reports the dongle as OK");
-            int width = PushWidths.TryGetValue(order, out var w) ? w : 3;
-            var frame = new List<byte> { order };
-            byte[] b = Encoding.UTF8.GetBytes(body);
-            frame.AddRange(Encoding.ASCII.GetBytes(b.Length.ToString().PadLeft(width, '0')));
-            frame.AddRange(b);
-            frame.AddRange(Encoding.UTF8.GetBytes("<Data_EOF>"));
-            using (var client = new TcpClient())
+            using (var client = from == null ? new TcpClient() : new TcpClient(new IPEndPoint(IPAddress.Parse(from), 0)))
             {
                 client.Connect(host, port);
                 Socket s = client.Client;
                 s.ReceiveTimeout = 5000;
-                s.Send(frame.ToArray());
+                s.Send(Frame(order, body));
                 s.Shutdown(SocketShutdown.Send);
                 var reply = new List<byte>();
                 var buf = new byte[65536];
@@ -225,6 +217,37 @@ namespace ObviTix.Stubs
                 catch (SocketException) { }
                 return reply.ToArray();
             }
+        }
+
+        /// <summary>Sends pushes the program answers one after another on one connection, each after the answer to the one before; returns each answer.</summary>
+        public static List<byte[]> PushOnOneConnection(params (byte order, string body)[] pushes)
+        {
+            var replies = new List<byte[]>();
+            using (var client = new TcpClient("127.0.0.1", ProgramPushPort))
+            {
+                client.Client.ReceiveTimeout = 5000;
+                var buf = new byte[65536];
+                foreach (var p in pushes)
+                {
+                    client.Client.Send(Frame(p.order, p.body));
+                    replies.Add(buf.Take(client.Client.Receive(buf)).ToArray());
+                }
+            }
+            return replies;
+        }
+
+        /// <summary>[order][ASCII length, width 3 or 5 by order][UTF-8 body]"&lt;Data_EOF&gt;"; never a ProcessCheckDogOk with flag "0".</summary>
+        private static byte[] Frame(byte order, string body)
+        {
+            if (order == Push_ProcessCheckDogOk && body.Split('&')[0] == "0")
+                throw new InvalidOperationException("licence: the stand-in never reports the dongle as OK");
+            int width = PushWidths.TryGetValue(order, out var w) ? w : 3;
+            var frame = new List<byte> { order };
+            byte[] b = Encoding.UTF8.GetBytes(body);
+            frame.AddRange(Encoding.ASCII.GetBytes(b.Length.ToString().PadLeft(width, '0')));
+            frame.AddRange(b);
+            frame.AddRange(Encoding.UTF8.GetBytes("<Data_EOF>"));
+            return frame.ToArray();
         }
 
         private static void Serve(Socket s)
@@ -447,19 +470,23 @@ namespace ObviTix.Stubs
             return tradeNo != null && Trades.TryGetValue(tradeNo, out var paid) && paid;
         }
 
-        /// <summary>PayOnLineRet JSON: payments fail unless a test marked the trade paid.</summary>
+        /// <summary>PayOnLineRet JSON: payments fail unless a test marked the trade paid; a trade request 111 did not create gets an empty body.</summary>
         private static byte[] OnLinePay(Request r)
         {
             string tradeNo = Prop(ParseJson(r.Body), "tradeNo");
+            if (tradeNo == null || !Trades.ContainsKey(tradeNo))
+                return Answer(r, 1, "");
             bool paid = IsPaid(tradeNo);
             var ret = new JObject(new JProperty("TradeNo", tradeNo ?? ""), new JProperty("IsSuccess", paid), new JProperty("Message", paid ? "已支付" : "未支付"));
             return Answer(r, 1, ret.ToString(Newtonsoft.Json.Formatting.None));
         }
 
-        /// <summary>QueryRet JSON: tradeResult 2 (unpaid) unless a test marked the trade paid (1).</summary>
+        /// <summary>QueryRet JSON: tradeResult 2 (unpaid) unless a test marked the trade paid (1); a trade request 111 did not create gets an empty body.</summary>
         private static byte[] OnLinePayQuery(Request r)
         {
             string tradeNo = Prop(ParseJson(r.Body), "tradeNo");
+            if (tradeNo == null || !Trades.ContainsKey(tradeNo))
+                return Answer(r, 1, "");
             bool paid = IsPaid(tradeNo);
             var ret = new JObject(new JProperty("TradeNo", tradeNo ?? ""), new JProperty("tradeResult", paid ? TradePaid : TradeUnpaid), new JProperty("Message", paid ? "已支付" : "未支付"));
             return Answer(r, 1, ret.ToString(Newtonsoft.Json.Formatting.None));

@@ -92,6 +92,9 @@ namespace ObviTix.Tests
             Assert.Equal(2, send.OnLinePayQuery(3, tradeNo, DateTime.Now).tradeResult);
             CentralService.MarkPaid(tradeNo);
             Assert.Equal(1, send.OnLinePayQuery(3, tradeNo, DateTime.Now).tradeResult);
+            // a reply with an empty body: a result that is not paid
+            Assert.False(send.OnLinPay(3, 1, 1m, "沪A1", "", DateTime.Now, "none" + Id, "s" + Id, DateTime.Now, "01").IsSuccess);
+            Assert.NotEqual(1, send.OnLinePayQuery(3, "none" + Id, DateTime.Now).tradeResult);
 
             // licence: the service refuses each dongle call
             Assert.True(send.CheckDog(out int state, out int days, out int count, 1));
@@ -187,6 +190,15 @@ namespace ObviTix.Tests
             Assert.Equal(new byte[] { 17, 1 }, reply.Take(2).ToArray());
             Assert.EndsWith("\"Reason\":\"push" + Id + "\"}<OK_EOF>", Encoding.UTF8.GetString(reply));
             Assert.Contains(AbstractCamera.ReceivedCommands.ToArray(), c => c.ChannelID == 9511 && c.Reasons == "push" + Id && c.CameraKind == "CameraE");
+
+            // a second command on the same connection is dispatched and answered on its own
+            var replies = CentralService.PushOnOneConnection((CentralService.Push_upSaleTable, "pb_station"), (CentralService.Push_OperateGate, "{\"ChannelID\":9511,\"OpenGateType\":1,\"Reason\":\"again" + Id + "\"}"));
+            Assert.Equal(new byte[] { 40 }, replies[0]);
+            Assert.EndsWith("\"Reason\":\"again" + Id + "\"}<OK_EOF>", Encoding.UTF8.GetString(replies[1]));
+
+            // a host other than the central service (ServiceIP) opens nothing
+            Assert.Empty(CentralService.Push(CentralService.Push_OperateGate, "{\"ChannelID\":9511,\"OpenGateType\":1,\"Reason\":\"other" + Id + "\"}", from: "127.0.0.2"));
+            Assert.DoesNotContain(AbstractCamera.ReceivedCommands.ToArray(), c => c.Reasons == "other" + Id);
         }
 
         [Fact]
