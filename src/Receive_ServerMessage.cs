@@ -313,6 +313,8 @@ namespace ObviTix
                         catch (Exception e)
                         {
                             LogFile.WriteErrorLogMessage("接收服务端数据失败：" + e.ToString());
+                            DataList.Clear();
+                            SendClientBuff.Clear();
                         }
                     }
 
