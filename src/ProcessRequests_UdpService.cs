@@ -147,6 +147,7 @@ namespace ObviTix
                     model = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
                     if (model != null)
                     {
+                        InTime = (DateTime)model.Crdtm;
                         ChargeRuleID = (int)model.ChargeRuleID;
                         Car_ParkingLotID = (int)model.ParkingLotID;
                         Car_ChannelID = (int)model.ChannelID;

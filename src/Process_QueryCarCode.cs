@@ -136,6 +136,7 @@ namespace ObviTix
                    Bitmap bitmap = ImageInfo.SizeImageWithOldPercent(image, 400, 300);
                    bitmap.Save(CarCodeUrl, ImageFormat.Jpeg);
                    bitmap.Dispose();
+                   image.Dispose();
                }
                else
                {

@@ -31,10 +31,17 @@ namespace ObviTix
 
                 while (true)
                 {
-                    st_cilent.Listen(100);
-                    Socket acceptSoc = st_cilent.Accept();
-                    WaitCallback wc = new WaitCallback(this.DealInquire_MobileClient);
-                    ThreadPool.QueueUserWorkItem(wc, acceptSoc);
+                    try
+                    {
+                        st_cilent.Listen(100);
+                        Socket acceptSoc = st_cilent.Accept();
+                        WaitCallback wc = new WaitCallback(this.DealInquire_MobileClient);
+                        ThreadPool.QueueUserWorkItem(wc, acceptSoc);
+                    }
+                    catch (SocketException ex)
+                    {
+                        LogFile.WriteErrorLogMessage(DateTime.Now.ToString() + "接收手持机连接失败," + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
@@ -50,6 +57,7 @@ namespace ObviTix
             Byte[] buf = new Byte[65536];
             List<Byte> _dbBytes = new List<byte>();
             int LogOnUserCode = 0;
+            bool IsLogOn = false;
             try
             {
                 while (true)
@@ -67,7 +75,7 @@ namespace ObviTix
                     {
                         _dbBytes.Add(buf[i]);
                     }
-                    string resutl = StringToByte.byteToHexStr(_dbBytes.ToArray(), len);
+                    string resutl = StringToByte.byteToHexStr(_dbBytes.ToArray(), _dbBytes.Count);
                     EndPoint p = client.RemoteEndPoint;
                     IPEndPoint clientipe = (IPEndPoint)p;
                     string remoteIp = clientipe.Address.ToString();
@@ -78,13 +86,15 @@ namespace ObviTix
                     if (resutl.Length < 6)
                         return;
                     int datalength = Convert.ToInt32(resutl.Substring(0, 4), 16);
+                    if (resutl.Length < 4 + datalength * 2)
+                        continue;
 
                     string strFunctionRet = resutl.Substring(4, datalength * 2);
                     string strFunction = strFunctionRet.Substring(0, 2).PadLeft(2, '0');
                     switch (strFunction)
                     {
                         case "01":
-                            if (process_mobile.User_Login(strFunctionRet, out LogOnUserCode))
+                            if (IsLogOn = process_mobile.User_Login(strFunctionRet, out LogOnUserCode))
                             {
                                 strFunctionRet = "0101";
                             }
@@ -109,7 +119,7 @@ namespace ObviTix
                             }
                             break;
                         case "03":
-                            strFunctionRet = process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode) ? "0301" : "0300";
+                            strFunctionRet = IsLogOn && process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode) ? "0301" : "0300";
                             Send_MobileResult(client, "0002", strFunctionRet);
                             break;
                         case "07":
@@ -138,7 +148,7 @@ namespace ObviTix
                             }
                             break;
                         case "09":
-                            strFunctionRet = Process_QueryCarCode.Get_CarCodeInfo(strFunctionRet.Substring(2, 10), 0);
+                            strFunctionRet = IsLogOn ? Process_QueryCarCode.Get_CarCodeInfo(strFunctionRet.Substring(2, 10), 0) : string.Empty;
                             if (strFunctionRet != string.Empty)
                             {
                                 string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
@@ -146,7 +156,7 @@ namespace ObviTix
                             }
                             break;
                         case "10":
-                            strFunctionRet = Process_QueryCarCode.Query_BarcodeChargeInfo(strFunctionRet, "1");
+                            strFunctionRet = IsLogOn ? Process_QueryCarCode.Query_BarcodeChargeInfo(strFunctionRet, "1") : string.Empty;
                             if (strFunctionRet != string.Empty)
                             {
                                 string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
@@ -154,7 +164,7 @@ namespace ObviTix
                             }
                             break;
                         case "11":
-                            strFunctionRet = Process_QueryCarCode.Query_CarCodeChargeInfo(strFunctionRet, "1");
+                            strFunctionRet = IsLogOn ? Process_QueryCarCode.Query_CarCodeChargeInfo(strFunctionRet, "1") : string.Empty;
                             if (strFunctionRet != string.Empty)
                             {
                                 string strDataLength = (strFunctionRet.Length / 2).ToString("x").PadLeft(4, '0');
@@ -171,6 +181,10 @@ namespace ObviTix
             {
                 string strex = "监听手持机请求失败," + ex.ToString();
                 LogFile.WriteErrorLogMessage(strex);
+            }
+            finally
+            {
+                client.Close();
             }
 
         }

@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.Net;
+using System.Net.Sockets;
+using RALNONO_Parking.Commons;
 using Util;
 using Xunit;
 using static ObviTix.Tests.PayStationWire;
@@ -54,6 +57,9 @@ namespace ObviTix.Tests
         {
             string plate = NewPlate("H3");
             DateTime inTime = InsertEntry(plate, channelID: 31);
+            // not logged on in this session: refused, nothing saved
+            Assert.Equal("0300", Data(Tcp(SaveFrame("58" + PlateHex(plate), inTime.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now), logOn: false), 2));
+            Assert.Equal(0, Rows("select * from tc_chargerecordinfo where CarCode='" + plate + "'").Rows.Count);
 
             Assert.Equal("0301", Data(Tcp(SaveFrame("58" + PlateHex(plate), inTime.ToString("yyyy-MM-dd HH:mm:ss"), DateTime.Now)), 2));
 
@@ -118,6 +124,7 @@ namespace ObviTix.Tests
             string serial = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpper();
             DateTime inTime = InsertEntry(plate, serial);
             Sql(string.Format("insert into tc_chargerecordinfo(CarCode,InTime,ChargeDate,RealChargeAmount) values('{0}','{1:yyyy-MM-dd HH:mm:ss}',now(),3)", plate, inTime));
+            Assert.Null(Tcp("10" + serial, 1500, logOn: false));
 
             foreach (string request in new[] { "10" + serial, "11" + PlateHex(plate) })
             {
@@ -136,6 +143,14 @@ namespace ObviTix.Tests
             Assert.Equal("0300", Data(Tcp(SaveFrame("58" + PlateHex(NewPlate("NO")), "not a time", DateTime.Now)), 2));
             Assert.Null(Tcp("0802", 1500));
             Assert.Null(Tcp("11" + PlateHex(NewPlate("NO")), 1500));
+            // a frame too short to read: the listener closes the connection
+            using (TcpClient client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, Host.Get_MobileService_Port());
+                client.Client.ReceiveTimeout = 3000;
+                client.Client.Send(new byte[] { 0, 1 });
+                Assert.Equal(0, client.Client.Receive(new byte[16]));
+            }
         }
     }
 }

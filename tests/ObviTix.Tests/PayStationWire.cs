@@ -84,19 +84,24 @@ namespace ObviTix.Tests
             }
         }
 
-        /// <summary>Sends [len:2][data][CRC:2] to the handheld listener; the reply as hex, or null if none within the timeout.</summary>
-        public static string Tcp(string dataHex, int timeout = 3000)
+        /// <summary>
+        /// Logs on first on the same connection (operator 9301 'i3pwd', unless logOn is false), then sends [len:2][data][CRC:2]
+        /// to the handheld listener; the reply as hex, or null if none within the timeout.
+        /// </summary>
+        public static string Tcp(string dataHex, int timeout = 3000, bool logOn = true)
         {
             WaitListeners();
-            byte[] data = StringToByte.strToToHexByte(dataHex);
-            string frame = data.Length.ToString("X4") + dataHex + Crc(dataHex);
             using (TcpClient client = new TcpClient())
             {
                 client.Connect(IPAddress.Loopback, Host.Get_MobileService_Port());
                 client.Client.ReceiveTimeout = timeout;
-                byte[] bytes = StringToByte.strToToHexByte(frame);
-                client.Client.Send(bytes);
                 byte[] buf = new byte[65536];
+                if (logOn)
+                {
+                    Send(client.Client, "01" + "0001" + "2455" + StringToByte.Get_StrTo16No("i3pwd").PadRight(20, '0'));
+                    client.Client.Receive(buf);
+                }
+                Send(client.Client, dataHex);
                 try
                 {
                     int len = client.Client.Receive(buf);
@@ -107,6 +112,12 @@ namespace ObviTix.Tests
                     return null;
                 }
             }
+        }
+
+        private static void Send(Socket socket, string dataHex)
+        {
+            byte[] data = StringToByte.strToToHexByte(dataHex);
+            socket.Send(StringToByte.strToToHexByte(data.Length.ToString("X4") + dataHex + Crc(dataHex)));
         }
 
         /// <summary>The check value the listeners append: low 16 bits of ~CRC16(data).</summary>

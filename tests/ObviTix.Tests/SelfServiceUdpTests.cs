@@ -57,10 +57,10 @@ namespace ObviTix.Tests
             string plate = NewPlate("U2");
             DateTime inTime = InsertEntry(plate);
             DateTime payTime = DateTime.Now;
-            string frame = Terminal + "0000" + "2C" + "02" + "28" + PlateHex(plate) + "0000000000001234"
-                + inTime.ToString("yyyyMMddHHmmss") + payTime.ToString("yyyyMMddHHmmss") + "0009" + "000A" + "0001";
+            Func<string, DateTime, string> frame = (carCode, chargeTime) => Terminal + "0000" + "2C" + "02" + "28" + PlateHex(carCode) + "0000000000001234"
+                + chargeTime.ToString("yyyyMMddHHmmss") + payTime.ToString("yyyyMMddHHmmss") + "0009" + "000A" + "0001";
 
-            Assert.Equal("0200", Data(Udp(frame), 4));
+            Assert.Equal("0200", Data(Udp(frame(plate, inTime)), 4));
 
             DataRow row = Rows("select r.*, s.RecordID StationRecordID from tc_chargerecordinfo r, pb_station s where s.StationNo='225' and r.CarCode='" + plate + "'").Rows[0];
             Assert.Equal(2, Convert.ToInt32(row["ChargeType"]));
@@ -71,6 +71,13 @@ namespace ObviTix.Tests
             Assert.Equal("0000000000001234", row["PayNo"]);
             Assert.Equal(0, Rows("select * from tc_usercrdtm_in where CarCode='" + plate + "'").Rows.Count);
             Assert.Equal(1, Rows("select * from tc_usercrdtm where IsOut=1 and CarCode='" + plate + "'").Rows.Count);
+
+            // the station's charge time in the frame: the record keeps the entry's own in-time and the car goes out
+            string plate2 = NewPlate("U2");
+            DateTime inTime2 = InsertEntry(plate2);
+            Assert.Equal("0200", Data(Udp(frame(plate2, payTime)), 4));
+            Assert.Equal(inTime2, Convert.ToDateTime(Rows("select InTime from tc_chargerecordinfo where CarCode='" + plate2 + "'").Rows[0][0]));
+            Assert.Equal(0, Rows("select * from tc_usercrdtm_in where CarCode='" + plate2 + "'").Rows.Count);
         }
 
         [Fact]
