@@ -78,7 +78,7 @@ namespace ObviTix
         /// This is keyed by kiosk deviceId. GetPayCodeResult sets an entry to false before sending
         /// and then waits for it to become true.
         /// </summary>
-        public static Dictionary<string, bool> PaySuccessList = new Dictionary<string, bool>();
+        public static System.Collections.Concurrent.ConcurrentDictionary<string, bool> PaySuccessList = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
 
         /// <summary>
         /// This guards only StartSocketConnect. Sends lock on the socket, and reply slots lock on
@@ -612,6 +612,7 @@ namespace ObviTix
                     }
                     else
                     {
+                        SendSocket.Close();
                         LogFile.WriteLogMessage("无法连接手机平台服务,"+serverpoint);
                     }
 
@@ -622,6 +623,7 @@ namespace ObviTix
             }
             catch (Exception ex)
             {
+                if (SendSocket != null) SendSocket.Close();
                 SendSocket = null;
                 LogFile.WriteErrorLogMessage("获取发送socket失败，" + ex.ToString());
             }
@@ -1311,9 +1313,10 @@ namespace ObviTix
         /// </summary>
         public static void CloseSocket()
         {
-            if (SendSocket != null && SendSocket.Connected)
+            if (SendSocket != null)
             {
-                SendSocket.Shutdown(SocketShutdown.Both);
+                if (SendSocket.Connected)
+                    SendSocket.Shutdown(SocketShutdown.Both);
                 SendSocket.Close();
                 SendSocket.Dispose();
                 LogFile.WriteLogMessage("关闭云平台通讯");

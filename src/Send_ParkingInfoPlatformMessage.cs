@@ -442,6 +442,7 @@ namespace ObviTix
             }
             catch (Exception ex)
             {
+                if (SendSocket != null) SendSocket.Close();
                 SendSocket = null;
                 Util.LogFile.WriteErrorLogMessage("获取发送socket失败，" + ex.ToString());
             }
@@ -451,6 +452,7 @@ namespace ObviTix
         /// <summary>
         /// 连接停车信息平台并开启接收线程
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static bool StartSocketConnect()
         {
             bool flag = false;
@@ -731,9 +733,10 @@ namespace ObviTix
         /// </summary>
         public static void CloseSocket()
         {
-            if (SendSocket != null && SendSocket.Connected)
+            if (SendSocket != null)
             {
-                SendSocket.Shutdown(SocketShutdown.Both);
+                if (SendSocket.Connected)
+                    SendSocket.Shutdown(SocketShutdown.Both);
                 SendSocket.Close();
                 SendSocket.Dispose();
             }

@@ -149,6 +149,7 @@ namespace ObviTix
         /// </summary>
         public static void StartCarParkingEntrance()
         {
+            CarParkEntranceService.CarParkEntranceClient proxy = null;
             try
             {
                 // Without network reachability the key is cleared so later callers know a login is
@@ -158,7 +159,7 @@ namespace ObviTix
                     LoginKeyWebservice = string.Empty;
                     return;
                 }
-                CarParkEntranceService.CarParkEntranceClient proxy = new CarParkEntranceService.CarParkEntranceClient();
+                proxy = new CarParkEntranceService.CarParkEntranceClient();
 
                 LoginKeyWebservice = proxy.setLoginInfo(EncryptDecryptUtil.EncryptString(Send_MobileServerMessage.loginName),
                     EncryptDecryptUtil.EncryptString(Send_MobileServerMessage.loginPassword),
@@ -177,6 +178,7 @@ namespace ObviTix
             }
             catch (Exception exp)
             {
+                if (proxy != null) proxy.Abort();
                 LogFile.WriteErrorLogMessage("启动停车助手webservice登录失败," + exp.ToString());
             }
         }
@@ -243,6 +245,7 @@ namespace ObviTix
             RALNONO_Parking.BLL.tc_notuploadimagerecords Notuploadimagerecordsbll = new RALNONO_Parking.BLL.tc_notuploadimagerecords();
 
             UpLoadParkingEntranceImgeInfo UpLoadInfo = (UpLoadParkingEntranceImgeInfo)objUpLoadInfo;
+            CarParkEntranceService.CarParkEntranceClient proxy = null;
 
             //发送图片信息
             try
@@ -262,7 +265,7 @@ namespace ObviTix
                 {
                     StartCarParkingEntrance();
                 }
-                CarParkEntranceService.CarParkEntranceClient proxy = new CarParkEntranceService.CarParkEntranceClient();
+                proxy = new CarParkEntranceService.CarParkEntranceClient();
                 //获取图片名
                 int pathLength = UpLoadInfo.ImagePath.LastIndexOf("\\") + 1;
                 string FileName = UpLoadInfo.ImagePath.Substring(pathLength, UpLoadInfo.ImagePath.Length - pathLength);
@@ -319,6 +322,7 @@ namespace ObviTix
             {
                 Notuploadimagerecordsbll.Add(int.Parse(UpLoadInfo.IsIn), UpLoadInfo.InOutID, UpLoadInfo.ImagePath);
                 LogFile.WriteErrorLogMessage("上传停车助手图片失败，" + exp.ToString());
+                if (proxy != null) proxy.Abort();
             }
         }
 
@@ -404,13 +408,13 @@ namespace ObviTix
         /// </summary>
         public static void TimingUpLoadParkingImageRecords(object objUploadMobileIntervalTime)
         {
-            try
+            int UploadMobileIntervalTime = (int)objUploadMobileIntervalTime;
+            // The loop never ends on its own; it sleeps first, so nothing is retried until one
+            // full interval after start. An exception ends only the current pass; the next pass
+            // retries after the next interval.
+            while (true)
             {
-                int UploadMobileIntervalTime = (int)objUploadMobileIntervalTime;
-                // The loop never ends on its own; it sleeps first, so nothing is retried until one
-                // full interval after start. Any exception ends the loop for good, and no further
-                // retries happen until it is started again.
-                while (true)
+                try
                 {
                     //重新上传
                     Thread.Sleep(UploadMobileIntervalTime * 60 * 1000);
@@ -456,10 +460,10 @@ namespace ObviTix
                     }
 
                 }
-            }
-            catch (Exception exp)
-            {
-                LogFile.WriteErrorLogMessage("定时重新上传图片和记录失败，" + exp.ToString());
+                catch (Exception exp)
+                {
+                    LogFile.WriteErrorLogMessage("定时重新上传图片和记录失败，" + exp.ToString());
+                }
             }
         }
     }

@@ -193,6 +193,19 @@ namespace ObviTix.Tests
 
             Assert.True(Send_MobileServerMessage.ClearServerRecords());
             Assert.Null(Entry("7601"));
+
+            // no reply while the platform is down is no success
+            MobilePlatformServer.Stop();
+            try
+            {
+                Assert.True(WaitFor(() => Send_MobileServerMessage.SendSocket == null, 8000));
+                Assert.False(Send_MobileServerMessage.ClearServerRecords());
+            }
+            finally
+            {
+                MobilePlatformServer.Start();
+            }
+            Assert.True(Send_MobileServerMessage.StartSocketConnect());
         }
 
         [Fact]
@@ -235,6 +248,22 @@ namespace ObviTix.Tests
             Assert.Equal(jpg, img.Bytes);
             Assert.Equal("0", Scalar("select count(*) from tc_notuploadimagerecords where InOutRecordID=7702").ToString());
             Assert.False(UpLoadInOutInfoToMobileService.UploadingAgainImage);
+
+            // a pass that fails (the service's host name does not resolve) does not end the retry loop
+            string ip = RALNONO_Parking.Commons.ConfigInfo.UpLoadImageWebServiceIP;
+            RALNONO_Parking.Commons.ConfigInfo.UpLoadImageWebServiceIP = "nohost.invalid";
+            Thread loop = new Thread(() => UpLoadInOutInfoToMobileService.TimingUpLoadParkingImageRecords(0)) { IsBackground = true };
+            try
+            {
+                loop.Start();
+                Assert.False(WaitFor(() => !loop.IsAlive, 1000));
+            }
+            finally
+            {
+                loop.Abort();
+                loop.Join(5000);
+                RALNONO_Parking.Commons.ConfigInfo.UpLoadImageWebServiceIP = ip;
+            }
         }
     }
 }
