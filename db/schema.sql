@@ -93,7 +93,7 @@ CREATE TABLE IF NOT EXISTS tc_systemalarm (
   AlarmDate DATETIME NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
 
--- Tables of helper tablesA (merged into db/schema.sql by the integrator).
+-- Operators, stations, channels and cameras, car-park info, upload queues and other records.
 -- Only the columns the code reads or writes; column names = Model property names.
 
 CREATE TABLE IF NOT EXISTS pb_operator (
@@ -211,7 +211,7 @@ CREATE TABLE IF NOT EXISTS tc_notuploadcorrectcarcode (
   licensePlateNumber VARCHAR(20)
 );
 
--- Tables of tablesB: find-my-car records and areas, discount types, discount rules,
+-- Find-my-car records and areas, discount types, discount rules,
 -- discount records (bar-code lookup only) and the cross-window discount lock.
 -- Only the columns the code reads or writes; column names = Model property names.
 
@@ -318,7 +318,7 @@ CREATE TABLE IF NOT EXISTS tc_discountlock (
   AddTime DATETIME NOT NULL
 ) DEFAULT CHARSET=utf8mb4;
 
--- Tables of issue 4 (PM15 pay stations).
+-- Records of the PM15 pay stations.
 
 -- 非现金缴费记录（ParkingChargeClass.Save_NotCashPayInfo）
 CREATE TABLE IF NOT EXISTS tc_notcashpayinfo (
