@@ -16,7 +16,7 @@ namespace ObviTix.Stubs
     /// <summary>Plain stand-in for the central service: keeps what it receives and answers each request in the program's framing.</summary>
     public static class CentralService
     {
-        #region Named constants (align here, in one place)
+        #region Named constants
 
         /// <summary>TCP port of the stand-in (the program's ConfigInfo.SerciceTcpPort).</summary>
         public const int Port = 9100;
@@ -24,7 +24,7 @@ namespace ObviTix.Stubs
         public const int ProgramPushPort = 9101;
 
         // Request bytes: Send_ServiceMessage writes them as literals (Get_RequestMessage("n", ...)),
-        // so these values come from src and are not part of the missing Order enum.
+        // so these values come from src; the Order enum names the pushes below.
         public const byte Req_UpLoadImage = 1;                    // UpLoad_Image (CaptureImagesInfo.GetImageByte "1")
         public const byte Req_DownLoadImage = 2;                  // DownLoad_Image
         public const byte Req_CheckDog = 3;                       // CheckDog               (licence: always refused)
