@@ -367,16 +367,16 @@ namespace ObviTix
                             int responseLength = SocketClient.Receive(buff);
                             if (responseLength > 0)
                             {
-                                byte[] headLengthByte = new byte[4];
-                                Array.Copy(buff, 0, headLengthByte, 0, headLengthByte.Length);
+                                byte[] bodyLengthBytes = new byte[4];
+                                Array.Copy(buff, 0, bodyLengthBytes, 0, bodyLengthBytes.Length);
                                 // The length is read in the machine's byte order, the same order
                                 // GetSendBytes writes it in.
-                                int headLength = BitConverter.ToInt32(headLengthByte, 0);
+                                int bodyLength = BitConverter.ToInt32(bodyLengthBytes, 0);
                                 // Example: a reply with a 30-byte body needs at least 35 bytes
                                 // read.
-                                if (responseLength >= headLength + HeadLength)
+                                if (responseLength >= bodyLength + HeadLength)
                                 {
-                                    byte[] responseByte = new byte[headLength];
+                                    byte[] responseByte = new byte[bodyLength];
                                     Array.Copy(buff, HeadLength, responseByte, 0, responseByte.Length);
                                     result = System.Text.Encoding.UTF8.GetString(responseByte);
                                     LogFileCode.WriteSHLogMessage("接收请求：" + result);
@@ -491,7 +491,7 @@ namespace ObviTix
         /// <param name="objInRecords"></param>
         public static void UpLoadRecords(object objInRecords)
         {
-            bool UpLoadResouce = false;
+            bool UpLoadSuccess = false;
             object[] par = objInRecords as object[];
             string command = (string)par[0];
             string strSend = (string)par[1];
@@ -514,51 +514,51 @@ namespace ObviTix
                     int responseLength = SocketClient.Receive(buff);
                     if (responseLength > 0)
                     {
-                        byte[] headLengthByte = new byte[4];
-                        Array.Copy(buff, 0, headLengthByte, 0, headLengthByte.Length);
-                        int headLength = BitConverter.ToInt32(headLengthByte, 0);
-                        if (responseLength >= headLength + HeadLength)
+                        byte[] bodyLengthBytes = new byte[4];
+                        Array.Copy(buff, 0, bodyLengthBytes, 0, bodyLengthBytes.Length);
+                        int bodyLength = BitConverter.ToInt32(bodyLengthBytes, 0);
+                        if (responseLength >= bodyLength + HeadLength)
                         {
-                            byte[] responseByte = new byte[headLength];
+                            byte[] responseByte = new byte[bodyLength];
                             Array.Copy(buff, HeadLength, responseByte, 0, responseByte.Length);
                             response = System.Text.Encoding.UTF8.GetString(responseByte);
                             LogFileCode.WriteSHLogMessage("接收请求：" + response);
                             ShDTResponse jResponse = JSONConvert.JsonDeserialize<ShDTResponse>(response);
                             // Only a reply whose commResponse.result is "1" counts as success. Any
                             // other reply, a partial read, a timeout or an exception leaves
-                            // UpLoadResouce false.
+                            // UpLoadSuccess false.
                             if (jResponse != null && jResponse.commResponse != null && jResponse.commResponse.result == "1")
                             {
                                 LogFileCode.WriteSHLogMessage("命令号为" + jResponse.code + "的信息上传成功！返回：" + response);
-                                UpLoadResouce = true;
+                                UpLoadSuccess = true;
                             }
                         }
                         else
                         {
-                            UpLoadResouce = false;
+                            UpLoadSuccess = false;
                         }
                     }
                     else
                     {
-                        UpLoadResouce = false;
+                        UpLoadSuccess = false;
                     }
                 }
                 else
                 {
-                    UpLoadResouce = false;
+                    UpLoadSuccess = false;
                 }
 
             }
             catch (Exception ex)
             {
-                UpLoadResouce = false;
+                UpLoadSuccess = false;
                 LogFile.WriteErrorLogMessage("直传数据异常！" + ex.ToString());
             }
             finally
             {
                 // Saving in finally means every failure path, exceptions included, queues the full
                 // frame for UploadAgainParkingRecords when the command is one of the retried ones.
-                if (!UpLoadResouce)
+                if (!UpLoadSuccess)
                 {
                     LogFileCode.WriteSHLogMessage("上传上海停车平台信息（直传）失败！返回：" + response);
                     AddNotUploadShInOutRecords(command, sendDate);
@@ -573,21 +573,21 @@ namespace ObviTix
         /// <returns></returns>
         public static byte[] GetSendBytes(byte[] jsonByte)
         {
-            byte[] lockBytes = new byte[jsonByte.Length + HeadLength];
+            byte[] frameBytes = new byte[jsonByte.Length + HeadLength];
             try
             {
                 //Body字段长度的字节转换
                 byte[] jsonLength = BitConverter.GetBytes(jsonByte.Length);
-                Array.Copy(jsonLength, 0, lockBytes, 0, jsonLength.Length);
+                Array.Copy(jsonLength, 0, frameBytes, 0, jsonLength.Length);
                 // The fifth header byte is always 0x00 in frames built here.
-                lockBytes[jsonLength.Length] = 0X00;
-                Array.Copy(jsonByte, 0, lockBytes, HeadLength, jsonByte.Length);
+                frameBytes[jsonLength.Length] = 0X00;
+                Array.Copy(jsonByte, 0, frameBytes, HeadLength, jsonByte.Length);
             }
             catch
             {
 
             }
-            return lockBytes;
+            return frameBytes;
         }
         
         /// <summary>
