@@ -348,7 +348,7 @@ namespace ObviTix
                         byte[] Json = System.Text.Encoding.UTF8.GetBytes(JsonStr);
                         // A header that does not decode to exactly 5 bytes can never be framed, so
                         // the row is deleted instead of being retried on every call.
-                        if (header.Length != 5)
+                        if (header.Length != HeadLength)
                         {
                             bll_NotUploadShInOutRecords.Delete(records[i].RecordID);
                             continue;
@@ -463,10 +463,10 @@ namespace ObviTix
                     System.DateTime currentTime = System.DateTime.Now;
                     model.AddDate = currentTime;
                     // sendDate must be at least 5 bytes long, which GetSendBytes always ensures.
-                    byte[] header = new byte[5];
+                    byte[] header = new byte[HeadLength];
                     Array.Copy(sendDate, 0, header, 0, HeadLength);
-                    byte[] JsonData = new byte[sendDate.Length - 5];
-                    Array.Copy(sendDate, 5, JsonData, 0, JsonData.Length);
+                    byte[] JsonData = new byte[sendDate.Length - HeadLength];
+                    Array.Copy(sendDate, HeadLength, JsonData, 0, JsonData.Length);
                     // Example: header bytes 14 00 00 00 00 become ten hex characters in front of
                     // the JSON text, and UploadAgainParkingRecords splits the string again at
                     // character 10.
