@@ -190,27 +190,27 @@ namespace ObviTix
         {
             try
             {
-                byte[] byteInRecordsIDs = (byte[])objInRecordsBytes;
+                byte[] byteInRecordsBytes = (byte[])objInRecordsBytes;
 
                 int i = 1;
                 for (; i > 0; i--)
                 {
-                    LogFileCode.WriteSHCJQLogMessage(string.Format("{0} {1} \n{2}", "发送进场数据", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsIDs, byteInRecordsIDs.Length)));
+                    LogFileCode.WriteSHCJQLogMessage(string.Format("{0} {1} \n{2}", "发送进场数据", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsBytes, byteInRecordsBytes.Length)));
                     //发送
                     if (Send_ParkingInfoPlatformMessage.SendSocket == null || !Send_ParkingInfoPlatformMessage.SendSocket.Connected)
                     {
                         if (!StartSocketConnect())
                         {
-                            if (AddNotUploadShInOutRecords(byteInRecordsIDs))
+                            if (AddNotUploadShInOutRecords(byteInRecordsBytes))
                             {
-                                Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "断开连接发送进场数据", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsIDs, byteInRecordsIDs.Length)));
+                                Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "断开连接发送进场数据", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsBytes, byteInRecordsBytes.Length)));
                                 return;
                             }
                             Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
                         }
                     }
                     List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x81, byteInRecordsIDs);
+                    receive = SendServerMessage(0x81, byteInRecordsBytes);
 
                     if (receive.Count == 2 && receive[0] == 0x01 && receive[1] == 0x00)
                     {
@@ -221,9 +221,9 @@ namespace ObviTix
                 }
                 if (i <= 0)
                 {
-                    if (AddNotUploadShInOutRecords(byteInRecordsIDs))
+                    if (AddNotUploadShInOutRecords(byteInRecordsBytes))
                     {
-                        Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "3次发送超时，保存未上传进场记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsIDs, byteInRecordsIDs.Length)));
+                        Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "3次发送超时，保存未上传进场记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteInRecordsBytes, byteInRecordsBytes.Length)));
                         return;
                     }
                     Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
@@ -243,27 +243,27 @@ namespace ObviTix
         {
             try
             {
-                byte[] byteOutRecordsIDs = (byte[])objOutRecordsBytes;
+                byte[] byteOutRecordsBytes = (byte[])objOutRecordsBytes;
 
                 int i = 1;
                 for (; i > 0; i--)
                 {
-                    LogFileCode.WriteSHCJQLogMessage(string.Format("{0} {1} \n{2}", "发送出场信息", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsIDs, byteOutRecordsIDs.Length)));
+                    LogFileCode.WriteSHCJQLogMessage(string.Format("{0} {1} \n{2}", "发送出场信息", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsBytes, byteOutRecordsBytes.Length)));
                     //发送
                     if (Send_ParkingInfoPlatformMessage.SendSocket == null || !Send_ParkingInfoPlatformMessage.SendSocket.Connected)
                     {
                         if (!StartSocketConnect())
                         {
-                            if (AddNotUploadShInOutRecords(byteOutRecordsIDs))
+                            if (AddNotUploadShInOutRecords(byteOutRecordsBytes))
                             {
-                                Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "断开连接发送出场信息", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsIDs, byteOutRecordsIDs.Length)));
+                                Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "断开连接发送出场信息", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsBytes, byteOutRecordsBytes.Length)));
                                 return;
                             }
                             Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
                         }
                     }
                     List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x82, byteOutRecordsIDs);
+                    receive = SendServerMessage(0x82, byteOutRecordsBytes);
 
 
                     if (receive.Count == 2 && receive[0] == 0x02 && receive[1] == 0x00)
@@ -274,9 +274,9 @@ namespace ObviTix
                 }
                 if (i <= 0)
                 {
-                    if (AddNotUploadShInOutRecords(byteOutRecordsIDs))
+                    if (AddNotUploadShInOutRecords(byteOutRecordsBytes))
                     {
-                        Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "3次发送超时，保存未上传出场记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsIDs, byteOutRecordsIDs.Length)));
+                        Util.LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "3次发送超时，保存未上传出场记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, Util.StringToByte.byteToHexStr(byteOutRecordsBytes, byteOutRecordsBytes.Length)));
                         return;
                     }
                     Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
@@ -429,7 +429,7 @@ namespace ObviTix
         /// <returns>true代表正常</returns>
         public static bool GetSendSocket()
         {
-            bool Flag = false;
+            bool connected = false;
             try
             {
                 if (SendSocket != null && SendSocket.Connected)
@@ -437,7 +437,7 @@ namespace ObviTix
                 SendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint ip = new IPEndPoint(IPAddress.Parse(ServerIP), ServerPort);
                 SendSocket.Connect(ip);                
-                Flag = true;
+                connected = true;
                 Util.LogFile.WriteLogMessage("连接停车信息平台成功，" + ip);
             }
             catch (Exception ex)
@@ -446,7 +446,7 @@ namespace ObviTix
                 SendSocket = null;
                 Util.LogFile.WriteErrorLogMessage("获取发送socket失败，" + ex.ToString());
             }
-            return Flag;
+            return connected;
         }
 
         /// <summary>
@@ -455,7 +455,7 @@ namespace ObviTix
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static bool StartSocketConnect()
         {
-            bool flag = false;
+            bool connected = false;
             try
             {
                 //如果客户端已经连接，说明已经初始化，终止处理
@@ -463,7 +463,7 @@ namespace ObviTix
                     return true;
                 if(GetSendSocket())
                 {
-                    flag = true;
+                    connected = true;
                     Thread thread = new Thread(new ThreadStart(ReceiveServerMessage));
                     thread.IsBackground = true;
                     thread.Start();  
@@ -473,7 +473,7 @@ namespace ObviTix
             {
                 Util.LogFile.WriteErrorLogMessage("连接停车信息平台失败，" + ex.ToString());
             }
-            return flag;
+            return connected;
         }
 
         /// <summary>
@@ -578,14 +578,14 @@ namespace ObviTix
                         //发送信息
                         Send_ParkingInfoPlatformMessage.SendSocket.Send(byteSend, byteSend.Length, SocketFlags.None);                   
                         LogFile.WriteLogMessage(string.Format("{0} {1} \n{2}", "重新发送停车信息平台记录", Send_ParkingInfoPlatformMessage.ServerIP + ":" + Send_ParkingInfoPlatformMessage.ServerPort, AgainRecords[i].SerialData));
-                        int heartBeat = 1;
-                        bool heartBeatFalg = false;
+                        int waitTimes = 1;
+                        bool received = false;
                         List<byte> shCommandData = new List<byte>();
-                        while (heartBeat > 0)
+                        while (waitTimes > 0)
                         {
-                            heartBeatFalg = shReceiveData.Received.WaitOne(TimeOutSH);    //等待应答超时时间
-                            heartBeat--;
-                            if (heartBeatFalg)
+                            received = shReceiveData.Received.WaitOne(TimeOutSH);    //等待应答超时时间
+                            waitTimes--;
+                            if (received)
                             {
                                 lock(dicShreceiveData)
                                 {
@@ -662,8 +662,8 @@ namespace ObviTix
                         continue;
                     }
 
-                    string str = System.Text.Encoding.ASCII.GetString(asyncMessage.ToArray());
-                    byte[] shAscll = StringToByte.strToToHexByte(str);
+                    string hexText = System.Text.Encoding.ASCII.GetString(asyncMessage.ToArray());
+                    byte[] shAscll = StringToByte.strToToHexByte(hexText);
                     if (shAscll.Length < shAscll[2] + 17)
                     {
                         continue;
@@ -800,25 +800,25 @@ namespace ObviTix
         /// <summary>
         /// 处理校时指令
         /// </summary>
-        /// <param name="sd">指令</param>
-        public static void ProcessCheckTimeCommand(List<byte> sd)
+        /// <param name="timeData">指令</param>
+        public static void ProcessCheckTimeCommand(List<byte> timeData)
         {
             try
             {
-                if (sd.Count != 6)
+                if (timeData.Count != 6)
                 {
-                    if (sd.Count == 2)
+                    if (timeData.Count == 2)
                     {
-                        Util.LogFile.WriteLogMessage("系统时间确认数据直接返回！" + ListToString(sd));
+                        Util.LogFile.WriteLogMessage("系统时间确认数据直接返回！" + ListToString(timeData));
                     }
                     else
                     {
-                        Util.LogFile.WriteLogMessage("系统时间长度不正确" + ListToString(sd));
+                        Util.LogFile.WriteLogMessage("系统时间长度不正确" + ListToString(timeData));
                     }
                     return;
                 }  
 
-                DateTime dt = new DateTime(sd[0] + 2000, sd[1], sd[2], sd[3], sd[4], sd[5]);
+                DateTime dt = new DateTime(timeData[0] + 2000, timeData[1], timeData[2], timeData[3], timeData[4], timeData[5]);
                 SYSTEMTIME s = new SYSTEMTIME();
                 s.FromDateTime(dt);
                 Send_ParkingInfoPlatformMessage.SetLocalTime(ref s);
@@ -896,9 +896,9 @@ namespace ObviTix
         public static string Get_ConfigValue(string AppKey)
         {
             string strValue = string.Empty;
-            string baseDir = System.Windows.Forms.Application.ExecutablePath + ".config";
+            string configPath = System.Windows.Forms.Application.ExecutablePath + ".config";
             System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
-            xDoc.Load(baseDir);
+            xDoc.Load(configPath);
             strValue = xDoc.SelectSingleNode("//appSettings//add[@key='" + AppKey + "']").Attributes["value"].Value;
             return strValue;
         }
