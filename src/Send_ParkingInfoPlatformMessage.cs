@@ -209,8 +209,7 @@ namespace ObviTix
                             Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
                         }
                     }
-                    List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x81, byteInRecordsBytes);
+                    List<byte> receive = SendServerMessage(0x81, byteInRecordsBytes);
 
                     if (receive.Count == 2 && receive[0] == 0x01 && receive[1] == 0x00)
                     {
@@ -262,8 +261,7 @@ namespace ObviTix
                             Util.LogFile.WriteErrorLogMessage("需要检查数据库连接！");
                         }
                     }
-                    List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x82, byteOutRecordsBytes);
+                    List<byte> receive = SendServerMessage(0x82, byteOutRecordsBytes);
 
 
                     if (receive.Count == 2 && receive[0] == 0x02 && receive[1] == 0x00)
@@ -311,8 +309,7 @@ namespace ObviTix
                             return;
                         }
                     }
-                    List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x83, byteSpaceNumRecordsBytes);
+                    List<byte> receive = SendServerMessage(0x83, byteSpaceNumRecordsBytes);
 
 
                     if (receive.Count == 2 && receive[0] == 0x03 && receive[1] == 0x00)
@@ -355,8 +352,7 @@ namespace ObviTix
                             return;
                         }
                     }
-                    List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x84, byteSysStateRecordsBytes);
+                    List<byte> receive = SendServerMessage(0x84, byteSysStateRecordsBytes);
 
 
                     if (receive.Count == 2 && receive[0] == 0x04 && receive[1] == 0x00)
@@ -401,8 +397,7 @@ namespace ObviTix
                             return;
                         }
                     }
-                    List<byte> receive = new List<byte>();
-                    receive = SendServerMessage(0x85, byteshDateTime);
+                    List<byte> receive = SendServerMessage(0x85, byteshDateTime);
 
 
                     if (receive.Count == 2 )
