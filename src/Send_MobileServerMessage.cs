@@ -201,12 +201,12 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
                             // The key is the reply's "result" field and is sent with every later
                             // request.
-                            LoginKey = strResult["result"].ToString();
+                            LoginKey = objResult["result"].ToString();
                             LogFile.WriteLogMessage("登录手机平台成功，" + LoginKey);
                         }
                     }
@@ -274,18 +274,18 @@ namespace ObviTix
                 {
                     UpKeepAliveDateTime = DateTime.Now;
                     result = result.Replace("\0", "");
-                    JSONObject strResult = JSONConvert.DeserializeObject(result);
-                    if (strResult["result"] != null)
+                    JSONObject objResult = JSONConvert.DeserializeObject(result);
+                    if (objResult["result"] != null)
                     {
                         // Any result other than "0" queues the record, and "3" also triggers a
                         // fresh login. An empty reply from a timeout or send error is queued the
                         // same way.
-                        if (strResult["result"].ToString() != "0")
+                        if (objResult["result"].ToString() != "0")
                         {
                             bllUploadInfo.Add(model.parkId, int.Parse(model.record_id), DateTime.Parse(model.inTime), model.licensePlateNumber, model.imgName, 0);
                         }
 
-                        if (strResult["result"].ToString() == "3")
+                        if (objResult["result"].ToString() == "3")
                         {
                             Login();
                         }
@@ -348,17 +348,17 @@ namespace ObviTix
                 {
                     UpKeepAliveDateTime = DateTime.Now;
                     result = result.Replace("\0", "");
-                    JSONObject strResult = JSONConvert.DeserializeObject(result);
-                    if (strResult["result"] != null)
+                    JSONObject objResult = JSONConvert.DeserializeObject(result);
+                    if (objResult["result"] != null)
                     {
                         // The same result rules as the entry upload apply: non-zero queues the
                         // record, and "3" logs in again.
-                        if (strResult["result"].ToString() != "0")
+                        if (objResult["result"].ToString() != "0")
                         {
                             bllUploadInfo.Add(model.parkId, int.Parse(model.record_id), DateTime.Parse(model.outTime), model.licensePlateNumber, model.imgName, 1);
                         }
 
-                        if (strResult["result"].ToString() == "3")
+                        if (objResult["result"].ToString() == "3")
                         {
                             Login();
                         }
@@ -406,10 +406,10 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
                                 blEdit = true;
                             }
@@ -454,9 +454,9 @@ namespace ObviTix
             {
                 UpKeepAliveDateTime = DateTime.Now;
                 result = result.Replace("\0", "");
-                JSONObject strResult = JSONConvert.DeserializeObject(result);
-                blClear = strResult["result"].ToString() == "0";
-                if (strResult["result"].ToString() == "3")
+                JSONObject objResult = JSONConvert.DeserializeObject(result);
+                blClear = objResult["result"].ToString() == "0";
+                if (objResult["result"].ToString() == "3")
                 {
                     LoginKey = string.Empty;
                     SendSocket.Close();
@@ -860,10 +860,10 @@ namespace ObviTix
                         if (recviceMessage != string.Empty)
                         {
                             recviceMessage = recviceMessage.Replace("\0", "");
-                            JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                            if (strResult["result"] != null)
+                            JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                            if (objResult["result"] != null)
                             {
-                                if (strResult["result"].ToString() == "0")
+                                if (objResult["result"].ToString() == "0")
                                 {
                                     bllUpload.Delete(uploadList[index].RecordID);
                                 }
@@ -942,10 +942,10 @@ namespace ObviTix
                         if (recviceMessage != string.Empty)
                         {
                             recviceMessage = recviceMessage.Replace("\0", "");
-                            JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                            if (strResult["result"] != null)
+                            JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                            if (objResult["result"] != null)
                             {
-                                if (strResult["result"].ToString() == "0")
+                                if (objResult["result"].ToString() == "0")
                                 {
                                     bllUpload.Delete(uploadList[index].RecordID);
                                 }
@@ -1649,10 +1649,10 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
                                 blSetParkingNumber = true;
                             }
@@ -1728,13 +1728,13 @@ namespace ObviTix
                     if (recviceMessage != string.Empty)
                     {
                         recviceMessage = recviceMessage.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
-                                PayCodeContent = strResult["contentQrCode"].ToString();
-                                outTradeNo = strResult["outTradeNo"].ToString();
+                                PayCodeContent = objResult["contentQrCode"].ToString();
+                                outTradeNo = objResult["outTradeNo"].ToString();
                             }
                         }
                     }
