@@ -815,21 +815,21 @@ namespace ObviTix
                     {
                         uploadList[index].ParkingID = parkId;
 
-                        string Url = string.Empty;
+                        string Command = string.Empty;
                         if (uploadList[index].InOut == 0)
-                            Url = "uploadEntranceInfo";
+                            Command = "uploadEntranceInfo";
                         else
-                            Url = "uploadExportInfo";
+                            Command = "uploadExportInfo";
                         // The current LoginKey and parkId are used for every resent record.
                         string strData = GetUploadJsonDate(uploadList[index]);
-                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
+                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Command, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
-                            dicReviceData[Url] = itemInfo;
+                            dicReviceData[Command] = itemInfo;
                         }
                         lock (SendSocket)
                         {
@@ -851,7 +851,7 @@ namespace ObviTix
                             {
                                 lock (dicReviceData)
                                 {
-                                    recviceMessage = dicReviceData[Url].jsonData;
+                                    recviceMessage = dicReviceData[Command].jsonData;
                                 }
                                 itemInfo = null;
                                 break;
@@ -869,7 +869,7 @@ namespace ObviTix
                                 }
                             }
                         }
-                        RemoveReviceData(Url);
+                        RemoveReviceData(Command);
                     }
                 }
 
@@ -904,17 +904,17 @@ namespace ObviTix
                     {
                         uploadList[index].ParkingID = parkId;
 
-                        string Url = string.Empty;
-                        Url = "updateLicensePlateNumber";
+                        string Command = string.Empty;
+                        Command = "updateLicensePlateNumber";
                         string strData = GetUploadCorrectcarcodeJsonDate(uploadList[index]);
-                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
+                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Command, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
-                            dicReviceData[Url] = itemInfo;
+                            dicReviceData[Command] = itemInfo;
                         }
                         lock (SendSocket)
                         {
@@ -933,7 +933,7 @@ namespace ObviTix
                             {
                                 lock (dicReviceData)
                                 {
-                                    recviceMessage = dicReviceData[Url].jsonData;
+                                    recviceMessage = dicReviceData[Command].jsonData;
                                 }
                                 itemInfo = null;
                                 break;
@@ -951,7 +951,7 @@ namespace ObviTix
                                 }
                             }
                         }
-                        RemoveReviceData(Url);
+                        RemoveReviceData(Command);
                     }
                 }
 
@@ -1681,7 +1681,7 @@ namespace ObviTix
             {
                 if (SendSocket != null && SendSocket.Connected)
                 {
-                    string url = "devicePreOrder";
+                    string Command = "devicePreOrder";
 
                     PayCodeInfo model = new PayCodeInfo();
                     model.parkId = parkId;
@@ -1692,7 +1692,7 @@ namespace ObviTix
                     model.devicePaySerialNumber = SerialNumber;
                     string strJson = JSONConvert.GetJson(model);
                     strJson = strJson.Replace("k__BackingField", "").Replace("<", "").Replace(">", "");
-                    string strData = GetJsonDataFormat(url, "request", GetSerialNumber(), strJson);
+                    string strData = GetJsonDataFormat(Command, "request", GetSerialNumber(), strJson);
 
                     byte[] byData = Encoding.UTF8.GetBytes(strData);
                     ReviceDataInfo itemInfo;
@@ -1700,7 +1700,7 @@ namespace ObviTix
                     {
                         itemInfo = new ReviceDataInfo();
                         itemInfo.Received = new AutoResetEvent(false);
-                        dicReviceData[url] = itemInfo;
+                        dicReviceData[Command] = itemInfo;
                     }
                     SendSocket.Send(byData, byData.Length, SocketFlags.None);
 
@@ -1717,7 +1717,7 @@ namespace ObviTix
                         {
                             lock (dicReviceData)
                             {
-                                recviceMessage = dicReviceData[url].jsonData;
+                                recviceMessage = dicReviceData[Command].jsonData;
                             }
                             itemInfo = null;
                             break;
@@ -1738,7 +1738,7 @@ namespace ObviTix
                             }
                         }
                     }
-                    RemoveReviceData(url);
+                    RemoveReviceData(Command);
                 }
 
             }
