@@ -904,8 +904,7 @@ namespace ObviTix
                     {
                         uploadList[index].ParkingID = parkId;
 
-                        string Command = string.Empty;
-                        Command = "updateLicensePlateNumber";
+                        string Command = "updateLicensePlateNumber";
                         string strData = GetUploadCorrectcarcodeJsonDate(uploadList[index]);
                         string sendData = Send_MobileServerMessage.GetJsonDataFormat(Command, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
