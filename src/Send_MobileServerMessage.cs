@@ -562,7 +562,7 @@ namespace ObviTix
         /// <returns></returns>
         public static bool GetSendSocket()
         {
-            bool bl = false;
+            bool connected = false;
             try
             {
                 if (SendSocket != null && SendSocket.Connected)
@@ -607,7 +607,7 @@ namespace ObviTix
                     if (Host.TestNetConnected(serverIP, intTimeout, 3))
                     {
                         SendSocket.Connect(serverpoint);
-                        bl = true;
+                        connected = true;
                         LogFile.WriteLogMessage("连接手机平台成功，" + serverpoint);
                     }
                     else
@@ -628,7 +628,7 @@ namespace ObviTix
                 LogFile.WriteErrorLogMessage("获取发送socket失败，" + ex.ToString());
             }
 
-            return bl;
+            return connected;
         }
 
         /// <summary>
@@ -637,7 +637,7 @@ namespace ObviTix
         /// <returns></returns>
         public static bool StartSocketConnect()
         {
-            bool bl = false;
+            bool connected = false;
             try
             {
                 // This serializes connection setup between the upload threads and the reconnect
@@ -653,7 +653,7 @@ namespace ObviTix
                     if (GetSendSocket())
                     {
                         LoginKey = string.Empty;
-                        bl = true;
+                        connected = true;
 
                         //开辟接收线程
                         Thread RecieveThread = new Thread(ReviceServerMessage);
@@ -672,7 +672,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("连接手机平台失败，" + ex.ToString());
             }
-            return bl;
+            return connected;
         }
         /// <summary>
         /// 开启Socket连接，无数据接收方法
@@ -682,7 +682,7 @@ namespace ObviTix
         {
             // Unlike StartSocketConnect, this does not take objLock and uses the ByClient receive
             // loop. Callers must not run it at the same time as another connect.
-            bool bl = false;
+            bool connected = false;
             try
             {
                 if (SendSocket != null && SendSocket.Connected)
@@ -693,7 +693,7 @@ namespace ObviTix
                 if (GetSendSocket())
                 {
                     LoginKey = string.Empty;
-                    bl = true;
+                    connected = true;
 
                     //开辟接收线程
                     Thread RecieveThread = new Thread(ReviceServerMessageByClient);
@@ -707,7 +707,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("连接手机平台失败，" + ex.ToString());
             }
-            return bl;
+            return connected;
         }
 
         /// <summary>
