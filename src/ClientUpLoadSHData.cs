@@ -179,9 +179,9 @@ namespace ObviTix
             obj[4] = recordType;
             obj[5] = consumeType;
             obj[6] = consumeCardRecordsId;
-            Thread UpLoadLoginThreads = new Thread(new ParameterizedThreadStart(UpLoadTrafficCardChargeThread));
-            UpLoadLoginThreads.IsBackground = true;
-            UpLoadLoginThreads.Start(obj);
+            Thread UpLoadTrafficCardChargeThreads = new Thread(new ParameterizedThreadStart(UpLoadTrafficCardChargeThread));
+            UpLoadTrafficCardChargeThreads.IsBackground = true;
+            UpLoadTrafficCardChargeThreads.Start(obj);
         }
         private static void UpLoadTrafficCardChargeThread(object o)
         {
