@@ -126,21 +126,21 @@ namespace ObviTix
         {
             // The arguments are boxed into an array because ParameterizedThreadStart takes a
             // single object; the order must match the unpacking in UpLoadLoginThread.
-            object[] obj = new object[2];
-            obj[0] = OperatorId;
-            obj[1] = batchCode;
+            object[] args = new object[2];
+            args[0] = OperatorId;
+            args[1] = batchCode;
             Thread UpLoadLoginThreads = new Thread(new ParameterizedThreadStart(UpLoadLoginThread));
             UpLoadLoginThreads.IsBackground = true;
-            UpLoadLoginThreads.Start(obj);
+            UpLoadLoginThreads.Start(args);
         }
         private static void UpLoadLoginThread(object o)
         {
 
-            object[] obj = o as object[];
-            // If the argument is not an object[], obj is null and this throws outside the try,
+            object[] args = o as object[];
+            // If the argument is not an object[], args is null and this throws outside the try,
             // ending the thread without a log entry.
-            int OperatorId = Convert.ToInt32(obj[0]);
-            string batchCode = Convert.ToString(obj[1]);
+            int OperatorId = Convert.ToInt32(args[0]);
+            string batchCode = Convert.ToString(args[1]);
 
 
             //此方法将访问上海市政上传接口资料
@@ -171,28 +171,28 @@ namespace ObviTix
         {
             // Array index order is the contract with UpLoadTrafficCardChargeThread; changing one
             // side without the other swaps the fields.
-            object[] obj = new object[7];
-            obj[0] = OperatorId;
-            obj[1] = batchCode;
-            obj[2] = bizSn;
-            obj[3] = tradeType;
-            obj[4] = recordType;
-            obj[5] = consumeType;
-            obj[6] = consumeCardRecordsId;
+            object[] args = new object[7];
+            args[0] = OperatorId;
+            args[1] = batchCode;
+            args[2] = bizSn;
+            args[3] = tradeType;
+            args[4] = recordType;
+            args[5] = consumeType;
+            args[6] = consumeCardRecordsId;
             Thread UpLoadTrafficCardChargeThreads = new Thread(new ParameterizedThreadStart(UpLoadTrafficCardChargeThread));
             UpLoadTrafficCardChargeThreads.IsBackground = true;
-            UpLoadTrafficCardChargeThreads.Start(obj);
+            UpLoadTrafficCardChargeThreads.Start(args);
         }
         private static void UpLoadTrafficCardChargeThread(object o)
         {
-            object[] obj = o as object[];
-            int OperatorId = Convert.ToInt32(obj[0]);
-            string batchCode = Convert.ToString(obj[1]);
-            string bizSn = Convert.ToString(obj[2]);
-            int tradeType = Convert.ToInt32(obj[3]);
-            int recordType = Convert.ToInt32(obj[4]);
-            int consumeType = Convert.ToInt32(obj[5]);
-            int consumeCardRecordsId = Convert.ToInt32(obj[6]);
+            object[] args = o as object[];
+            int OperatorId = Convert.ToInt32(args[0]);
+            string batchCode = Convert.ToString(args[1]);
+            string bizSn = Convert.ToString(args[2]);
+            int tradeType = Convert.ToInt32(args[3]);
+            int recordType = Convert.ToInt32(args[4]);
+            int consumeType = Convert.ToInt32(args[5]);
+            int consumeCardRecordsId = Convert.ToInt32(args[6]);
 
 
             //此方法将访问上海市政上传接口资料
