@@ -851,14 +851,12 @@ namespace ObviTix
         /// <returns></returns>
         public static string ListToString(List<byte> list)
         {
-            List<byte> streamByte = new List<byte>();
             string str = string.Empty;
             try
             {
-                streamByte = list;
-                for (int i = 0; i < streamByte.Count; i++)
+                for (int i = 0; i < list.Count; i++)
                 {
-                    str += streamByte[i].ToString("X2");
+                    str += list[i].ToString("X2");
                 }
             }
             catch
