@@ -6,7 +6,7 @@ namespace ObviTix
     /// 上海停车信息平台报文打包。帧格式与 Send_ParkingInfoPlatformMessage.CheckReceiveMessage 校验的相同：
     /// 字节 0-1：0xAA 0xA5；字节 2：数据长度 n；字节 3-12：保留，填 0x00；字节 13：命令（shcommand()）；
     /// 字节 14..13+n：数据；随后 3 字节：校验和（字节 2..13+n 之和的低 8 位）、结束符 0x55 0xAA。总长 n+17。
-    /// 目前只打包 ShDateTime（src 只用到它）。
+    /// 目前只打包 ShDateTime（程序只用到它）。
     /// </summary>
     public class Operate<T> where T : chCommand
     {
