@@ -201,12 +201,12 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
                             // The key is the reply's "result" field and is sent with every later
                             // request.
-                            LoginKey = strResult["result"].ToString();
+                            LoginKey = objResult["result"].ToString();
                             LogFile.WriteLogMessage("登录手机平台成功，" + LoginKey);
                         }
                     }
@@ -274,18 +274,18 @@ namespace ObviTix
                 {
                     UpKeepAliveDateTime = DateTime.Now;
                     result = result.Replace("\0", "");
-                    JSONObject strResult = JSONConvert.DeserializeObject(result);
-                    if (strResult["result"] != null)
+                    JSONObject objResult = JSONConvert.DeserializeObject(result);
+                    if (objResult["result"] != null)
                     {
                         // Any result other than "0" queues the record, and "3" also triggers a
                         // fresh login. An empty reply from a timeout or send error is queued the
                         // same way.
-                        if (strResult["result"].ToString() != "0")
+                        if (objResult["result"].ToString() != "0")
                         {
                             bllUploadInfo.Add(model.parkId, int.Parse(model.record_id), DateTime.Parse(model.inTime), model.licensePlateNumber, model.imgName, 0);
                         }
 
-                        if (strResult["result"].ToString() == "3")
+                        if (objResult["result"].ToString() == "3")
                         {
                             Login();
                         }
@@ -348,17 +348,17 @@ namespace ObviTix
                 {
                     UpKeepAliveDateTime = DateTime.Now;
                     result = result.Replace("\0", "");
-                    JSONObject strResult = JSONConvert.DeserializeObject(result);
-                    if (strResult["result"] != null)
+                    JSONObject objResult = JSONConvert.DeserializeObject(result);
+                    if (objResult["result"] != null)
                     {
                         // The same result rules as the entry upload apply: non-zero queues the
                         // record, and "3" logs in again.
-                        if (strResult["result"].ToString() != "0")
+                        if (objResult["result"].ToString() != "0")
                         {
                             bllUploadInfo.Add(model.parkId, int.Parse(model.record_id), DateTime.Parse(model.outTime), model.licensePlateNumber, model.imgName, 1);
                         }
 
-                        if (strResult["result"].ToString() == "3")
+                        if (objResult["result"].ToString() == "3")
                         {
                             Login();
                         }
@@ -406,10 +406,10 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
                                 blEdit = true;
                             }
@@ -454,9 +454,9 @@ namespace ObviTix
             {
                 UpKeepAliveDateTime = DateTime.Now;
                 result = result.Replace("\0", "");
-                JSONObject strResult = JSONConvert.DeserializeObject(result);
-                blClear = strResult["result"].ToString() == "0";
-                if (strResult["result"].ToString() == "3")
+                JSONObject objResult = JSONConvert.DeserializeObject(result);
+                blClear = objResult["result"].ToString() == "0";
+                if (objResult["result"].ToString() == "3")
                 {
                     LoginKey = string.Empty;
                     SendSocket.Close();
@@ -562,7 +562,7 @@ namespace ObviTix
         /// <returns></returns>
         public static bool GetSendSocket()
         {
-            bool bl = false;
+            bool connected = false;
             try
             {
                 if (SendSocket != null && SendSocket.Connected)
@@ -607,7 +607,7 @@ namespace ObviTix
                     if (Host.TestNetConnected(serverIP, intTimeout, 3))
                     {
                         SendSocket.Connect(serverpoint);
-                        bl = true;
+                        connected = true;
                         LogFile.WriteLogMessage("连接手机平台成功，" + serverpoint);
                     }
                     else
@@ -628,7 +628,7 @@ namespace ObviTix
                 LogFile.WriteErrorLogMessage("获取发送socket失败，" + ex.ToString());
             }
 
-            return bl;
+            return connected;
         }
 
         /// <summary>
@@ -637,7 +637,7 @@ namespace ObviTix
         /// <returns></returns>
         public static bool StartSocketConnect()
         {
-            bool bl = false;
+            bool connected = false;
             try
             {
                 // This serializes connection setup between the upload threads and the reconnect
@@ -653,7 +653,7 @@ namespace ObviTix
                     if (GetSendSocket())
                     {
                         LoginKey = string.Empty;
-                        bl = true;
+                        connected = true;
 
                         //开辟接收线程
                         Thread RecieveThread = new Thread(ReviceServerMessage);
@@ -672,7 +672,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("连接手机平台失败，" + ex.ToString());
             }
-            return bl;
+            return connected;
         }
         /// <summary>
         /// 开启Socket连接，无数据接收方法
@@ -682,7 +682,7 @@ namespace ObviTix
         {
             // Unlike StartSocketConnect, this does not take objLock and uses the ByClient receive
             // loop. Callers must not run it at the same time as another connect.
-            bool bl = false;
+            bool connected = false;
             try
             {
                 if (SendSocket != null && SendSocket.Connected)
@@ -693,7 +693,7 @@ namespace ObviTix
                 if (GetSendSocket())
                 {
                     LoginKey = string.Empty;
-                    bl = true;
+                    connected = true;
 
                     //开辟接收线程
                     Thread RecieveThread = new Thread(ReviceServerMessageByClient);
@@ -707,7 +707,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("连接手机平台失败，" + ex.ToString());
             }
-            return bl;
+            return connected;
         }
 
         /// <summary>
@@ -815,21 +815,21 @@ namespace ObviTix
                     {
                         uploadList[index].ParkingID = parkId;
 
-                        string Url = string.Empty;
+                        string Command = string.Empty;
                         if (uploadList[index].InOut == 0)
-                            Url = "uploadEntranceInfo";
+                            Command = "uploadEntranceInfo";
                         else
-                            Url = "uploadExportInfo";
+                            Command = "uploadExportInfo";
                         // The current LoginKey and parkId are used for every resent record.
                         string strData = GetUploadJsonDate(uploadList[index]);
-                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
+                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Command, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
-                            dicReviceData[Url] = itemInfo;
+                            dicReviceData[Command] = itemInfo;
                         }
                         lock (SendSocket)
                         {
@@ -851,7 +851,7 @@ namespace ObviTix
                             {
                                 lock (dicReviceData)
                                 {
-                                    recviceMessage = dicReviceData[Url].jsonData;
+                                    recviceMessage = dicReviceData[Command].jsonData;
                                 }
                                 itemInfo = null;
                                 break;
@@ -860,16 +860,16 @@ namespace ObviTix
                         if (recviceMessage != string.Empty)
                         {
                             recviceMessage = recviceMessage.Replace("\0", "");
-                            JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                            if (strResult["result"] != null)
+                            JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                            if (objResult["result"] != null)
                             {
-                                if (strResult["result"].ToString() == "0")
+                                if (objResult["result"].ToString() == "0")
                                 {
                                     bllUpload.Delete(uploadList[index].RecordID);
                                 }
                             }
                         }
-                        RemoveReviceData(Url);
+                        RemoveReviceData(Command);
                     }
                 }
 
@@ -904,17 +904,16 @@ namespace ObviTix
                     {
                         uploadList[index].ParkingID = parkId;
 
-                        string Url = string.Empty;
-                        Url = "updateLicensePlateNumber";
+                        string Command = "updateLicensePlateNumber";
                         string strData = GetUploadCorrectcarcodeJsonDate(uploadList[index]);
-                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Url, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
+                        string sendData = Send_MobileServerMessage.GetJsonDataFormat(Command, "request", Send_MobileServerMessage.GetSerialNumber(), strData);
 
                         byte[] byData = Encoding.UTF8.GetBytes(sendData);
                         lock (dicReviceData)
                         {
                             itemInfo = new ReviceDataInfo();
                             itemInfo.Received = new AutoResetEvent(false);
-                            dicReviceData[Url] = itemInfo;
+                            dicReviceData[Command] = itemInfo;
                         }
                         lock (SendSocket)
                         {
@@ -933,7 +932,7 @@ namespace ObviTix
                             {
                                 lock (dicReviceData)
                                 {
-                                    recviceMessage = dicReviceData[Url].jsonData;
+                                    recviceMessage = dicReviceData[Command].jsonData;
                                 }
                                 itemInfo = null;
                                 break;
@@ -942,16 +941,16 @@ namespace ObviTix
                         if (recviceMessage != string.Empty)
                         {
                             recviceMessage = recviceMessage.Replace("\0", "");
-                            JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                            if (strResult["result"] != null)
+                            JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                            if (objResult["result"] != null)
                             {
-                                if (strResult["result"].ToString() == "0")
+                                if (objResult["result"].ToString() == "0")
                                 {
                                     bllUpload.Delete(uploadList[index].RecordID);
                                 }
                             }
                         }
-                        RemoveReviceData(Url);
+                        RemoveReviceData(Command);
                     }
                 }
 
@@ -1649,10 +1648,10 @@ namespace ObviTix
                     {
                         UpKeepAliveDateTime = DateTime.Now;
                         result = result.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(result);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(result);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
                                 blSetParkingNumber = true;
                             }
@@ -1681,7 +1680,7 @@ namespace ObviTix
             {
                 if (SendSocket != null && SendSocket.Connected)
                 {
-                    string url = "devicePreOrder";
+                    string Command = "devicePreOrder";
 
                     PayCodeInfo model = new PayCodeInfo();
                     model.parkId = parkId;
@@ -1692,7 +1691,7 @@ namespace ObviTix
                     model.devicePaySerialNumber = SerialNumber;
                     string strJson = JSONConvert.GetJson(model);
                     strJson = strJson.Replace("k__BackingField", "").Replace("<", "").Replace(">", "");
-                    string strData = GetJsonDataFormat(url, "request", GetSerialNumber(), strJson);
+                    string strData = GetJsonDataFormat(Command, "request", GetSerialNumber(), strJson);
 
                     byte[] byData = Encoding.UTF8.GetBytes(strData);
                     ReviceDataInfo itemInfo;
@@ -1700,7 +1699,7 @@ namespace ObviTix
                     {
                         itemInfo = new ReviceDataInfo();
                         itemInfo.Received = new AutoResetEvent(false);
-                        dicReviceData[url] = itemInfo;
+                        dicReviceData[Command] = itemInfo;
                     }
                     SendSocket.Send(byData, byData.Length, SocketFlags.None);
 
@@ -1717,7 +1716,7 @@ namespace ObviTix
                         {
                             lock (dicReviceData)
                             {
-                                recviceMessage = dicReviceData[url].jsonData;
+                                recviceMessage = dicReviceData[Command].jsonData;
                             }
                             itemInfo = null;
                             break;
@@ -1728,17 +1727,17 @@ namespace ObviTix
                     if (recviceMessage != string.Empty)
                     {
                         recviceMessage = recviceMessage.Replace("\0", "");
-                        JSONObject strResult = JSONConvert.DeserializeObject(recviceMessage);
-                        if (strResult["result"] != null)
+                        JSONObject objResult = JSONConvert.DeserializeObject(recviceMessage);
+                        if (objResult["result"] != null)
                         {
-                            if (strResult["result"].ToString() == "0")
+                            if (objResult["result"].ToString() == "0")
                             {
-                                PayCodeContent = strResult["contentQrCode"].ToString();
-                                outTradeNo = strResult["outTradeNo"].ToString();
+                                PayCodeContent = objResult["contentQrCode"].ToString();
+                                outTradeNo = objResult["outTradeNo"].ToString();
                             }
                         }
                     }
-                    RemoveReviceData(url);
+                    RemoveReviceData(Command);
                 }
 
             }
