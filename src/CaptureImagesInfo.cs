@@ -78,7 +78,7 @@ namespace ObviTix
             string FilePathName = TerminalInformation.PhotoPath + FilePath;
             if (System.IO.File.Exists(FilePathName))
             {
-                p_List = GetImageByte(RequestType, FilePath.ToString());
+                p_List = GetImageByte(RequestType, FilePath);
             }
 
             return p_List;
@@ -102,10 +102,10 @@ namespace ObviTix
         private List<byte> returnList(string strSendInfo)
         {
             List<byte> p_List = new List<byte>();
-            byte[] btsSendLinkInfo02 = System.Text.Encoding.UTF8.GetBytes(strSendInfo);
-            string length = btsSendLinkInfo02.Length.ToString();
+            byte[] sendBytes = System.Text.Encoding.UTF8.GetBytes(strSendInfo);
+            string length = sendBytes.Length.ToString();
             byte[] btLength = System.Text.Encoding.UTF8.GetBytes(length);
-            int iLength = btLength.Length + btsSendLinkInfo02.Length;
+            int iLength = btLength.Length + sendBytes.Length;
             string SendInfo = iLength + strSendInfo;
             byte[] resultdata = System.Text.Encoding.UTF8.GetBytes(SendInfo);
             for (int i = 0; i < resultdata.Length; i++)
