@@ -108,7 +108,7 @@ namespace ObviTix
                 return imagePath;
             }
             //抓拍
-            if (model_camera.CameraBrandType == 1)
+            if (model_camera.CameraBrandType == (int)CameraType.大华)
             {
                 if (camera_dahua.IsConnect(model_camera.CameraID.ToString()))
                 {
