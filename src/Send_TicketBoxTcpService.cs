@@ -63,7 +63,7 @@ namespace ObviTix
 
                     // Only the first Receive call is read, so a reply has to arrive in one read of
                     // up to 64 KB.
-                    byte[] strdate = new byte[65536];
+                    byte[] receiveBuffer = new byte[65536];
                     //连接设备    
                     SocketClient.Connect(ipEndpoint);
 
@@ -71,29 +71,29 @@ namespace ObviTix
                     if (SocketClient.Connected)
                     {
                         EndPoint endpoint = SocketClient.RemoteEndPoint;
-                        IPEndPoint dd = (IPEndPoint)endpoint;
-                        string str_ip2 = dd.Address.ToString();
-                        string strport = dd.Port.ToString();
+                        IPEndPoint remotePoint = (IPEndPoint)endpoint;
+                        string str_ip2 = remotePoint.Address.ToString();
+                        string strport = remotePoint.Port.ToString();
 
                         SocketClient.Send(bitData, bitData.Length, 0);
                         LogFile.WriteLogMessage("发送服务请求" + str_ip2 + "：" + strport + "\n" + myRequest.ToString());
 
                         //接收数据
-                        int len = SocketClient.Receive(strdate, strdate.Length, 0);
+                        int len = SocketClient.Receive(receiveBuffer, receiveBuffer.Length, 0);
                         if (len != 0)
                         {
                             // The reply starts with an ASCII byte count, ended by a newline, that
                             // covers the whole frame.
-                            string ss = Encoding.UTF8.GetString(strdate).Split('\n')[0];
-                            if (ss != "")
+                            string lengthText = Encoding.UTF8.GetString(receiveBuffer).Split('\n')[0];
+                            if (lengthText != "")
                             {
-                                string[] s = ss.Split('\0');
+                                string[] lengthParts = lengthText.Split('\0');
                                 int declaredLength;
                                 // The response is parsed only when the prefix is a number that
                                 // does not exceed the bytes actually received.
-                                if (s.Length<1000 && int.TryParse(ss, out declaredLength) && declaredLength <= len)
+                                if (lengthParts.Length<1000 && int.TryParse(lengthText, out declaredLength) && declaredLength <= len)
                                 {
-                                    myResponse = MyResponse.ParseFrom(Get_Bytes(ss, strdate));
+                                    myResponse = MyResponse.ParseFrom(Get_Bytes(lengthText, receiveBuffer));
                                     LogFile.WriteLogMessage("收到服务返回" + str_ip2 + "：" + strport + "\n" + myResponse.ToString());
                                 }
                             }
