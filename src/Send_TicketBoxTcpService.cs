@@ -499,7 +499,7 @@ namespace ObviTix
                 string StationNo = obj_values.ToString().Split('@')[1];
                 string ledWord1 = obj_values.ToString().Split('@')[2];
                 string ledWord2 = obj_values.ToString().Split('@')[3];
-                MyResponse myResponse = TicketBoxLed_SendServiceRequest(StationType, StationNo, "0", "01006403EA60", ledWord1, "02006403EA60", ledWord2);
+                TicketBoxLed_SendServiceRequest(StationType, StationNo, "0", "01006403EA60", ledWord1, "02006403EA60", ledWord2);
             }
             catch (Exception ex)
             {
