@@ -213,17 +213,17 @@ namespace ObviTix
                                         {
                                             if (ProcessCarIn != null)
                                             {
-                                                TriggerCarCodeInData chargeData = JSONConvert.Newtonsoft_JsonDeserialize<TriggerCarCodeInData>(sendCarMessage);
-                                                ProcessCarIn(chargeData);
+                                                TriggerCarCodeInData carInData = JSONConvert.Newtonsoft_JsonDeserialize<TriggerCarCodeInData>(sendCarMessage);
+                                                ProcessCarIn(carInData);
                                             }
                                         }
                                         break;
                                     case (byte)Order.SendWhiteShowInOut:
                                         operatename = "实时监控界面显示票箱卡号对应的车辆信息";
-                                        string te = GetMessage(DataList.ToArray());
-                                        if (!string.IsNullOrEmpty(te))
+                                        string inOutMessage = GetMessage(DataList.ToArray());
+                                        if (!string.IsNullOrEmpty(inOutMessage))
                                         {
-                                            var arry = te.Split('&');
+                                            var arry = inOutMessage.Split('&');
                                             string serial = arry[0];
                                             int inOrOut = int.Parse(arry[1]);
                                             int channelID = int.Parse(arry[2]);
@@ -266,9 +266,9 @@ namespace ObviTix
                                             if (ProcessAlertSystemWarning != null)
                                             {
                                                 string title = alertWarning.Split('&')[0];
-                                                string msg1 = alertWarning.Split('&')[1];
-                                                LogFile.WriteLogMessage("接收到服务端告警信息，标题：" + title + "信息：" + msg1);
-                                                ProcessAlertSystemWarning(title, msg1);
+                                                string content = alertWarning.Split('&')[1];
+                                                LogFile.WriteLogMessage("接收到服务端告警信息，标题：" + title + "信息：" + content);
+                                                ProcessAlertSystemWarning(title, content);
                                             }
                                         }
                                         break;
@@ -380,33 +380,33 @@ namespace ObviTix
         /// <returns></returns>
         public List<byte> Get_Response_Message(byte RequestType, byte status, string Message, int dataLength)
         {
-            List<byte> readBuffer = new List<byte>();
-            readBuffer.Add(RequestType);
-            readBuffer.Add(status);
+            List<byte> replyBuffer = new List<byte>();
+            replyBuffer.Add(RequestType);
+            replyBuffer.Add(status);
             if (Message != string.Empty)
             {
-                byte[] readbts = Encoding.UTF8.GetBytes(Message.ToString());
-                string HexStr = readbts.Length.ToString().PadLeft(dataLength, '0');
-                byte[] data = Encoding.UTF8.GetBytes(HexStr);
+                byte[] messageBytes = Encoding.UTF8.GetBytes(Message.ToString());
+                string lengthText = messageBytes.Length.ToString().PadLeft(dataLength, '0');
+                byte[] data = Encoding.UTF8.GetBytes(lengthText);
                 for (int i = 0; i < data.Length; i++)
                 {
-                    readBuffer.Add(data[i]);
+                    replyBuffer.Add(data[i]);
                 }
-                for (int i = 0; i < readbts.Length; i++)
+                for (int i = 0; i < messageBytes.Length; i++)
                 {
-                    readBuffer.Add(readbts[i]);
+                    replyBuffer.Add(messageBytes[i]);
                 }
             }
             else
             {
-                readBuffer.AddRange(Encoding.UTF8.GetBytes("".PadLeft(dataLength, '0')));
+                replyBuffer.AddRange(Encoding.UTF8.GetBytes("".PadLeft(dataLength, '0')));
             }
             byte[] end = Encoding.UTF8.GetBytes("<OK_EOF>");
             for (int i = 0; i < end.Length; i++)
             {
-                readBuffer.Add(end[i]);
+                replyBuffer.Add(end[i]);
             }
-            return readBuffer;
+            return replyBuffer;
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace ObviTix
             byte status = 0;//0:失败;1:成功
             try
             {
-                string temp = "";
+                string gateJson = "";
                 string acceptMessage = GetNewMessage(data);
                 LogFile.WriteLogMessage("接收客户端道闸控制17请求:" + acceptMessage);
                 if (!string.IsNullOrEmpty(acceptMessage))
@@ -433,11 +433,11 @@ namespace ObviTix
                         if (ProcessOperateGateData(gateInfo))
                             status = 1;
 
-                        temp = JSONConvert.Newtonsoft_GetJson(gateInfo);
+                        gateJson = JSONConvert.Newtonsoft_GetJson(gateInfo);
                     }
                 }
-                LogFile.WriteLogMessage("返回客户端道闸控制17:" + temp);
-                sendBuff = Get_NewResponse_Message(type, status, temp);
+                LogFile.WriteLogMessage("返回客户端道闸控制17:" + gateJson);
+                sendBuff = Get_NewResponse_Message(type, status, gateJson);
             }
             catch(Exception ex)
             {
