@@ -40,8 +40,8 @@ namespace ObviTix
                 string path = TerminalInformation.PhotoPath + FilePathName;
                 if (System.IO.File.Exists(path))
                 {
-                    CaptureImagesInfo model = new CaptureImagesInfo();
-                    List<byte> list = model.GetImageByte("1", FilePathName.ToString());
+                    CaptureImagesInfo captureImages = new CaptureImagesInfo();
+                    List<byte> list = captureImages.GetImageByte("1", FilePathName.ToString());
                     int State = 0;
                     // The transport result is not used. Failures only show up in the transport's
                     // own log.
@@ -279,8 +279,8 @@ namespace ObviTix
             {
                 // The fields are joined with '&' and the dates use a fixed 24-hour format, so a
                 // car code that contains '&' would break the split.
-                string ss = carCode + "&" + inTime.ToString("yyyy-MM-dd HH:mm:ss") + "&" + lastOutTime.ToString("yyyy-MM-dd HH:mm:ss");
-                List<byte> list = Get_RequestMessage("14", ss);
+                string message = carCode + "&" + inTime.ToString("yyyy-MM-dd HH:mm:ss") + "&" + lastOutTime.ToString("yyyy-MM-dd HH:mm:ss");
+                List<byte> list = Get_RequestMessage("14", message);
 
                 int State = 0;
                 Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count);
@@ -438,11 +438,11 @@ namespace ObviTix
             {
                 // The fields are joined with ';'. A non-1 state returns null and puts the server
                 // text in errMsg. A transport failure keeps errMsg as "查询失败".
-                string ss = carCode + ";" +
+                string queryText = carCode + ";" +
                             inTime.ToString("yyyy-MM-dd HH:mm:ss") + ";" +
                             discountCode;
 
-                List<byte> list = Get_NewRequestMessage("19", ss);
+                List<byte> list = Get_NewRequestMessage("19", queryText);
                 int State = 0;
                 string resultStr = "";
                 bool bRet = Send_NewServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count, out resultStr);
@@ -550,12 +550,12 @@ namespace ObviTix
             string tradeNo = "";
             try
             {
-                var obj = new JObject();
-                obj.Add(new JProperty("payTime", payTime));
-                obj.Add(new JProperty("stationType", stationType));
-                obj.Add(new JProperty("stationNo", stationNo));
+                var tradeRequest = new JObject();
+                tradeRequest.Add(new JProperty("payTime", payTime));
+                tradeRequest.Add(new JProperty("stationType", stationType));
+                tradeRequest.Add(new JProperty("stationNo", stationNo));
 
-                string tranString = JSONConvert.Newtonsoft_GetJson(obj);
+                string tranString = JSONConvert.Newtonsoft_GetJson(tradeRequest);
                 List<byte> list = Get_NewRequestMessage("111", tranString);
 
                 int State = 0;
@@ -1226,8 +1226,8 @@ namespace ObviTix
             bool isUpOk = false;
             // The fields are joined with '@', so an '@' inside any value moves the fields for the
             // parser. The dates use the current culture's format here, not a fixed pattern.
-            string str = aountNo + "@" + CarCode + "@" + InTime.ToString() + "@" + OutTime + "@" + PayType + "@" + amount;
-            List<byte> list = Get_RequestMessage("103", str);
+            string payInfo = aountNo + "@" + CarCode + "@" + InTime.ToString() + "@" + OutTime + "@" + PayType + "@" + amount;
+            List<byte> list = Get_RequestMessage("103", payInfo);
 
             int State = 0;
             bool isOk=Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count, out resMessage);
@@ -1243,8 +1243,8 @@ namespace ObviTix
         public bool SendYouCaiQureyPayInfo(string acountNo, string CarCode, DateTime InTime, decimal ReceivableAmount, int ParkingLoteID)
         {
             bool isUpOk = false;
-            string str = acountNo + "@" + CarCode + "@" + InTime.ToString() + "@" + ReceivableAmount + "@" + ParkingLoteID;
-            List<byte> list = Get_RequestMessage("104", str);
+            string queryInfo = acountNo + "@" + CarCode + "@" + InTime.ToString() + "@" + ReceivableAmount + "@" + ParkingLoteID;
+            List<byte> list = Get_RequestMessage("104", queryInfo);
 
             int State = 0;
             bool isOk = Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count);
@@ -1300,8 +1300,8 @@ namespace ObviTix
         public bool SendNonSecretPay(CommonData.NonSecretPay nonSecretPay)
         {
             bool isUpOk = false;
-            string str = Newtonsoft.Json.JsonConvert.SerializeObject(nonSecretPay);
-            List<byte> list = Get_RequestMessage("106", str);
+            string payJson = Newtonsoft.Json.JsonConvert.SerializeObject(nonSecretPay);
+            List<byte> list = Get_RequestMessage("106", payJson);
             int State = 0;
             bool isOk = Send_ServiceRequest(ModelInfo.ServiceIP, list.ToArray(), out State, out daty, out count);
             if (State == 1)
