@@ -17,7 +17,7 @@ namespace ObviTix
         public static string error_device_tbody = "";
 
         public static ShareMem share = new ShareMem();
-        public static byte[] byReadFromShareMem = new byte[8192];
+        public static byte[] byReadFromShareMem = new byte[ShareMem.MemSize];
 
         static BinarySerialize<OnlineDeviceList> serial = new BinarySerialize<OnlineDeviceList>();
         /// <summary>
@@ -69,7 +69,7 @@ namespace ObviTix
                 OnlineDeviceList odl;
                 // Reads a fixed 8192 bytes; a serialized OnlineDeviceList larger than
                 // byReadFromShareMem cannot be read in full.
-                share.Read(ref byReadFromShareMem, 0, 8192);
+                share.Read(ref byReadFromShareMem, 0, ShareMem.MemSize);
                 odl = serial.DeSerialize(byReadFromShareMem);
                 if (odl != null)
                 {
@@ -392,7 +392,7 @@ namespace ObviTix
                 // UDP discovery reports the device type offset by 0xf00, so it is subtracted here
                 // before the switch; for example 0xf05 becomes 5, the access controller, which
                 // matches the numbering used by found.
-                iDevType -= 0xf00;
+                iDevType -= (int)TOCSSocket.DeviceType.NEW_DEV_OFFSET;
                 fdus.iType = iDevType;
 
                  fdus.isUdpDevice = true;//扫描到的是udp设备
