@@ -180,14 +180,14 @@ namespace ObviTix
 				}
 
 				//16进制取文字显示
-				string str2 = StringToByte.byteToHexStr(cntext, cntext.Length);
+				string texthex = StringToByte.byteToHexStr(cntext, cntext.Length);
 
 				//合并发送文字
-				var str_return = StringToByte.strToToHexByte(blocka + str2);
+				var body = StringToByte.strToToHexByte(blocka + texthex);
 
 				byte[] recvdata;
 				//调用线程后返回的数据
-				returntype = processcommand(Type, Station, ipAddress, sendPort, 0xA5, str_return, out recvdata);
+				returntype = processcommand(Type, Station, ipAddress, sendPort, 0xA5, body, out recvdata);
 			}
 			return returntype;
 		}
@@ -265,14 +265,14 @@ namespace ObviTix
                 string blocka = index.ToString("X2") + color + ((displayList.Length * 3).ToString("X2")) + displaystr + cntext.Length.ToString("X2").PadLeft(2, '0');
 
                 //16进制取文字显示
-                string str2 = StringToByte.byteToHexStr(cntext, cntext.Length);
+                string texthex = StringToByte.byteToHexStr(cntext, cntext.Length);
 
                 //合并发送文字
-                var str_return = StringToByte.strToToHexByte(blocka + str2);
+                var body = StringToByte.strToToHexByte(blocka + texthex);
 
                 byte[] recvdata;
                 //调用线程后返回的数据
-                returntype = processcommand(Type, Station, ipAddress, sendPort, 0xA5, str_return, out recvdata);
+                returntype = processcommand(Type, Station, ipAddress, sendPort, 0xA5, body, out recvdata);
             }
             return returntype;
         }
@@ -348,7 +348,7 @@ namespace ObviTix
 			{
 				len = 18;
 
-				Buf[17] = (byte)0;
+				Buf[17] = 0;
 			}
 
 			// The length field in bytes 1 and 2 counts the whole frame, including the 2 CRC bytes.
@@ -413,7 +413,7 @@ namespace ObviTix
 
 						// Byte 18 of the reply is the status, where 0 means confirmed. With more
 						// than 1 data byte, the payload from offset 19 on is returned.
-						returntype = (int)recvdata[18];
+						returntype = recvdata[18];
 
 						if (returntype == 0 && recvdata[17] > 1)
 						{ 
