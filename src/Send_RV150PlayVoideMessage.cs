@@ -92,14 +92,14 @@ namespace ObviTix
                             //判断上次发送的连接对象是否存在，存在就关闭
                             if (ClientSockets[Ip].clientSocket != null)
                             {
-                                Socket socketA = ClientSockets[Ip].clientSocket;
-                                if (socketA != null && socketA.Connected && socketA.RemoteEndPoint != null)
+                                Socket previousSocket = ClientSockets[Ip].clientSocket;
+                                if (previousSocket != null && previousSocket.Connected && previousSocket.RemoteEndPoint != null)
                                 {
                                     //同一个连接的话  不关闭
-                                    if (((IPEndPoint)socketA.RemoteEndPoint).Port != ((IPEndPoint)socket.RemoteEndPoint).Port)
+                                    if (((IPEndPoint)previousSocket.RemoteEndPoint).Port != ((IPEndPoint)socket.RemoteEndPoint).Port)
                                     {
-                                        socketA.Close();
-                                        socketA.Dispose();
+                                        previousSocket.Close();
+                                        previousSocket.Dispose();
                                     }
                                 }
                                 else
@@ -124,12 +124,12 @@ namespace ObviTix
                     }
                     // Each connection carries its own voice buffer. Packet requests are answered
                     // from the data given with this command, not from any later one.
-                    RV150SocketInfo obj = new RV150SocketInfo();
-                    obj.clientSocket = socket;
-                    obj.VoiceBuffer = VoiceDate;
+                    RV150SocketInfo socketInfo = new RV150SocketInfo();
+                    socketInfo.clientSocket = socket;
+                    socketInfo.VoiceBuffer = VoiceDate;
                     // The receive thread is started before the command is sent, so the device's
                     // reply and its first packet request are read on this connection.
-                    new Thread(new ParameterizedThreadStart(ReceiveServiceDate)) { IsBackground = true }.Start(obj);
+                    new Thread(new ParameterizedThreadStart(ReceiveServiceDate)) { IsBackground = true }.Start(socketInfo);
                     socket.Send(SendDate, SendDate.Length, SocketFlags.None);
                     isSuccess = true;
                     LogFile.WriteLogMessage("开始向客户端RV150发送数据请求,命令号:" + SendDate[2] + "；客户端IP：端口：" + point.ToString());
@@ -240,7 +240,7 @@ namespace ObviTix
                                             // which is the four-digit packet index the device
                                             // asked for. If the hex string is empty, "0000" is
                                             // kept and packet 0 is sent.
-                                            packetIndex = byteResult.Substring(6, 4).ToString();    //请求第零 的语音的数据包
+                                            packetIndex = byteResult.Substring(6, 4);    //请求第零 的语音的数据包
                                         }
                                         SendVoiceDate(sokObj.clientSocket, sokObj.VoiceBuffer, packetIndex);
                                     }
@@ -422,7 +422,7 @@ namespace ObviTix
             {
                 List<byte[]> listByte = new List<byte[]>();
                 int totalLen = 0;
-                int tempT = 0; //保存当前语音文件的下标
+                int offset = 0; //保存当前语音文件的下标
                 byte[] byteV;
                 foreach (string item in listPath)
                 {
@@ -441,8 +441,8 @@ namespace ObviTix
                 VoiceDate = new byte[totalLen];
                 foreach (byte[] item in listByte)
                 {
-                    Array.Copy(item, 0, VoiceDate, tempT, item.Length);
-                    tempT += item.Length;
+                    Array.Copy(item, 0, VoiceDate, offset, item.Length);
+                    offset += item.Length;
                 }
 
             }
@@ -787,7 +787,7 @@ namespace ObviTix
 
                 // Turns the value into a sequence of Chinese number characters. Each character is
                 // then mapped to one sound file.
-                String sAmount = getRMB(Convert.ToDecimal(moneyAmount));
+                String sAmount = getRMB(moneyAmount);
                 // An empty result is read as 零元.
                 if (sAmount == string.Empty)
                     sAmount = "零元";
