@@ -21,7 +21,6 @@ namespace ObviTix
         {
             startime = DateTime.Now;
             endtime = DateTime.Now;
-            bool isFind = false;
             try
             {
                 if (!string.IsNullOrEmpty(ModelInfo.DutyTime))
@@ -72,7 +71,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("设置当班时间异常！" + ex);
             }
-            return isFind;
+            return false;
         }
     }
 }

@@ -146,13 +146,12 @@ namespace ObviTix
             // Standby packet: 1B 07 00, line byte, a two-byte length, then the StandbyShow prefix,
             // a colour block, a two-byte text length and the text.
             String SendDateStr = "1B0700" + Line.ToString("X").PadLeft(2, '0');
-            string Str = StandbyShow;
             string StrColor = "00001E01" + Color;
             SenBuffTemp = StringToByte.strToToHexByte(StringToByte.Get_StrTo16No(SendStr));
             // Text longer than 8 bytes switches the colour block from 00001E01 to 04001E01, the
             // same block SetShowModel uses for its non-zero types.
             if (SenBuffTemp.Length > 8) StrColor = "04001E01" + Color;
-            string Str1 = Str + StrColor + SenBuffTemp.Length.ToString("X").PadLeft(4, '0') + StringToByte.Get_StrTo16No(SendStr);
+            string Str1 = StandbyShow + StrColor + SenBuffTemp.Length.ToString("X").PadLeft(4, '0') + StringToByte.Get_StrTo16No(SendStr);
             // The declared length is the text bytes plus 9; for 6 text bytes it is 15, written as
             // "000F".
             SendDateStr = SendDateStr + (9 + SenBuffTemp.Length).ToString("X").PadLeft(4, '0') + Str1;
