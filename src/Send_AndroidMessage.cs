@@ -181,8 +181,8 @@ namespace ObviTix
                 byte[] inByte = new byte[1031];
                 // Only the 1031-byte header is logged, which keeps the photo bytes out of the log.
                 Array.Copy(sendByte, 0, inByte, 0, inByte.Length);
-                string NandMsg = Util.StringToByte.byteToHexStr(inByte, inByte.Length);
-                LogFile.WriteLogMessage("发送到安卓收费屏信息:" + NandMsg);
+                string HexMsg = Util.StringToByte.byteToHexStr(inByte, inByte.Length);
+                LogFile.WriteLogMessage("发送到安卓收费屏信息:" + HexMsg);
 
             }
             catch (Exception ex)
