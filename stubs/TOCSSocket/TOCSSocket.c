@@ -1,4 +1,4 @@
-/* Stand-in for TOCSSocket.dll, the device SDK that src/File_2.cs (TOCSSocket) and the comm_util callers import:
+/* Stand-in for TOCSSocket.dll, the device SDK that src/TOCSSocket.cs and the comm_util callers import:
  * only the entry points src calls. Devices are plain stand-ins: discovery reads devices.txt, configure/reboot
  * calls are written to a calls file, and devices that connect to a TCP port raise the registered callbacks.
  *
