@@ -59,8 +59,8 @@ namespace ObviTix
             int RuleID = 0; decimal ShouldMoney = 0; decimal HadMoney = 0; decimal ReductionMoney = 0; decimal NewMoney = 0; int IsRuleID = -1; string State = string.Empty; bool IsHongDan = false;
             if (model != null)
             {
-                InTime = (DateTime)model.Crdtm;
-                RuleID = (int)model.ChargeRuleID;
+                InTime = model.Crdtm;
+                RuleID = model.ChargeRuleID;
                 if (!IsCarCode)
                 {
                     List<DateTime> Holiday = null; decimal DateSpacingOne = 0; decimal DateSpacingMoneyOne = 0; decimal DateSpacingMoneyMin = 0;
@@ -147,10 +147,10 @@ namespace ObviTix
                     model = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
                     if (model != null)
                     {
-                        InTime = (DateTime)model.Crdtm;
-                        ChargeRuleID = (int)model.ChargeRuleID;
-                        Car_ParkingLotID = (int)model.ParkingLotID;
-                        Car_ChannelID = (int)model.ChannelID;
+                        InTime = model.Crdtm;
+                        ChargeRuleID = model.ChargeRuleID;
+                        Car_ParkingLotID = model.ParkingLotID;
+                        Car_ChannelID = model.ChannelID;
                     }
                 }
                 DateTime OutTime = System.DateTime.Now;
@@ -185,8 +185,8 @@ namespace ObviTix
                     IsSuccess = chargeClass.Save_BusinessByCarCode(0,decimal.Parse(ToBePaid)-decimal.Parse(NotChanged), 0, "", OutTime, CarCode,
                                                                         0, 2, RecordID, Car_ParkingLotID, InTime,
                                                                         ChargeRuleID, ParkingTime.ToString(),TicketNo,
-                                                                        (decimal) decimal.Parse(ToBePaid),
-                                                                        (decimal) decimal.Parse(NotChanged), (decimal) decimal.Parse(Payed),Model, "");
+                                                                        decimal.Parse(ToBePaid),
+                                                                        decimal.Parse(NotChanged), decimal.Parse(Payed),Model, "");
                     
                 }
                 string Log = string.Format("卡号:{0},进场时间:{1}, 已经付款：{2},找零金额:{3},未找零金额:{4},收费时间:{5},出场小票:{6}", CarCode, InTime,ToBePaid,NotChanged,Payed,OutTime,TicketNo);

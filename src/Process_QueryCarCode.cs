@@ -235,7 +235,7 @@ namespace ObviTix
                }
                if (model != null)
                {
-                   int RuleID = (int)model.ChargeRuleID;
+                   int RuleID = model.ChargeRuleID;
                    ParkingChargeClass ChargeClass = new ParkingChargeClass();
                    decimal NeedPayMoney = 0;
                    decimal HavePayMoney = 0;
