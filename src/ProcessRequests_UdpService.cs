@@ -312,9 +312,9 @@ namespace ObviTix
             {
                 LogFileCode.WriteSfjLogMessage("没有找到对应的缴费机编号,"+StationNo);
             }
-            string ACPowerOff = Get_NewTetx(data, 5, 1);
-            string ProcessID = Get_NewTetx(data, 6, 1);
-            if (ProcessID == "01")//断电
+            string ProcessID = Get_NewTetx(data, 5, 1);
+            string ACPowerOff = Get_NewTetx(data, 6, 1);
+            if (ACPowerOff == "01")//断电
             {
                 heartbeatMessage = "自助缴费终端:已断电";
                 PublicClass.Save_SystemAlarm(ChannelID, StationNo, 100, heartbeatMessage);
