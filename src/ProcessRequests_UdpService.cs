@@ -379,16 +379,16 @@ namespace ObviTix
                 {
                     if (ConnectInfo.ContainsKey(StationNo))
                     {
-                        MachineConnectInfo temp = ConnectInfo[StationNo];
-                        temp.EventTime = DateTime.Now;
-                        ConnectInfo[StationNo] = temp;
+                        MachineConnectInfo machineInfo = ConnectInfo[StationNo];
+                        machineInfo.EventTime = DateTime.Now;
+                        ConnectInfo[StationNo] = machineInfo;
                     }
                     else
                     {
-                        MachineConnectInfo temp = new MachineConnectInfo();
-                        temp.EventTime = DateTime.Now;
-                        temp.StationNo = StationNo;
-                        ConnectInfo[StationNo] = temp;
+                        MachineConnectInfo machineInfo = new MachineConnectInfo();
+                        machineInfo.EventTime = DateTime.Now;
+                        machineInfo.StationNo = StationNo;
+                        ConnectInfo[StationNo] = machineInfo;
                     }
                 }
                 #endregion
