@@ -132,7 +132,7 @@ namespace ObviTix
                 chargeModel.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                 chargeModel.InvoiceType = 2;
                
-                bool result = ret = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
+                bool result = ret = chargeClass.Save_BusinessByCarCode((int)CardType.临时车, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
                 if (result)
                 {
                     string msg = string.Format("卡号:{0},管理员:{1},管理员名称:{2},收费金额:{3},入场时间:{4},收费时间:{5}", SerialNo, UserCode, UserName, ChargeMoney, InTime, ChargeDate);

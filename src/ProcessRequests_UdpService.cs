@@ -182,7 +182,7 @@ namespace ObviTix
                     ChargeClassModelEx Model = new ChargeClassModelEx();
                     Model.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                     Model.InvoiceType = 2;
-                    IsSuccess = chargeClass.Save_BusinessByCarCode(0,decimal.Parse(ToBePaid)-decimal.Parse(NotChanged), 0, "", OutTime, CarCode,
+                    IsSuccess = chargeClass.Save_BusinessByCarCode((int)CardType.临时车,decimal.Parse(ToBePaid)-decimal.Parse(NotChanged), 0, "", OutTime, CarCode,
                                                                         0, 2, RecordID, Car_ParkingLotID, InTime,
                                                                         ChargeRuleID, ParkingTime.ToString(),TicketNo,
                                                                         decimal.Parse(ToBePaid),
