@@ -35,8 +35,8 @@ namespace ObviTix
             serverSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             serverSocket.Bind(endPoint);
 
-            string str = string.Format("udp服务器名称{0},端口{1}", Dns.GetHostName(), Host.Get_ServicePort_Udp());
-            LogFile.WriteLogMessage(str);
+            string strLog = string.Format("udp服务器名称{0},端口{1}", Dns.GetHostName(), Host.Get_ServicePort_Udp());
+            LogFile.WriteLogMessage(strLog);
 
             //等待客户机连接
             LogFile.WriteLogMessage("udp服务等待连接...");
@@ -44,7 +44,7 @@ namespace ObviTix
             // to whoever sent the last request.
             IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 0);
             EndPoint Remote = (EndPoint)(ipep);
-            bool flag = false;
+            bool requestHandled = false;
             try
             {
                 while (true)
@@ -197,15 +197,15 @@ namespace ObviTix
                             //向客户端发回答复
                             Send_UdpServerResult(serverSocket, Remote, headLength, strResult);
                         }
-                        flag = true;
+                        requestHandled = true;
                     }
                     catch (Exception ex)
                     {
                         LogFile.WriteErrorLogMessage("udp监听服务返回数据处理失败，" + ex.ToString());
 
-                        // flag is set after the first request handled without error; from then on
+                        // requestHandled is set after the first request handled without error; from then on
                         // no one-byte zero reply is sent on failure.
-                        if (flag == false)
+                        if (requestHandled == false)
                         {
                             byte[] bit = new byte[1];
                             bit[0] = 0;
@@ -223,7 +223,7 @@ namespace ObviTix
             {
                 LogFile.WriteErrorLogMessage("udp监听服务接收数据失败，" + ex.ToString());
 
-                if (flag == false)
+                if (requestHandled == false)
                 {
                     byte[] bit = new byte[1];
                     bit[0] = 0;
@@ -244,11 +244,11 @@ namespace ObviTix
             byte[] RecData = StringToByte.strToToHexByte(data);
             //crc效验
             string crc = StringToByte.GetCRC16(RecData, RecData.Length).ToString("x").PadLeft(4, '0');
-            int b = Convert.ToInt32(crc, 16);//16进制转化成10进制数
+            int crcValue = Convert.ToInt32(crc, 16);//16进制转化成10进制数
             // The check value is the bitwise complement of CRC16 over the data bytes. The low 16
             // bits are kept; for example, CRC 0x1234 gives "EDCB".
-            b = ~b;//取反
-            string value = b.ToString("x");
+            crcValue = ~crcValue;//取反
+            string value = crcValue.ToString("x");
             string retValue = value.Substring(value.Length - 4, 4).ToUpper();
             string returnvalue = head + data + retValue;//Total Message
             LogFile.WriteLogMessage("udp服务返回值：" + returnvalue);
