@@ -43,7 +43,7 @@ namespace ObviTix
             // ReceiveFrom overwrites Remote with the sender of each datagram, so every reply goes
             // to whoever sent the last request.
             IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint Remote = (EndPoint)(ipep);
+            EndPoint Remote = ipep;
             bool requestHandled = false;
             try
             {
