@@ -23,18 +23,18 @@ namespace ObviTix
 
             string strLog = string.Format("ACS服务监听手持机ip：{0},端口:{1}", localHost, Host.Get_MobileService_Port().ToString());
             LogFile.WriteLogMessage(strLog);
-            Socket st_cilent = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket listenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             try
             {
-                st_cilent.Bind(iep);
+                listenSocket.Bind(iep);
 
                 while (true)
                 {
                     try
                     {
-                        st_cilent.Listen(100);
-                        Socket acceptSoc = st_cilent.Accept();
+                        listenSocket.Listen(100);
+                        Socket acceptSoc = listenSocket.Accept();
                         WaitCallback wc = new WaitCallback(this.DealInquire_MobileClient);
                         ThreadPool.QueueUserWorkItem(wc, acceptSoc);
                     }
@@ -51,12 +51,12 @@ namespace ObviTix
             }
         }
         #region 处理手持机请求
-        private void DealInquire_MobileClient(Object ra)
+        private void DealInquire_MobileClient(Object acceptedSocket)
         {
-            Socket client = (Socket)ra;
+            Socket client = (Socket)acceptedSocket;
             Byte[] buf = new Byte[65536];
-            List<Byte> _dbBytes = new List<byte>();
-            int LogOnUserCode = 0;
+            List<Byte> receivedBytes = new List<byte>();
+            int LogOnMobileNo = 0;
             bool IsLogOn = false;
             try
             {
@@ -73,9 +73,9 @@ namespace ObviTix
                     }
                     for (int i = 0; i < len; i++)
                     {
-                        _dbBytes.Add(buf[i]);
+                        receivedBytes.Add(buf[i]);
                     }
-                    string resutl = StringToByte.byteToHexStr(_dbBytes.ToArray(), _dbBytes.Count);
+                    string resutl = StringToByte.byteToHexStr(receivedBytes.ToArray(), receivedBytes.Count);
                     EndPoint p = client.RemoteEndPoint;
                     IPEndPoint clientipe = (IPEndPoint)p;
                     string remoteIp = clientipe.Address.ToString();
@@ -94,7 +94,7 @@ namespace ObviTix
                     switch (strFunction)
                     {
                         case "01":
-                            if (IsLogOn = process_mobile.User_Login(strFunctionRet, out LogOnUserCode))
+                            if (IsLogOn = process_mobile.User_Login(strFunctionRet, out LogOnMobileNo))
                             {
                                 strFunctionRet = "0101";
                             }
@@ -109,8 +109,8 @@ namespace ObviTix
                             LogFile.WriteLogMessage("返回手持机值：" + strResult);
                             if (strResult != string.Empty)
                             {
-                                byte[] mm = StringToByte.strToToHexByte(strResult);
-                                client.Send(mm);
+                                byte[] replyBytes = StringToByte.strToToHexByte(strResult);
+                                client.Send(replyBytes);
                             }
                             else
                             {
@@ -119,7 +119,7 @@ namespace ObviTix
                             }
                             break;
                         case "03":
-                            strFunctionRet = IsLogOn && process_mobile.Save_ChargeMoney(strFunctionRet, LogOnUserCode) ? "0301" : "0300";
+                            strFunctionRet = IsLogOn && process_mobile.Save_ChargeMoney(strFunctionRet, LogOnMobileNo) ? "0301" : "0300";
                             Send_MobileResult(client, "0002", strFunctionRet);
                             break;
                         case "07":
@@ -174,7 +174,7 @@ namespace ObviTix
 
                     }
 
-                    _dbBytes = new List<byte>();
+                    receivedBytes = new List<byte>();
                 }
             }
             catch (Exception ex)
@@ -194,15 +194,15 @@ namespace ObviTix
         #region 返回手持结果
         private void Send_MobileResult(Socket soc, string length, string data)
         {
-            byte[] r1 = StringToByte.strToToHexByte(data);
-            string strCRCData = StringToByte.GetCRC16(r1, r1.Length).ToString("x").PadLeft(4, '0');
+            byte[] dataBytes = StringToByte.strToToHexByte(data);
+            string strCRCData = StringToByte.GetCRC16(dataBytes, dataBytes.Length).ToString("x").PadLeft(4, '0');
             int iCRCData = Convert.ToInt32(strCRCData, 16);
             iCRCData = ~iCRCData;
             string strCrc = iCRCData.ToString("x");
             string iCRCDataC = strCrc.Substring(strCrc.Length - 4, 4).ToUpper();
             string strResult = length + data + iCRCDataC;
-            byte[] r2 = StringToByte.strToToHexByte(strResult);
-            soc.Send(r2);
+            byte[] sendBytes = StringToByte.strToToHexByte(strResult);
+            soc.Send(sendBytes);
             LogFile.WriteLogMessage("返回手持机值：" + strResult);
 
         }
