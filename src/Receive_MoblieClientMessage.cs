@@ -76,8 +76,7 @@ namespace ObviTix
                         receivedBytes.Add(buf[i]);
                     }
                     string resutl = StringToByte.byteToHexStr(receivedBytes.ToArray(), receivedBytes.Count);
-                    EndPoint p = client.RemoteEndPoint;
-                    IPEndPoint clientipe = (IPEndPoint)p;
+                    IPEndPoint clientipe = (IPEndPoint)client.RemoteEndPoint;
                     string remoteIp = clientipe.Address.ToString();
                     string Port = clientipe.Port.ToString();
                     string strlog = string.Format("消息请求来自手持机客户端ip:{0}，内容:{1}", remoteIp, resutl);
