@@ -38,8 +38,8 @@ namespace ObviTix
             if (strResult != "")
             {
                 string datalength = (strResult.Length / 2).ToString("x").PadLeft(4, '0');
-                byte[] r1 = StringToByte.strToToHexByte(strResult);
-                string strCRCData = StringToByte.GetCRC16(r1, r1.Length).ToString("x").PadLeft(4, '0');
+                byte[] dataBytes = StringToByte.strToToHexByte(strResult);
+                string strCRCData = StringToByte.GetCRC16(dataBytes, dataBytes.Length).ToString("x").PadLeft(4, '0');
                 int iCRCData = Convert.ToInt32(strCRCData, 16);
                 iCRCData = ~iCRCData;
                 string strCrc = iCRCData.ToString("x");
@@ -73,8 +73,8 @@ namespace ObviTix
                         break;
                     case "X":
                         strType = "2";
-                        string strNo = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(4, 20)));
-                        CarCode = strNo.Trim('\0');
+                        string PlateNo = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(4, 20)));
+                        CarCode = PlateNo.Trim('\0');
                         break;
                 }
 

@@ -14,21 +14,21 @@ namespace ObviTix
 {
    public class Process_QueryCarCode
     {
-       public static string Get_CarCodeInfo(string CardCode,int RequestType)
+       public static string Get_CarCodeInfo(string CarCode,int RequestType)
        {
            string value = string.Empty;
            try
            {
                bool IsAllChar = false;
-               string PlateNo = System.Text.Encoding.Default.GetString(StringToByte.strToToHexByte(CardCode));
-               CardCode = PlateNo.Trim(new char[]{ '\0' }).Replace("#", "_");
-               if (CardCode.Split(new char[] {'_'}).Length >= 6) //8个字节
+               string PlateNo = System.Text.Encoding.Default.GetString(StringToByte.strToToHexByte(CarCode));
+               CarCode = PlateNo.Trim(new char[]{ '\0' }).Replace("#", "_");
+               if (CarCode.Split(new char[] {'_'}).Length >= 6) //8个字节
                {
                    IsAllChar = true;
                }
                RALNONO_Parking.BLL.tc_usercrdtm_in bll_usercrdtm = new RALNONO_Parking.BLL.tc_usercrdtm_in();
-               string SafeCardCode = CardCode.Replace("'", "''");
-               string WhereStr = " Carcode like '_" + SafeCardCode + "' or  Carcode like '__" + SafeCardCode + "'";
+               string SafeCarCode = CarCode.Replace("'", "''");
+               string WhereStr = " Carcode like '_" + SafeCarCode + "' or  Carcode like '__" + SafeCarCode + "'";
                System.Data.DataSet ds = bll_usercrdtm.GetList(WhereStr);
                if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                {
