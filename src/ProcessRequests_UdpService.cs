@@ -177,8 +177,7 @@ namespace ObviTix
                     RecordID = StationInfoList[0].RecordID;
                 if (!IsCarCode) //没有刷卡的情况
                 { 
-                    TimeSpan ParkingTime = new TimeSpan();
-                    ParkingTime =  DateTime.Now-InTime;
+                    TimeSpan ParkingTime =  DateTime.Now-InTime;
                     ChargeClassModelEx Model = new ChargeClassModelEx();
                     Model.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                     Model.InvoiceType = 2;
