@@ -38,8 +38,8 @@ namespace ObviTix
             if (strResult != "")
             {
                 string datalength = (strResult.Length / 2).ToString("x").PadLeft(4, '0');
-                byte[] r1 = StringToByte.strToToHexByte(strResult);
-                string strCRCData = StringToByte.GetCRC16(r1, r1.Length).ToString("x").PadLeft(4, '0');
+                byte[] dataBytes = StringToByte.strToToHexByte(strResult);
+                string strCRCData = StringToByte.GetCRC16(dataBytes, dataBytes.Length).ToString("x").PadLeft(4, '0');
                 int iCRCData = Convert.ToInt32(strCRCData, 16);
                 iCRCData = ~iCRCData;
                 string strCrc = iCRCData.ToString("x");
@@ -73,8 +73,8 @@ namespace ObviTix
                         break;
                     case "X":
                         strType = "2";
-                        string strNo = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(4, 20)));
-                        CarCode = strNo.Trim('\0');
+                        string PlateNo = Encoding.Default.GetString(StringToByte.strToToHexByte(data.Substring(4, 20)));
+                        CarCode = PlateNo.Trim('\0');
                         break;
                 }
 
@@ -132,7 +132,7 @@ namespace ObviTix
                 chargeModel.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                 chargeModel.InvoiceType = 2;
                
-                bool result = ret = chargeClass.Save_BusinessByCarCode(0, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
+                bool result = ret = chargeClass.Save_BusinessByCarCode((int)CardType.临时车, Convert.ToDecimal(ChargeMoney) - Convert.ToDecimal(PactMoney), Convert.ToDecimal(PactMoney), "", Convert.ToDateTime(ChargeDate), CarCode, UserCode, 3, ChannelID, parkingID, Convert.ToDateTime(InTime), RuleID, Get_StopTime(DateTime.Now, Convert.ToDateTime(InTime)), CardSerial, Convert.ToDecimal(ChargeMoney), new Decimal(0), new Decimal(0), chargeModel, "");
                 if (result)
                 {
                     string msg = string.Format("卡号:{0},管理员:{1},管理员名称:{2},收费金额:{3},入场时间:{4},收费时间:{5}", SerialNo, UserCode, UserName, ChargeMoney, InTime, ChargeDate);

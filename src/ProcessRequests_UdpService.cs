@@ -59,8 +59,8 @@ namespace ObviTix
             int RuleID = 0; decimal ShouldMoney = 0; decimal HadMoney = 0; decimal ReductionMoney = 0; decimal NewMoney = 0; int IsRuleID = -1; string State = string.Empty; bool IsHongDan = false;
             if (model != null)
             {
-                InTime = (DateTime)model.Crdtm;
-                RuleID = (int)model.ChargeRuleID;
+                InTime = model.Crdtm;
+                RuleID = model.ChargeRuleID;
                 if (!IsCarCode)
                 {
                     List<DateTime> Holiday = null; decimal DateSpacingOne = 0; decimal DateSpacingMoneyOne = 0; decimal DateSpacingMoneyMin = 0;
@@ -147,10 +147,10 @@ namespace ObviTix
                     model = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
                     if (model != null)
                     {
-                        InTime = (DateTime)model.Crdtm;
-                        ChargeRuleID = (int)model.ChargeRuleID;
-                        Car_ParkingLotID = (int)model.ParkingLotID;
-                        Car_ChannelID = (int)model.ChannelID;
+                        InTime = model.Crdtm;
+                        ChargeRuleID = model.ChargeRuleID;
+                        Car_ParkingLotID = model.ParkingLotID;
+                        Car_ChannelID = model.ChannelID;
                     }
                 }
                 DateTime OutTime = System.DateTime.Now;
@@ -177,16 +177,15 @@ namespace ObviTix
                     RecordID = StationInfoList[0].RecordID;
                 if (!IsCarCode) //没有刷卡的情况
                 { 
-                    TimeSpan ParkingTime = new TimeSpan();
-                    ParkingTime =  DateTime.Now-InTime;
+                    TimeSpan ParkingTime =  DateTime.Now-InTime;
                     ChargeClassModelEx Model = new ChargeClassModelEx();
                     Model.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                     Model.InvoiceType = 2;
-                    IsSuccess = chargeClass.Save_BusinessByCarCode(0,decimal.Parse(ToBePaid)-decimal.Parse(NotChanged), 0, "", OutTime, CarCode,
+                    IsSuccess = chargeClass.Save_BusinessByCarCode((int)CardType.临时车,decimal.Parse(ToBePaid)-decimal.Parse(NotChanged), 0, "", OutTime, CarCode,
                                                                         0, 2, RecordID, Car_ParkingLotID, InTime,
                                                                         ChargeRuleID, ParkingTime.ToString(),TicketNo,
-                                                                        (decimal) decimal.Parse(ToBePaid),
-                                                                        (decimal) decimal.Parse(NotChanged), (decimal) decimal.Parse(Payed),Model, "");
+                                                                        decimal.Parse(ToBePaid),
+                                                                        decimal.Parse(NotChanged), decimal.Parse(Payed),Model, "");
                     
                 }
                 string Log = string.Format("卡号:{0},进场时间:{1}, 已经付款：{2},找零金额:{3},未找零金额:{4},收费时间:{5},出场小票:{6}", CarCode, InTime,ToBePaid,NotChanged,Payed,OutTime,TicketNo);
@@ -312,9 +311,9 @@ namespace ObviTix
             {
                 LogFileCode.WriteSfjLogMessage("没有找到对应的缴费机编号,"+StationNo);
             }
-            string ACPowerOff = Get_NewTetx(data, 5, 1);
-            string ProcessID = Get_NewTetx(data, 6, 1);
-            if (ProcessID == "01")//断电
+            string ProcessID = Get_NewTetx(data, 5, 1);
+            string ACPowerOff = Get_NewTetx(data, 6, 1);
+            if (ACPowerOff == "01")//断电
             {
                 heartbeatMessage = "自助缴费终端:已断电";
                 PublicClass.Save_SystemAlarm(ChannelID, StationNo, 100, heartbeatMessage);
@@ -379,16 +378,16 @@ namespace ObviTix
                 {
                     if (ConnectInfo.ContainsKey(StationNo))
                     {
-                        MachineConnectInfo temp = ConnectInfo[StationNo];
-                        temp.EventTime = DateTime.Now;
-                        ConnectInfo[StationNo] = temp;
+                        MachineConnectInfo machineInfo = ConnectInfo[StationNo];
+                        machineInfo.EventTime = DateTime.Now;
+                        ConnectInfo[StationNo] = machineInfo;
                     }
                     else
                     {
-                        MachineConnectInfo temp = new MachineConnectInfo();
-                        temp.EventTime = DateTime.Now;
-                        temp.StationNo = StationNo;
-                        ConnectInfo[StationNo] = temp;
+                        MachineConnectInfo machineInfo = new MachineConnectInfo();
+                        machineInfo.EventTime = DateTime.Now;
+                        machineInfo.StationNo = StationNo;
+                        ConnectInfo[StationNo] = machineInfo;
                     }
                 }
                 #endregion
