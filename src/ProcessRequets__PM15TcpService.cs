@@ -1151,29 +1151,29 @@ namespace ObviTix
                 int tempNotCashPay = Convert.ToInt32(StringToByte.byteToHexStr(notCashPayBytes, notCashPayBytes.Length), 16);
                 NotCashPay = (tempNotCashPay / 100f).ToString();
 
-                int ExemptionDuration = 0;
-                int ReductionDuration = 0;
+                int ParkingLotID = 0;
+                int ChannelID = 0;
                 bool IsCurrentRecord = false;
                 bool IsExexuteSuccess = true;
                 bool IsPartPay = false;
 
                 decimal curNotChargePay = decimal.Parse(SurePay) + decimal.Parse(Discount);
                 int DeviceSysID = bll_station.Get_DeviceIDByStationNo(StationNo);
-                RALNONO_Parking.Model.tc_usercrdtm_in model1 = null;
+                RALNONO_Parking.Model.tc_usercrdtm_in model = null;
 
                 if (!string.IsNullOrEmpty(barCode))
-                    model1 = bll_UserCrdtmIn.GetModelBySerial(barCode);
+                    model = bll_UserCrdtmIn.GetModelBySerial(barCode);
                 else
-                    model1 = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
+                    model = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
 
-                if (model1 != null)
+                if (model != null)
                 {
-                    ExemptionDuration = model1.ParkingLotID;
-                    ReductionDuration = model1.ChannelID;
-                    ChargeType = model1.ChargeRuleID;
+                    ParkingLotID = model.ParkingLotID;
+                    ChannelID = model.ChannelID;
+                    ChargeType = model.ChargeRuleID;
                     if (string.IsNullOrEmpty(CarCode))
-                        CarCode = model1.CarCode;
-                    if (modelusercrdtm_in != null && modelusercrdtm_in.Serial == model1.Serial && modelusercrdtm_in.CarCode == model1.CarCode)
+                        CarCode = model.CarCode;
+                    if (modelusercrdtm_in != null && modelusercrdtm_in.Serial == model.Serial && modelusercrdtm_in.CarCode == model.CarCode)
                     {
                         IsCurrentRecord = true;
                     }
@@ -1209,7 +1209,7 @@ namespace ObviTix
                     cm.InvoiceType = 2;
                     res = charge.Save_BusinessByCarCode(0,
                         decimal.Parse(SurePay) - decimal.Parse(Charge) - decimal.Parse(NotChargePay), decimal.Parse(Discount), tempStrjm,
-                         payTime1, CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime,
+                         payTime1, CarCode, 999998, 2, ChannelID, ParkingLotID, InTime,
                          ChargeType, PublicClass.Get_StopTime(payTime1, InTime), PayNo, curNotChargePay, decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
                     businessID = cm.BusinessId;
                 }
@@ -1283,8 +1283,8 @@ namespace ObviTix
                         cm.DeviceId = DeviceSysID;
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
-                        res = charge.Save_BusinessByCarCode(0, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ReductionDuration,
-                            ExemptionDuration, InTime, ChargeType, PublicClass.Get_StopTime(lastOutTime, InTime), PayNo,
+                        res = charge.Save_BusinessByCarCode(0, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ChannelID,
+                            ParkingLotID, InTime, ChargeType, PublicClass.Get_StopTime(lastOutTime, InTime), PayNo,
                             createRefundAmount + decimal.Parse(Charge) + decimal.Parse(NotChargePay), decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
 
                         cm = new ChargeClassModelEx();
@@ -1295,7 +1295,7 @@ namespace ObviTix
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
                         res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
-                            CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime, ChargeType,
+                            CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             0, 0, cm, barCode);
 
@@ -1311,7 +1311,7 @@ namespace ObviTix
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
                         res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
-                            CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime, ChargeType,
+                            CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
 
