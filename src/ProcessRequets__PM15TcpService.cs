@@ -1413,7 +1413,7 @@ namespace ObviTix
                     EncryptionStr = StringToByte.byteToHexStr(EncryptionStr1, EncryptionStr1.Length);
                 }
 
-                int backOldTongdao = 0;//判断操作的减免的状态
+                int reliefStatus = 0;//判断操作的减免的状态
 
                 decimal TOTALMinutes = decimal.Parse("15"); //减免（小时）时长
                 decimal TOTALMoney = decimal.Parse("1000"); //减免金额
@@ -1422,7 +1422,7 @@ namespace ObviTix
                 temp = 0;
 
                 byte[] statusBytes = new byte[1];
-                statusBytes = StringToByte.strToToHexByte(backOldTongdao.ToString("x2").PadLeft(2, '0'));
+                statusBytes = StringToByte.strToToHexByte(reliefStatus.ToString("x2").PadLeft(2, '0'));
                 statusBytes.CopyTo(dataBuff, temp);
                 temp += statusBytes.Length;
 
@@ -1463,10 +1463,10 @@ namespace ObviTix
             try
             {
                 int temp = 0;
-                byte[] backOldTongdao = new byte[1];
-                Array.Copy(recvData, temp, backOldTongdao, 0, backOldTongdao.Length);
-                string type = Encoding.Default.GetString(backOldTongdao).TrimEnd((char)0);
-                temp += backOldTongdao.Length;
+                byte[] typeBytes = new byte[1];
+                Array.Copy(recvData, temp, typeBytes, 0, typeBytes.Length);
+                string type = Encoding.Default.GetString(typeBytes).TrimEnd((char)0);
+                temp += typeBytes.Length;
                 //获得凭证
                 byte[] BarCode1 = new byte[32];
                 Array.Copy(recvData, temp, BarCode1, 0, BarCode1.Length);
@@ -1486,7 +1486,7 @@ namespace ObviTix
                 byte[] EncryptionStr1 = new byte[encryFieldLength];
                 Array.Copy(recvData, temp, EncryptionStr1, 0, EncryptionStr1.Length);
                 string EncryptionStr = String.Empty;
-                int backOldTongdaoStr = 4;//判断减免的响应类型
+                int reliefStatus = 4;//判断减免的响应类型
 
                 decimal jmMinutes = 0;//减免时间
                 decimal jmMoney = 0;//减免现金                
@@ -1495,7 +1495,7 @@ namespace ObviTix
 
                 string BarCode = "";
                 string CardNo = "";
-                string CardTypeID = "";
+                string CarCode = "";
                 bool canExcute = false;
 
                 switch (type)
@@ -1534,18 +1534,18 @@ namespace ObviTix
                         }
                     case "X":
                         {
-                            byte[] CardTypeId = new byte[16];
-                            Array.Copy(BarCode1, 0, CardTypeId, 0, CardTypeId.Length);
-                            CardTypeID = Encoding.Default.GetString(CardTypeId);
-                            if (!string.IsNullOrEmpty(CardTypeID))
-                                CardTypeID = CardTypeID.Replace("\0", "").Trim();
+                            byte[] carCodeBytes = new byte[16];
+                            Array.Copy(BarCode1, 0, carCodeBytes, 0, carCodeBytes.Length);
+                            CarCode = Encoding.Default.GetString(carCodeBytes);
+                            if (!string.IsNullOrEmpty(CarCode))
+                                CarCode = CarCode.Replace("\0", "").Trim();
 
-                            byte[] carNumberByte = new byte[7];
-                            Array.Copy(BarCode1, 16, carNumberByte, 0, carNumberByte.Length);
-                            string carNumberHex = StringToByte.byteToHexStr(carNumberByte, carNumberByte.Length);
-                            DateTime InTime = DateTime.ParseExact(carNumberHex, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
-                            LogFileCode.WriteSfjLogMessage("接收减免凭证：车牌号：" + CardTypeID + ";入场时间：" + InTime);
-                            if (modelusercrdtm_in != null && modelusercrdtm_in.CarCode == CardTypeID)
+                            byte[] inTimeBytes = new byte[7];
+                            Array.Copy(BarCode1, 16, inTimeBytes, 0, inTimeBytes.Length);
+                            string inTimeHex = StringToByte.byteToHexStr(inTimeBytes, inTimeBytes.Length);
+                            DateTime InTime = DateTime.ParseExact(inTimeHex, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
+                            LogFileCode.WriteSfjLogMessage("接收减免凭证：车牌号：" + CarCode + ";入场时间：" + InTime);
+                            if (modelusercrdtm_in != null && modelusercrdtm_in.CarCode == CarCode)
                             {
                                 if (reliefOnline != null)
                                 {
@@ -1570,26 +1570,26 @@ namespace ObviTix
 
                 if (canExcute)
                 {
-                    string licenseInfo = "";
+                    string resultCode = "";
                     if (BankType == "P")
                     {
                         EncryptionStr = Encoding.Default.GetString(EncryptionStr1).TrimEnd((char)0);
                         string RealBarCode = EncryptionStr;
                         string errorStr = "";
-                        licenseInfo = reliefOnline.Process_BarCode(EncryptionStr, out RealBarCode, out errorStr);
+                        resultCode = reliefOnline.Process_BarCode(EncryptionStr, out RealBarCode, out errorStr);
                     }
-                    LogFileCode.WriteSfjLogMessage(EncryptionStr + ";errcode:" + DisCountBarCodeAbstractClass.GetErrorCode(licenseInfo));
+                    LogFileCode.WriteSfjLogMessage(EncryptionStr + ";errcode:" + DisCountBarCodeAbstractClass.GetErrorCode(resultCode));
 
-                    switch (licenseInfo)
+                    switch (resultCode)
                     {
                         case "00":
-                            backOldTongdaoStr = 0;
+                            reliefStatus = 0;
                             break;
                         case "04":
                         case "203":
                         case "206":
                         case "299":
-                            backOldTongdaoStr = 1;
+                            reliefStatus = 1;
                             break;
                         case "02":
                         case "05":
@@ -1598,29 +1598,29 @@ namespace ObviTix
                         case "106":
                         case "201":
                         case "202":
-                            backOldTongdaoStr = 2;
+                            reliefStatus = 2;
                             break;
                         case "03":
                         case "204":
                         case "205":
-                            backOldTongdaoStr = 3;
+                            reliefStatus = 3;
                             break;
                         case "-1":
                         case "01":
                         case "99":
                         case "207":
-                            backOldTongdaoStr = 4;
+                            reliefStatus = 4;
                             break;
                         case "103":
                         case "208":
-                            backOldTongdaoStr = 5;
+                            reliefStatus = 5;
                             break;
                         case "06":
-                            backOldTongdaoStr = 6;
+                            reliefStatus = 6;
                             break;
                     }
 
-                    if (backOldTongdaoStr == 0)
+                    if (reliefStatus == 0)
                     {
                         decimal oldMinutes = reliefOnline.totalJMTime;
                         decimal oldMoney = reliefOnline.totalJMMoney;
@@ -1636,7 +1636,7 @@ namespace ObviTix
                 temp += FlagBytes.Length;
 
                 byte[] statusBytes = new byte[1];
-                statusBytes = StringToByte.strToToHexByte(backOldTongdaoStr.ToString("x2").PadLeft(2, '0'));
+                statusBytes = StringToByte.strToToHexByte(reliefStatus.ToString("x2").PadLeft(2, '0'));
                 statusBytes.CopyTo(dataBuff, temp);
                 temp += statusBytes.Length;
 
@@ -1692,10 +1692,10 @@ namespace ObviTix
                 string type = Encoding.Default.GetString(FlagBytes).TrimEnd((char)0);
                 temp += FlagBytes.Length;
                 //获得凭证
-                byte[] _encryFieldLength = new byte[32];
-                Array.Copy(recvData, temp, _encryFieldLength, 0, _encryFieldLength.Length);
-                string EncryptionStr = StringToByte.byteToHexStr(_encryFieldLength, _encryFieldLength.Length);
-                temp += _encryFieldLength.Length;
+                byte[] evidenceBytes = new byte[32];
+                Array.Copy(recvData, temp, evidenceBytes, 0, evidenceBytes.Length);
+                string EncryptionStr = StringToByte.byteToHexStr(evidenceBytes, evidenceBytes.Length);
+                temp += evidenceBytes.Length;
 
                 dataBuff[0] = (byte)(CurrentReceivedAmount <= 0 ? 0 : 1);
             }
