@@ -63,14 +63,14 @@ namespace ObviTix
                     System.Threading.Thread.Sleep(waitCountSeconds * 1000); // 多少秒后，开始查询
                     // A new query client is made each round for the source the pay station sent. A
                     // null client skips the query but still counts as a round.
-                    WxAliLib.PayOnLineClass ayOnLine = WxAliLib.PayOnLineBiz.CreateQueryClientInstance(int.Parse(chargeMachinePayInfo.chargeSourse), chargeMachinePayInfo.payTime); // 查询支付结果
-                    if (ayOnLine != null)
+                    WxAliLib.PayOnLineClass payOnLine = WxAliLib.PayOnLineBiz.CreateQueryClientInstance(int.Parse(chargeMachinePayInfo.chargeSourse), chargeMachinePayInfo.payTime); // 查询支付结果
+                    if (payOnLine != null)
                     {
                         try
                         {
                             // A failed or throwing query is ignored, and the loop simply tries
                             // again in the next round.
-                            WxAliLib.QueryRet tradeInfo = ayOnLine.Query(chargeMachinePayInfo.tradeNo); // 查询支付结果
+                            WxAliLib.QueryRet tradeInfo = payOnLine.Query(chargeMachinePayInfo.tradeNo); // 查询支付结果
 
                             int queryStatus = tradeInfo.tradeResult;
                             if (queryStatus == 1) // 支付 成功
@@ -95,7 +95,7 @@ namespace ObviTix
                         if (queryModel == null || charge.GetReceivableAmount(queryModel, chargeMachinePayInfo.payTime, 0) <= 0)
                         {
                             // 撤销扫码交易
-                            WxAliLib.PayOnLineRet retCancelInfo = ayOnLine?.Cancel(chargeMachinePayInfo.tradeNo);
+                            WxAliLib.PayOnLineRet retCancelInfo = payOnLine?.Cancel(chargeMachinePayInfo.tradeNo);
                             if (retCancelInfo != null && retCancelInfo.IsSuccess)
                             {
                                 if (queryModel == null)
@@ -110,7 +110,7 @@ namespace ObviTix
                                 else
                                     Util.LogFile.WriteLogMessage(string.Format("车牌：{0} 支付金额为零，取消轮询订单：{1}", chargeMachinePayInfo.carCode, chargeMachinePayInfo.tradeNo));
                                 // 撤单失败（如刚好已支付）时再查一次，已支付的照常保存收费记录并通知自助机
-                                WxAliLib.QueryRet lastTradeInfo = ayOnLine?.Query(chargeMachinePayInfo.tradeNo);
+                                WxAliLib.QueryRet lastTradeInfo = payOnLine?.Query(chargeMachinePayInfo.tradeNo);
                                 if (lastTradeInfo != null && lastTradeInfo.tradeResult == 1)
                                     DoQueryResult(chargeMachinePayInfo, true, lastTradeInfo.ChargeSource);
                             }
@@ -164,30 +164,30 @@ namespace ObviTix
 
                     RALNONO_Parking.BLL.pb_station bllPbStation = new RALNONO_Parking.BLL.pb_station();
                     PakingVideo_ParkingCharge.ParkingChargeClass pklclass = new PakingVideo_ParkingCharge.ParkingChargeClass();
-                    decimal _payResult = decimal.Parse(chargeMachinePayInfo.payMoney);
+                    decimal payAmount = decimal.Parse(chargeMachinePayInfo.payMoney);
                     // The relief amount counts as 0 when no online relief is attached.
                     decimal jmmoney = chargeMachinePayInfo.reliefOnline != null ? chargeMachinePayInfo.reliefOnline.totalJMMoney : 0m;
                     var DeviceId = bllPbStation.Get_DeviceIDByStationNo(chargeMachinePayInfo.StationNo);//同步PM1设备ID
                     // The billed total is the paid amount plus relief. For example, paid 8.00 and
                     // relief 2.00 bill 10.00, of which 8.00 is paid and 2.00 is relief.
-                    var blooddata = new RALNONO_Parking.Commons.CommonData.BillData(chargeMachinePayInfo.modeltc_usercrdtm_in.UserName, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode,
-                                    chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, chargeMachinePayInfo.modeltc_usercrdtm_in.ChargeRuleID, chargeMachinePayInfo.payTime, null, _payResult + jmmoney, _payResult, jmmoney, chargeMachinePayInfo.reliefOnline?.MallConsumerReliefModelList);
-                    var passWayData = new RALNONO_Parking.Commons.CommonData.SureChargeData(999998, 2, DeviceId, chargeMachinePayInfo.modeltc_usercrdtm_in.ChannelID, chargeMachinePayInfo.modeltc_usercrdtm_in.ParkingLotID, 0, _payResult, chargeMachinePayInfo.tradeNo, int.Parse(chargeSourse));
+                    var billData = new RALNONO_Parking.Commons.CommonData.BillData(chargeMachinePayInfo.modeltc_usercrdtm_in.UserName, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode,
+                                    chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, chargeMachinePayInfo.modeltc_usercrdtm_in.ChargeRuleID, chargeMachinePayInfo.payTime, null, payAmount + jmmoney, payAmount, jmmoney, chargeMachinePayInfo.reliefOnline?.MallConsumerReliefModelList);
+                    var sureChargeData = new RALNONO_Parking.Commons.CommonData.SureChargeData(999998, 2, DeviceId, chargeMachinePayInfo.modeltc_usercrdtm_in.ChannelID, chargeMachinePayInfo.modeltc_usercrdtm_in.ParkingLotID, 0, payAmount, chargeMachinePayInfo.tradeNo, int.Parse(chargeSourse));
                     // A failed save is only logged. The pay station is still told the payment
                     // succeeded.
-                    if (pklclass.AddBillDataRecord(blooddata, ref passWayData))
+                    if (pklclass.AddBillDataRecord(billData, ref sureChargeData))
                     {
                         string strLogFormat = "自助机{0}微信/支付宝扫码支付，支付类型(自助机传来的)：{1}支付成功，先行保存收费记录！卡号：{2},车牌号：{3},进场时间：{4}，支付金额：{5}元, tradeNo:{6}";
-                        RALNONO_Parking.Commons.LogFileCode.WriteSfjLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, _payResult, chargeMachinePayInfo.tradeNo));
+                        RALNONO_Parking.Commons.LogFileCode.WriteSfjLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, payAmount, chargeMachinePayInfo.tradeNo));
 
-                        LogFile.WriteLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, _payResult, chargeMachinePayInfo.tradeNo));
+                        LogFile.WriteLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, payAmount, chargeMachinePayInfo.tradeNo));
                     }
                     else
                     {
                         string strLogFormat = "自助机{0}微信/支付宝扫码支付，支付类型(自助机传来的)：{1}保存收费记录失败！卡号：{2},车牌号：{3},进场时间：{4}，支付金额：{5}元, tradeNo:{6}";
-                        RALNONO_Parking.Commons.LogFileCode.WriteSfjLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, _payResult, chargeMachinePayInfo.tradeNo));
+                        RALNONO_Parking.Commons.LogFileCode.WriteSfjLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, payAmount, chargeMachinePayInfo.tradeNo));
 
-                        LogFile.WriteLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, _payResult, chargeMachinePayInfo.tradeNo));
+                        LogFile.WriteLogMessage(string.Format(strLogFormat, chargeMachinePayInfo.StationNo, chargeMachinePayInfo.payType, chargeMachinePayInfo.modeltc_usercrdtm_in.Serial, chargeMachinePayInfo.modeltc_usercrdtm_in.CarCode, chargeMachinePayInfo.modeltc_usercrdtm_in.Crdtm, payAmount, chargeMachinePayInfo.tradeNo));
                     }
                 }
                 catch (Exception ex)
