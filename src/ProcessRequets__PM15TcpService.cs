@@ -2724,7 +2724,7 @@ namespace ObviTix
                 string JE = (Convert.ToInt32(StringToByte.byteToHexStr(JEBytes, JEBytes.Length), 16)).ToString();
                 temp += JEBytes.Length;
 
-                string CarCodeStr = string.Empty;
+                string PayCodeStr = string.Empty;
                 string TradeNoStr = string.Empty;
                 string pay = (decimal.Parse(JE) / 100).ToString();
 
@@ -2776,7 +2776,7 @@ namespace ObviTix
                             PayQRCodeRet payOnLineRet = payOnlineClass.PreCreate();
                             if (payOnLineRet != null && payOnLineRet.IsSuccess)
                             {
-                                payMessage.payCodeContent = CarCodeStr = payOnLineRet.enCodeString; ;
+                                payMessage.payCodeContent = PayCodeStr = payOnLineRet.enCodeString; ;
                                 payMessage.tradeNo = TradeNoStr = payOnLineRet.TradeNo;
                                 payMessage.Money = pay;
 
@@ -2803,17 +2803,17 @@ namespace ObviTix
                             }
                         }
                         maxtryCount--;
-                    } while (maxtryCount > 0 && (string.IsNullOrEmpty(CarCodeStr) || string.IsNullOrEmpty(TradeNoStr)));
+                    } while (maxtryCount > 0 && (string.IsNullOrEmpty(PayCodeStr) || string.IsNullOrEmpty(TradeNoStr)));
 
-                    Util.LogFile.WriteLogMessage("车牌号：" + modelusercrdtm_in.CarCode + "进场时间：" + modelusercrdtm_in.Crdtm + "获取二维码，PayCodeContent：" + CarCodeStr + ";outTradeNo:" + TradeNoStr);
+                    Util.LogFile.WriteLogMessage("车牌号：" + modelusercrdtm_in.CarCode + "进场时间：" + modelusercrdtm_in.Crdtm + "获取二维码，PayCodeContent：" + PayCodeStr + ";outTradeNo:" + TradeNoStr);
                     #endregion
                 }
                 else
                 {
-                    CarCodeStr = payMessage.payCodeContent;
+                    PayCodeStr = payMessage.payCodeContent;
                 }
                
-                data = new byte[10 + CarCodeStr.Length];
+                data = new byte[10 + PayCodeStr.Length];
                 temp = 0;
                 typeBytes.CopyTo(data, temp);
                 temp += typeBytes.Length;
@@ -2822,13 +2822,13 @@ namespace ObviTix
                 temp += MMBytes.Length;
 
                 byte[] len = new byte[1];
-                len = StringToByte.strToToHexByte(CarCodeStr.Length.ToString("X2").PadLeft(2, '0'));
+                len = StringToByte.strToToHexByte(PayCodeStr.Length.ToString("X2").PadLeft(2, '0'));
                 len.CopyTo(data, temp);
                 temp += len.Length;
 
-                byte[] CarCode = Encoding.Default.GetBytes(CarCodeStr);
-                CarCode.CopyTo(data, temp);
-                temp += CarCode.Length;
+                byte[] PayCodeBytes = Encoding.Default.GetBytes(PayCodeStr);
+                PayCodeBytes.CopyTo(data, temp);
+                temp += PayCodeBytes.Length;
             }
             catch (Exception err)
             {
@@ -2922,9 +2922,9 @@ namespace ObviTix
                 tmpByte.CopyTo(data, temp);
                 temp += tmpByte.Length;
 
-                byte[] CarCode = Encoding.Default.GetBytes(barCode);
-                CarCode.CopyTo(data, temp);
-                temp += CarCode.Length;
+                byte[] BarCodeBytes = Encoding.Default.GetBytes(barCode);
+                BarCodeBytes.CopyTo(data, temp);
+                temp += BarCodeBytes.Length;
             }
             catch (Exception err)
             {
@@ -2945,9 +2945,9 @@ namespace ObviTix
             try
             {
                 int temp = 6;
-                string connectionString = string.Empty;
+                string cardParam = string.Empty;
                 RALNONO_Parking.BLL.pb_sysParam commonBll = new RALNONO_Parking.BLL.pb_sysParam();
-                connectionString = "0000000000000000";
+                cardParam = "0000000000000000";
 
                 int temp1 = 0;
                 byte[] tmpByte = new byte[1];
@@ -2955,14 +2955,14 @@ namespace ObviTix
                 tmpByte.CopyTo(data, temp1);
                 temp1 += tmpByte.Length;
                 
-                byte[] lengthBytes = new byte[16];
-                if (!string.IsNullOrEmpty(connectionString))
+                byte[] cardParamBytes = new byte[16];
+                if (!string.IsNullOrEmpty(cardParam))
                 {
-                    byte[] FlagBytes = Encoding.Default.GetBytes(connectionString);
-                    FlagBytes.CopyTo(lengthBytes, 0);
+                    byte[] FlagBytes = Encoding.Default.GetBytes(cardParam);
+                    FlagBytes.CopyTo(cardParamBytes, 0);
                 }
-                lengthBytes.CopyTo(data, temp1);
-                temp1 += lengthBytes.Length;
+                cardParamBytes.CopyTo(data, temp1);
+                temp1 += cardParamBytes.Length;
             }
             catch (Exception err)
             {
