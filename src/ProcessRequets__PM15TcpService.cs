@@ -4019,25 +4019,25 @@ namespace ObviTix
 
                 data = new byte[7];
                 temp = 0;
-                byte[] NumberBytes1 = new byte[1];
-                NumberBytes1 = StringToByte.strToToHexByte(writeFlag.ToString("X2").PadLeft(2, '0'));
-                NumberBytes1.CopyTo(data, temp);
-                temp += NumberBytes1.Length;
+                byte[] writeFlagBytes = new byte[1];
+                writeFlagBytes = StringToByte.strToToHexByte(writeFlag.ToString("X2").PadLeft(2, '0'));
+                writeFlagBytes.CopyTo(data, temp);
+                temp += writeFlagBytes.Length;
 
-                byte[] NumberBytes2 = new byte[1];
-                NumberBytes2 = StringToByte.strToToHexByte(responseLength.ToString("X2").PadLeft(2, '0'));
-                NumberBytes2.CopyTo(data, temp);
-                temp += NumberBytes2.Length;
+                byte[] responseLengthBytes = new byte[1];
+                responseLengthBytes = StringToByte.strToToHexByte(responseLength.ToString("X2").PadLeft(2, '0'));
+                responseLengthBytes.CopyTo(data, temp);
+                temp += responseLengthBytes.Length;
 
-                byte[] PaystyleBytes = new byte[4];
-                PaystyleBytes = StringToByte.strToToHexByte(remainTime.ToString("X2").PadLeft(8, '0'));
-                PaystyleBytes.CopyTo(data, temp);
-                temp += PaystyleBytes.Length;
+                byte[] remainTimeBytes = new byte[4];
+                remainTimeBytes = StringToByte.strToToHexByte(remainTime.ToString("X2").PadLeft(8, '0'));
+                remainTimeBytes.CopyTo(data, temp);
+                temp += remainTimeBytes.Length;
 
-                byte[] MemberShipTypeBytes = new byte[1];
-                MemberShipTypeBytes = StringToByte.strToToHexByte(TimingCharge.ToString("X2").PadLeft(2, '0'));
-                MemberShipTypeBytes.CopyTo(data, temp);
-                temp += MemberShipTypeBytes.Length;
+                byte[] timingChargeBytes = new byte[1];
+                timingChargeBytes = StringToByte.strToToHexByte(TimingCharge.ToString("X2").PadLeft(2, '0'));
+                timingChargeBytes.CopyTo(data, temp);
+                temp += timingChargeBytes.Length;
 
             }
             catch (Exception err)
@@ -4089,8 +4089,8 @@ namespace ObviTix
                 }
 
                 int offset = 0;
-                bool orderSuccess = !string.IsNullOrEmpty(InvoiceQRCode);
-                if (orderSuccess)
+                bool hasQRCode = !string.IsNullOrEmpty(InvoiceQRCode);
+                if (hasQRCode)
                 {
                     data[0] = 1;//交易成功
                     offset++;
