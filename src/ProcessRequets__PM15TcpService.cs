@@ -992,7 +992,7 @@ namespace ObviTix
                 string barCode = string.Empty;
                 string CarCode = string.Empty;
 
-                bool flag = false;
+                bool isEvidence = false;
                 string PayNo = string.Empty;
                 int PayForType = 0;
                 string ShouldPay = string.Empty;
@@ -1015,7 +1015,7 @@ namespace ObviTix
 
                 if (cardCode == "T")
                 {
-                    flag = true;
+                    isEvidence = true;
                     byte[] codeBytes = new byte[32];
                     Array.Copy(recvData, temp, codeBytes, 0, codeBytes.Length);
                     barCode = Encoding.Default.GetString(codeBytes).Replace("\0", "").Trim();
@@ -1037,7 +1037,7 @@ namespace ObviTix
 
                 else if (cardCode == "L" || cardCode == "C")
                 {
-                    flag = true;
+                    isEvidence = true;
                     //卡号
                     byte[] serialBytes = new byte[8];
                     Array.Copy(recvData, temp, serialBytes, 0, serialBytes.Length);
