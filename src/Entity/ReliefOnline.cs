@@ -353,8 +353,7 @@ namespace ObviTix.Entity
                     }
 
                     //获取减免类型
-                    RALNONO_Parking.BLL.tc_Charge_JM bll = bll_jm;
-                    RALNONO_Parking.Model.tc_Charge_JM tc_charge_jm = bll.GetModel(model.JMTypeId.Value);
+                    RALNONO_Parking.Model.tc_Charge_JM tc_charge_jm = bll_jm.GetModel(model.JMTypeId.Value);
 
                     if (tc_charge_jm == null)
                     {
