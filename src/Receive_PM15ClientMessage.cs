@@ -142,7 +142,7 @@ namespace ObviTix
                         //如果收到的字符数不少于11 就处理当前数据
                         while (priorReceivedLength >= 11)
                         {
-                            Int32 completeCommandStartIndex = 0; Int32 completeCommandStartIndex1 = 0;
+                            Int32 lengthIndex = 0; Int32 frameStartIndex = 0;
                             for (int tempIndex = 0; tempIndex < priorReceivedLength; tempIndex++)
                             {
                                 if (tempIndex + 3 < priorReceivedLength)
@@ -150,19 +150,19 @@ namespace ObviTix
                                     //找开头
                                     if (bufferCompleteData[tempIndex] == 0x50 && bufferCompleteData[tempIndex + 1] == 0x4D && bufferCompleteData[tempIndex + 2] == 0x31 && bufferCompleteData[tempIndex + 3] == 0x35)
                                     {
-                                        completeCommandStartIndex1 = tempIndex;
-                                        completeCommandStartIndex = tempIndex + 6;//从帧头起 第7位开始取值
+                                        frameStartIndex = tempIndex;
+                                        lengthIndex = tempIndex + 6;//从帧头起 第7位开始取值
                                         break;
                                     }
                                 }
                             }
                             //从第七位开始取长度（从0开始数->6、7位）
                             byte[] tempByteLength = new byte[2];//这是一帧数据长度
-                            if (completeCommandStartIndex + tempByteLength.Length > priorReceivedLength)
+                            if (lengthIndex + tempByteLength.Length > priorReceivedLength)
                             {
                                 break;//长度字段还未收全 就下次加数据再来处理
                             }
-                            Array.Copy(bufferCompleteData, completeCommandStartIndex, tempByteLength, 0, tempByteLength.Length);
+                            Array.Copy(bufferCompleteData, lengthIndex, tempByteLength, 0, tempByteLength.Length);
                             Int32 commandDataLength = Convert.ToInt32(StringToByte.byteToHexStr(tempByteLength, tempByteLength.Length), 16);
 
                             if (commandDataLength < 11 || commandDataLength > bufferCompleteData.Length)
@@ -172,7 +172,7 @@ namespace ObviTix
                             }
 
                             //防止同时发送数据粘贴成一包
-                            if (priorReceivedLength - completeCommandStartIndex1 < commandDataLength)
+                            if (priorReceivedLength - frameStartIndex < commandDataLength)
                             {
                                 LogFileCode.WriteSfjLogMessage("PM15收到的数据还不够一包的长度,包还不完整,下次现处理。");
                                 break;//不够一包的长度 就下次加数据再来处理
@@ -182,28 +182,28 @@ namespace ObviTix
                             byte[] completeCommand = new byte[commandDataLength];
 
                             //命令开头在缓冲区的位置 需要重新计算下
-                            Array.Copy(bufferCompleteData, completeCommandStartIndex1, completeCommand, 0, commandDataLength);
+                            Array.Copy(bufferCompleteData, frameStartIndex, completeCommand, 0, commandDataLength);
 
                             //修改下次命令开始读取的位置
                             int k = 0;
                             lock (bufferCompleteData)
                             {
-                                for (int m = completeCommandStartIndex1 + commandDataLength; m < priorReceivedLength; m++, k++)
+                                for (int m = frameStartIndex + commandDataLength; m < priorReceivedLength; m++, k++)
                                     bufferCompleteData[k] = bufferCompleteData[m];
                             }
                             priorReceivedLength = k;
 
-                            byte[] completeCommand2 = new byte[completeCommand.Length - 2];//这是去除CRC校验码的一帧数据
-                            Array.Copy(completeCommand, 0, completeCommand2, 0, completeCommand2.Length);
+                            byte[] commandWithoutCrc = new byte[completeCommand.Length - 2];//这是去除CRC校验码的一帧数据
+                            Array.Copy(completeCommand, 0, commandWithoutCrc, 0, commandWithoutCrc.Length);
                             //计算CRC16校验码
-                            string CRC16 = StringToByte.GetCRC16(completeCommand2, completeCommand2.Length).ToString("X2").PadLeft(4, '0');
-                            byte[] tempByte2 = StringToByte.strToToHexByte(CRC16);
+                            string CRC16 = StringToByte.GetCRC16(commandWithoutCrc, commandWithoutCrc.Length).ToString("X2").PadLeft(4, '0');
+                            byte[] crcBytes = StringToByte.strToToHexByte(CRC16);
 
                             //取收到的CRC校验码
-                            byte[] rec_tempByte = new byte[2];
-                            Array.Copy(completeCommand, completeCommand.Length - 2, rec_tempByte, 0, rec_tempByte.Length);
+                            byte[] recCrcBytes = new byte[2];
+                            Array.Copy(completeCommand, completeCommand.Length - 2, recCrcBytes, 0, recCrcBytes.Length);
 
-                            if (tempByte2[0] != rec_tempByte[0] || tempByte2[1] != rec_tempByte[1])
+                            if (crcBytes[0] != recCrcBytes[0] || crcBytes[1] != recCrcBytes[1])
                             {
                                 //计算命令与代码的CRC校验码不相同的请求扔掉 不做处理 
                                 LogFileCode.WriteSfjLogMessage("crc校验错误" + strRec_1
