@@ -992,7 +992,7 @@ namespace ObviTix
                 string barCode = string.Empty;
                 string CarCode = string.Empty;
 
-                bool flag = false;
+                bool isEvidence = false;
                 string PayNo = string.Empty;
                 int PayForType = 0;
                 string ShouldPay = string.Empty;
@@ -1015,7 +1015,7 @@ namespace ObviTix
 
                 if (cardCode == "T")
                 {
-                    flag = true;
+                    isEvidence = true;
                     byte[] codeBytes = new byte[32];
                     Array.Copy(recvData, temp, codeBytes, 0, codeBytes.Length);
                     barCode = Encoding.Default.GetString(codeBytes).Replace("\0", "").Trim();
@@ -1037,7 +1037,7 @@ namespace ObviTix
 
                 else if (cardCode == "L" || cardCode == "C")
                 {
-                    flag = true;
+                    isEvidence = true;
                     //卡号
                     byte[] serialBytes = new byte[8];
                     Array.Copy(recvData, temp, serialBytes, 0, serialBytes.Length);
@@ -1151,29 +1151,29 @@ namespace ObviTix
                 int tempNotCashPay = Convert.ToInt32(StringToByte.byteToHexStr(notCashPayBytes, notCashPayBytes.Length), 16);
                 NotCashPay = (tempNotCashPay / 100f).ToString();
 
-                int ExemptionDuration = 0;
-                int ReductionDuration = 0;
+                int ParkingLotID = 0;
+                int ChannelID = 0;
                 bool IsCurrentRecord = false;
                 bool IsExexuteSuccess = true;
                 bool IsPartPay = false;
 
                 decimal curNotChargePay = decimal.Parse(SurePay) + decimal.Parse(Discount);
                 int DeviceSysID = bll_station.Get_DeviceIDByStationNo(StationNo);
-                RALNONO_Parking.Model.tc_usercrdtm_in model1 = null;
+                RALNONO_Parking.Model.tc_usercrdtm_in model = null;
 
                 if (!string.IsNullOrEmpty(barCode))
-                    model1 = bll_UserCrdtmIn.GetModelBySerial(barCode);
+                    model = bll_UserCrdtmIn.GetModelBySerial(barCode);
                 else
-                    model1 = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
+                    model = bll_UserCrdtmIn.GetModelByCarCode(CarCode);
 
-                if (model1 != null)
+                if (model != null)
                 {
-                    ExemptionDuration = model1.ParkingLotID;
-                    ReductionDuration = model1.ChannelID;
-                    ChargeType = model1.ChargeRuleID;
+                    ParkingLotID = model.ParkingLotID;
+                    ChannelID = model.ChannelID;
+                    ChargeType = model.ChargeRuleID;
                     if (string.IsNullOrEmpty(CarCode))
-                        CarCode = model1.CarCode;
-                    if (modelusercrdtm_in != null && modelusercrdtm_in.Serial == model1.Serial && modelusercrdtm_in.CarCode == model1.CarCode)
+                        CarCode = model.CarCode;
+                    if (modelusercrdtm_in != null && modelusercrdtm_in.Serial == model.Serial && modelusercrdtm_in.CarCode == model.CarCode)
                     {
                         IsCurrentRecord = true;
                     }
@@ -1209,7 +1209,7 @@ namespace ObviTix
                     cm.InvoiceType = 2;
                     res = charge.Save_BusinessByCarCode(0,
                         decimal.Parse(SurePay) - decimal.Parse(Charge) - decimal.Parse(NotChargePay), decimal.Parse(Discount), tempStrjm,
-                         payTime1, CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime,
+                         payTime1, CarCode, 999998, 2, ChannelID, ParkingLotID, InTime,
                          ChargeType, PublicClass.Get_StopTime(payTime1, InTime), PayNo, curNotChargePay, decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
                     businessID = cm.BusinessId;
                 }
@@ -1283,8 +1283,8 @@ namespace ObviTix
                         cm.DeviceId = DeviceSysID;
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
-                        res = charge.Save_BusinessByCarCode(0, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ReductionDuration,
-                            ExemptionDuration, InTime, ChargeType, PublicClass.Get_StopTime(lastOutTime, InTime), PayNo,
+                        res = charge.Save_BusinessByCarCode(0, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ChannelID,
+                            ParkingLotID, InTime, ChargeType, PublicClass.Get_StopTime(lastOutTime, InTime), PayNo,
                             createRefundAmount + decimal.Parse(Charge) + decimal.Parse(NotChargePay), decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
 
                         cm = new ChargeClassModelEx();
@@ -1295,7 +1295,7 @@ namespace ObviTix
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
                         res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
-                            CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime, ChargeType,
+                            CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             0, 0, cm, barCode);
 
@@ -1311,7 +1311,7 @@ namespace ObviTix
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
                         res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
-                            CarCode, 999998, 2, ReductionDuration, ExemptionDuration, InTime, ChargeType,
+                            CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
 
@@ -1413,7 +1413,7 @@ namespace ObviTix
                     EncryptionStr = StringToByte.byteToHexStr(EncryptionStr1, EncryptionStr1.Length);
                 }
 
-                int backOldTongdao = 0;//判断操作的减免的状态
+                int reliefStatus = 0;//判断操作的减免的状态
 
                 decimal TOTALMinutes = decimal.Parse("15"); //减免（小时）时长
                 decimal TOTALMoney = decimal.Parse("1000"); //减免金额
@@ -1422,7 +1422,7 @@ namespace ObviTix
                 temp = 0;
 
                 byte[] statusBytes = new byte[1];
-                statusBytes = StringToByte.strToToHexByte(backOldTongdao.ToString("x2").PadLeft(2, '0'));
+                statusBytes = StringToByte.strToToHexByte(reliefStatus.ToString("x2").PadLeft(2, '0'));
                 statusBytes.CopyTo(dataBuff, temp);
                 temp += statusBytes.Length;
 
@@ -1463,10 +1463,10 @@ namespace ObviTix
             try
             {
                 int temp = 0;
-                byte[] backOldTongdao = new byte[1];
-                Array.Copy(recvData, temp, backOldTongdao, 0, backOldTongdao.Length);
-                string type = Encoding.Default.GetString(backOldTongdao).TrimEnd((char)0);
-                temp += backOldTongdao.Length;
+                byte[] typeBytes = new byte[1];
+                Array.Copy(recvData, temp, typeBytes, 0, typeBytes.Length);
+                string type = Encoding.Default.GetString(typeBytes).TrimEnd((char)0);
+                temp += typeBytes.Length;
                 //获得凭证
                 byte[] BarCode1 = new byte[32];
                 Array.Copy(recvData, temp, BarCode1, 0, BarCode1.Length);
@@ -1486,7 +1486,7 @@ namespace ObviTix
                 byte[] EncryptionStr1 = new byte[encryFieldLength];
                 Array.Copy(recvData, temp, EncryptionStr1, 0, EncryptionStr1.Length);
                 string EncryptionStr = String.Empty;
-                int backOldTongdaoStr = 4;//判断减免的响应类型
+                int reliefStatus = 4;//判断减免的响应类型
 
                 decimal jmMinutes = 0;//减免时间
                 decimal jmMoney = 0;//减免现金                
@@ -1495,7 +1495,7 @@ namespace ObviTix
 
                 string BarCode = "";
                 string CardNo = "";
-                string CardTypeID = "";
+                string CarCode = "";
                 bool canExcute = false;
 
                 switch (type)
@@ -1534,18 +1534,18 @@ namespace ObviTix
                         }
                     case "X":
                         {
-                            byte[] CardTypeId = new byte[16];
-                            Array.Copy(BarCode1, 0, CardTypeId, 0, CardTypeId.Length);
-                            CardTypeID = Encoding.Default.GetString(CardTypeId);
-                            if (!string.IsNullOrEmpty(CardTypeID))
-                                CardTypeID = CardTypeID.Replace("\0", "").Trim();
+                            byte[] carCodeBytes = new byte[16];
+                            Array.Copy(BarCode1, 0, carCodeBytes, 0, carCodeBytes.Length);
+                            CarCode = Encoding.Default.GetString(carCodeBytes);
+                            if (!string.IsNullOrEmpty(CarCode))
+                                CarCode = CarCode.Replace("\0", "").Trim();
 
-                            byte[] carNumberByte = new byte[7];
-                            Array.Copy(BarCode1, 16, carNumberByte, 0, carNumberByte.Length);
-                            string carNumberHex = StringToByte.byteToHexStr(carNumberByte, carNumberByte.Length);
-                            DateTime InTime = DateTime.ParseExact(carNumberHex, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
-                            LogFileCode.WriteSfjLogMessage("接收减免凭证：车牌号：" + CardTypeID + ";入场时间：" + InTime);
-                            if (modelusercrdtm_in != null && modelusercrdtm_in.CarCode == CardTypeID)
+                            byte[] inTimeBytes = new byte[7];
+                            Array.Copy(BarCode1, 16, inTimeBytes, 0, inTimeBytes.Length);
+                            string inTimeHex = StringToByte.byteToHexStr(inTimeBytes, inTimeBytes.Length);
+                            DateTime InTime = DateTime.ParseExact(inTimeHex, "yyyyMMddHHmmss", System.Globalization.CultureInfo.CurrentCulture);
+                            LogFileCode.WriteSfjLogMessage("接收减免凭证：车牌号：" + CarCode + ";入场时间：" + InTime);
+                            if (modelusercrdtm_in != null && modelusercrdtm_in.CarCode == CarCode)
                             {
                                 if (reliefOnline != null)
                                 {
@@ -1570,26 +1570,26 @@ namespace ObviTix
 
                 if (canExcute)
                 {
-                    string licenseInfo = "";
+                    string resultCode = "";
                     if (BankType == "P")
                     {
                         EncryptionStr = Encoding.Default.GetString(EncryptionStr1).TrimEnd((char)0);
                         string RealBarCode = EncryptionStr;
                         string errorStr = "";
-                        licenseInfo = reliefOnline.Process_BarCode(EncryptionStr, out RealBarCode, out errorStr);
+                        resultCode = reliefOnline.Process_BarCode(EncryptionStr, out RealBarCode, out errorStr);
                     }
-                    LogFileCode.WriteSfjLogMessage(EncryptionStr + ";errcode:" + DisCountBarCodeAbstractClass.GetErrorCode(licenseInfo));
+                    LogFileCode.WriteSfjLogMessage(EncryptionStr + ";errcode:" + DisCountBarCodeAbstractClass.GetErrorCode(resultCode));
 
-                    switch (licenseInfo)
+                    switch (resultCode)
                     {
                         case "00":
-                            backOldTongdaoStr = 0;
+                            reliefStatus = 0;
                             break;
                         case "04":
                         case "203":
                         case "206":
                         case "299":
-                            backOldTongdaoStr = 1;
+                            reliefStatus = 1;
                             break;
                         case "02":
                         case "05":
@@ -1598,29 +1598,29 @@ namespace ObviTix
                         case "106":
                         case "201":
                         case "202":
-                            backOldTongdaoStr = 2;
+                            reliefStatus = 2;
                             break;
                         case "03":
                         case "204":
                         case "205":
-                            backOldTongdaoStr = 3;
+                            reliefStatus = 3;
                             break;
                         case "-1":
                         case "01":
                         case "99":
                         case "207":
-                            backOldTongdaoStr = 4;
+                            reliefStatus = 4;
                             break;
                         case "103":
                         case "208":
-                            backOldTongdaoStr = 5;
+                            reliefStatus = 5;
                             break;
                         case "06":
-                            backOldTongdaoStr = 6;
+                            reliefStatus = 6;
                             break;
                     }
 
-                    if (backOldTongdaoStr == 0)
+                    if (reliefStatus == 0)
                     {
                         decimal oldMinutes = reliefOnline.totalJMTime;
                         decimal oldMoney = reliefOnline.totalJMMoney;
@@ -1636,7 +1636,7 @@ namespace ObviTix
                 temp += FlagBytes.Length;
 
                 byte[] statusBytes = new byte[1];
-                statusBytes = StringToByte.strToToHexByte(backOldTongdaoStr.ToString("x2").PadLeft(2, '0'));
+                statusBytes = StringToByte.strToToHexByte(reliefStatus.ToString("x2").PadLeft(2, '0'));
                 statusBytes.CopyTo(dataBuff, temp);
                 temp += statusBytes.Length;
 
@@ -1692,10 +1692,10 @@ namespace ObviTix
                 string type = Encoding.Default.GetString(FlagBytes).TrimEnd((char)0);
                 temp += FlagBytes.Length;
                 //获得凭证
-                byte[] _encryFieldLength = new byte[32];
-                Array.Copy(recvData, temp, _encryFieldLength, 0, _encryFieldLength.Length);
-                string EncryptionStr = StringToByte.byteToHexStr(_encryFieldLength, _encryFieldLength.Length);
-                temp += _encryFieldLength.Length;
+                byte[] evidenceBytes = new byte[32];
+                Array.Copy(recvData, temp, evidenceBytes, 0, evidenceBytes.Length);
+                string EncryptionStr = StringToByte.byteToHexStr(evidenceBytes, evidenceBytes.Length);
+                temp += evidenceBytes.Length;
 
                 dataBuff[0] = (byte)(CurrentReceivedAmount <= 0 ? 0 : 1);
             }
@@ -1722,46 +1722,46 @@ namespace ObviTix
 
                 string warnDesc = string.Empty;
                 int temp = 0;
-                byte[] vbody1 = new byte[1];
-                Array.Copy(recvData, temp, vbody1, 0, vbody1.Length);
-                int outPower = vbody1[0];
-                temp += vbody1.Length;
-                byte[] vbody2 = new byte[1];
-                Array.Copy(recvData, temp, vbody2, 0, vbody2.Length);
-                int door = vbody2[0];
-                temp += vbody2.Length;
-                byte[] vbody3 = new byte[1];
-                Array.Copy(recvData, temp, vbody3, 0, vbody3.Length);
-                int notesCharge = vbody3[0];
-                temp += vbody3.Length;
-                byte[] vbody4 = new byte[1];
-                Array.Copy(recvData, temp, vbody4, 0, vbody4.Length);
-                int notesChargt = vbody4[0];
-                temp += vbody4.Length;
-                byte[] vbody5 = new byte[1];
-                Array.Copy(recvData, temp, vbody5, 0, vbody5.Length);
-                int COINSCharge = vbody5[0];
-                temp += vbody5.Length;
-                byte[] vbody6 = new byte[1];
-                Array.Copy(recvData, temp, vbody6, 0, vbody6.Length);
-                int COINSChargt = vbody6[0];
-                temp += vbody6.Length;
-                byte[] vbody7 = new byte[1];
-                Array.Copy(recvData, temp, vbody7, 0, vbody7.Length);
-                int printer = vbody7[0];
-                temp += vbody7.Length;
-                byte[] vbody8 = new byte[1];
-                Array.Copy(recvData, temp, vbody8, 0, vbody8.Length);
-                int ticketScanner = vbody8[0];
-                temp += vbody8.Length;
-                byte[] vbody9 = new byte[1];
-                Array.Copy(recvData, temp, vbody9, 0, vbody9.Length);
-                int consumeCardScanner = vbody9[0];
-                temp += vbody9.Length;
-                byte[] vbody10 = new byte[1];
-                Array.Copy(recvData, temp, vbody10, 0, vbody10.Length);
-                int POS = vbody10[0];
-                temp += vbody10.Length;
+                byte[] outPowerBytes = new byte[1];
+                Array.Copy(recvData, temp, outPowerBytes, 0, outPowerBytes.Length);
+                int outPower = outPowerBytes[0];
+                temp += outPowerBytes.Length;
+                byte[] doorBytes = new byte[1];
+                Array.Copy(recvData, temp, doorBytes, 0, doorBytes.Length);
+                int door = doorBytes[0];
+                temp += doorBytes.Length;
+                byte[] notesChargeBytes = new byte[1];
+                Array.Copy(recvData, temp, notesChargeBytes, 0, notesChargeBytes.Length);
+                int notesCharge = notesChargeBytes[0];
+                temp += notesChargeBytes.Length;
+                byte[] notesChargtBytes = new byte[1];
+                Array.Copy(recvData, temp, notesChargtBytes, 0, notesChargtBytes.Length);
+                int notesChargt = notesChargtBytes[0];
+                temp += notesChargtBytes.Length;
+                byte[] COINSChargeBytes = new byte[1];
+                Array.Copy(recvData, temp, COINSChargeBytes, 0, COINSChargeBytes.Length);
+                int COINSCharge = COINSChargeBytes[0];
+                temp += COINSChargeBytes.Length;
+                byte[] COINSChargtBytes = new byte[1];
+                Array.Copy(recvData, temp, COINSChargtBytes, 0, COINSChargtBytes.Length);
+                int COINSChargt = COINSChargtBytes[0];
+                temp += COINSChargtBytes.Length;
+                byte[] printerBytes = new byte[1];
+                Array.Copy(recvData, temp, printerBytes, 0, printerBytes.Length);
+                int printer = printerBytes[0];
+                temp += printerBytes.Length;
+                byte[] ticketScannerBytes = new byte[1];
+                Array.Copy(recvData, temp, ticketScannerBytes, 0, ticketScannerBytes.Length);
+                int ticketScanner = ticketScannerBytes[0];
+                temp += ticketScannerBytes.Length;
+                byte[] consumeCardScannerBytes = new byte[1];
+                Array.Copy(recvData, temp, consumeCardScannerBytes, 0, consumeCardScannerBytes.Length);
+                int consumeCardScanner = consumeCardScannerBytes[0];
+                temp += consumeCardScannerBytes.Length;
+                byte[] POSBytes = new byte[1];
+                Array.Copy(recvData, temp, POSBytes, 0, POSBytes.Length);
+                int POS = POSBytes[0];
+                temp += POSBytes.Length;
 
                 int AlarmType = 99;
                 string StationName = string.Empty;
@@ -2724,7 +2724,7 @@ namespace ObviTix
                 string JE = (Convert.ToInt32(StringToByte.byteToHexStr(JEBytes, JEBytes.Length), 16)).ToString();
                 temp += JEBytes.Length;
 
-                string CarCodeStr = string.Empty;
+                string PayCodeStr = string.Empty;
                 string TradeNoStr = string.Empty;
                 string pay = (decimal.Parse(JE) / 100).ToString();
 
@@ -2776,7 +2776,7 @@ namespace ObviTix
                             PayQRCodeRet payOnLineRet = payOnlineClass.PreCreate();
                             if (payOnLineRet != null && payOnLineRet.IsSuccess)
                             {
-                                payMessage.payCodeContent = CarCodeStr = payOnLineRet.enCodeString; ;
+                                payMessage.payCodeContent = PayCodeStr = payOnLineRet.enCodeString; ;
                                 payMessage.tradeNo = TradeNoStr = payOnLineRet.TradeNo;
                                 payMessage.Money = pay;
 
@@ -2803,17 +2803,17 @@ namespace ObviTix
                             }
                         }
                         maxtryCount--;
-                    } while (maxtryCount > 0 && (string.IsNullOrEmpty(CarCodeStr) || string.IsNullOrEmpty(TradeNoStr)));
+                    } while (maxtryCount > 0 && (string.IsNullOrEmpty(PayCodeStr) || string.IsNullOrEmpty(TradeNoStr)));
 
-                    Util.LogFile.WriteLogMessage("车牌号：" + modelusercrdtm_in.CarCode + "进场时间：" + modelusercrdtm_in.Crdtm + "获取二维码，PayCodeContent：" + CarCodeStr + ";outTradeNo:" + TradeNoStr);
+                    Util.LogFile.WriteLogMessage("车牌号：" + modelusercrdtm_in.CarCode + "进场时间：" + modelusercrdtm_in.Crdtm + "获取二维码，PayCodeContent：" + PayCodeStr + ";outTradeNo:" + TradeNoStr);
                     #endregion
                 }
                 else
                 {
-                    CarCodeStr = payMessage.payCodeContent;
+                    PayCodeStr = payMessage.payCodeContent;
                 }
                
-                data = new byte[10 + CarCodeStr.Length];
+                data = new byte[10 + PayCodeStr.Length];
                 temp = 0;
                 typeBytes.CopyTo(data, temp);
                 temp += typeBytes.Length;
@@ -2822,13 +2822,13 @@ namespace ObviTix
                 temp += MMBytes.Length;
 
                 byte[] len = new byte[1];
-                len = StringToByte.strToToHexByte(CarCodeStr.Length.ToString("X2").PadLeft(2, '0'));
+                len = StringToByte.strToToHexByte(PayCodeStr.Length.ToString("X2").PadLeft(2, '0'));
                 len.CopyTo(data, temp);
                 temp += len.Length;
 
-                byte[] CarCode = Encoding.Default.GetBytes(CarCodeStr);
-                CarCode.CopyTo(data, temp);
-                temp += CarCode.Length;
+                byte[] PayCodeBytes = Encoding.Default.GetBytes(PayCodeStr);
+                PayCodeBytes.CopyTo(data, temp);
+                temp += PayCodeBytes.Length;
             }
             catch (Exception err)
             {
@@ -2922,9 +2922,9 @@ namespace ObviTix
                 tmpByte.CopyTo(data, temp);
                 temp += tmpByte.Length;
 
-                byte[] CarCode = Encoding.Default.GetBytes(barCode);
-                CarCode.CopyTo(data, temp);
-                temp += CarCode.Length;
+                byte[] BarCodeBytes = Encoding.Default.GetBytes(barCode);
+                BarCodeBytes.CopyTo(data, temp);
+                temp += BarCodeBytes.Length;
             }
             catch (Exception err)
             {
@@ -2945,9 +2945,9 @@ namespace ObviTix
             try
             {
                 int temp = 6;
-                string connectionString = string.Empty;
+                string cardParam = string.Empty;
                 RALNONO_Parking.BLL.pb_sysParam commonBll = new RALNONO_Parking.BLL.pb_sysParam();
-                connectionString = "0000000000000000";
+                cardParam = "0000000000000000";
 
                 int temp1 = 0;
                 byte[] tmpByte = new byte[1];
@@ -2955,14 +2955,14 @@ namespace ObviTix
                 tmpByte.CopyTo(data, temp1);
                 temp1 += tmpByte.Length;
                 
-                byte[] lengthBytes = new byte[16];
-                if (!string.IsNullOrEmpty(connectionString))
+                byte[] cardParamBytes = new byte[16];
+                if (!string.IsNullOrEmpty(cardParam))
                 {
-                    byte[] FlagBytes = Encoding.Default.GetBytes(connectionString);
-                    FlagBytes.CopyTo(lengthBytes, 0);
+                    byte[] FlagBytes = Encoding.Default.GetBytes(cardParam);
+                    FlagBytes.CopyTo(cardParamBytes, 0);
                 }
-                lengthBytes.CopyTo(data, temp1);
-                temp1 += lengthBytes.Length;
+                cardParamBytes.CopyTo(data, temp1);
+                temp1 += cardParamBytes.Length;
             }
             catch (Exception err)
             {
@@ -4019,25 +4019,25 @@ namespace ObviTix
 
                 data = new byte[7];
                 temp = 0;
-                byte[] NumberBytes1 = new byte[1];
-                NumberBytes1 = StringToByte.strToToHexByte(writeFlag.ToString("X2").PadLeft(2, '0'));
-                NumberBytes1.CopyTo(data, temp);
-                temp += NumberBytes1.Length;
+                byte[] writeFlagBytes = new byte[1];
+                writeFlagBytes = StringToByte.strToToHexByte(writeFlag.ToString("X2").PadLeft(2, '0'));
+                writeFlagBytes.CopyTo(data, temp);
+                temp += writeFlagBytes.Length;
 
-                byte[] NumberBytes2 = new byte[1];
-                NumberBytes2 = StringToByte.strToToHexByte(responseLength.ToString("X2").PadLeft(2, '0'));
-                NumberBytes2.CopyTo(data, temp);
-                temp += NumberBytes2.Length;
+                byte[] responseLengthBytes = new byte[1];
+                responseLengthBytes = StringToByte.strToToHexByte(responseLength.ToString("X2").PadLeft(2, '0'));
+                responseLengthBytes.CopyTo(data, temp);
+                temp += responseLengthBytes.Length;
 
-                byte[] PaystyleBytes = new byte[4];
-                PaystyleBytes = StringToByte.strToToHexByte(remainTime.ToString("X2").PadLeft(8, '0'));
-                PaystyleBytes.CopyTo(data, temp);
-                temp += PaystyleBytes.Length;
+                byte[] remainTimeBytes = new byte[4];
+                remainTimeBytes = StringToByte.strToToHexByte(remainTime.ToString("X2").PadLeft(8, '0'));
+                remainTimeBytes.CopyTo(data, temp);
+                temp += remainTimeBytes.Length;
 
-                byte[] MemberShipTypeBytes = new byte[1];
-                MemberShipTypeBytes = StringToByte.strToToHexByte(TimingCharge.ToString("X2").PadLeft(2, '0'));
-                MemberShipTypeBytes.CopyTo(data, temp);
-                temp += MemberShipTypeBytes.Length;
+                byte[] timingChargeBytes = new byte[1];
+                timingChargeBytes = StringToByte.strToToHexByte(TimingCharge.ToString("X2").PadLeft(2, '0'));
+                timingChargeBytes.CopyTo(data, temp);
+                temp += timingChargeBytes.Length;
 
             }
             catch (Exception err)
@@ -4089,8 +4089,8 @@ namespace ObviTix
                 }
 
                 int offset = 0;
-                bool orderSuccess = !string.IsNullOrEmpty(InvoiceQRCode);
-                if (orderSuccess)
+                bool hasQRCode = !string.IsNullOrEmpty(InvoiceQRCode);
+                if (hasQRCode)
                 {
                     data[0] = 1;//交易成功
                     offset++;
