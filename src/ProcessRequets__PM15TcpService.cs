@@ -1207,7 +1207,7 @@ namespace ObviTix
                     cm.DeviceId = DeviceSysID;
                     cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                     cm.InvoiceType = 2;
-                    res = charge.Save_BusinessByCarCode(0,
+                    res = charge.Save_BusinessByCarCode((int)CardType.临时车,
                         decimal.Parse(SurePay) - decimal.Parse(Charge) - decimal.Parse(NotChargePay), decimal.Parse(Discount), tempStrjm,
                          payTime1, CarCode, 999998, 2, ChannelID, ParkingLotID, InTime,
                          ChargeType, PublicClass.Get_StopTime(payTime1, InTime), PayNo, curNotChargePay, decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
@@ -1283,7 +1283,7 @@ namespace ObviTix
                         cm.DeviceId = DeviceSysID;
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
-                        res = charge.Save_BusinessByCarCode(0, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ChannelID,
+                        res = charge.Save_BusinessByCarCode((int)CardType.临时车, createRefundAmount, 0, "", ChargeTime.AddSeconds(-1), CarCode, 999998, 2, ChannelID,
                             ParkingLotID, InTime, ChargeType, PublicClass.Get_StopTime(lastOutTime, InTime), PayNo,
                             createRefundAmount + decimal.Parse(Charge) + decimal.Parse(NotChargePay), decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);
 
@@ -1294,7 +1294,7 @@ namespace ObviTix
                         cm.PayRecordId = PayRecordId;
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
-                        res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
+                        res = charge.Save_BusinessByCarCode((int)CardType.临时车, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
                             CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             0, 0, cm, barCode);
@@ -1310,7 +1310,7 @@ namespace ObviTix
                         cm.PayRecordId = PayRecordId;
                         cm.InvoiceStatus = ConfigInfo.IsDefultInvoice ? 1 : 0;
                         cm.InvoiceType = 2;
-                        res = charge.Save_BusinessByCarCode(0, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
+                        res = charge.Save_BusinessByCarCode((int)CardType.临时车, decimal.Parse(NotCashPay), decimal.Parse(Discount), tempStrjm, ChargeTime,
                             CarCode, 999998, 2, ChannelID, ParkingLotID, InTime, ChargeType,
                             PublicClass.Get_StopTime(lastOutTime, InTime), PayNo, decimal.Parse(NotCashPay) + decimal.Parse(Discount),
                             decimal.Parse(Charge), decimal.Parse(NotChargePay), cm, barCode);

@@ -1497,7 +1497,7 @@ namespace ObviTix
                 ChargeClassModelEx chargemodelEx = new ChargeClassModelEx();
                 chargemodelEx.IsInner = true;
                 chargemodelEx.LastOutTime = dtPayTime;
-                bool blSave = bll.Save_BusinessByCarCode(0, dcPayload, dcBalance, "手机app减免", OutTime, CarCode, 0, 4, 0,
+                bool blSave = bll.Save_BusinessByCarCode((int)CardType.临时车, dcPayload, dcBalance, "手机app减免", OutTime, CarCode, 0, 4, 0,
                     tc_Park == null ? 0 : tc_Park.RecordId, InTime, ruleid, Get_StopTime(OutTime, InTime)
                     , "", dcPayables - dcPayed - dcDiscount < 0 ? 0 : dcPayables - dcPayed - dcDiscount, 0, 0, chargemodelEx, "");
 
