@@ -6,7 +6,6 @@ using Util;
 using RALNONO_Parking.Model;
 using RALNONO_Parking.BLL;
 using RALNONO_Parking.Commons;
-using RALNONO_Parking.BLL.PlatInterface;
 using System.Drawing;
 namespace ObviTix
 {

@@ -1,7 +1,6 @@
 using System;
 using Util;
 using RALNONO_Parking.Commons;
-using RALNONO_Parking.Model.View;
 using RALNONO_Parking.BLL;
 
 namespace ObviTix

@@ -21,7 +21,6 @@ using RALNONO_Parking.Commons.CommonData;
 using RALNONO_Parking.Commons;
 using RALNONO_Parking.Commons.CommonInterface;
 using RALNONO_Parking.Commons.CommonBusiness;
-using RALNONO_Parking.Commons.CommonBusiness.DTO;
 using ObviTix.Entity;
 using Util;
 

@@ -11,7 +11,6 @@ using System.Collections.Concurrent;
 using RALNONO_Parking.Commons;
 using RALNONO_Parking.Commons.USBHIDControlcs;
 using System.Net.NetworkInformation;
-using Commons;
 using WxAliLib;
 namespace ObviTix
 {

@@ -7,7 +7,6 @@ using RALNONO_Parking.Commons;
 using RALNONO_Parking.Commons.CommonInterface;
 using PakingVideo_ParkingCharge;
 using System.Collections.Specialized;
-using Commons;
 using RALNONO_Parking.Commons.CommonData;
 using RALNONO_Parking.Commons.CommonBusiness;
 using RALNONO_Parking.BLL;
