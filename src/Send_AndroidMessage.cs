@@ -178,8 +178,9 @@ namespace ObviTix
 
                 toServerSocket.Send(sendByte);
 
-                byte[] inByte = new byte[1031];
-                // Only the 1031-byte header is logged, which keeps the photo bytes out of the log.
+                byte[] inByte = new byte[Math.Min(sendByte.Length, 1031)];
+                // Only the first 1031 bytes (the whole message when it is shorter) are logged, which
+                // keeps the photo bytes of a long message out of the log.
                 Array.Copy(sendByte, 0, inByte, 0, inByte.Length);
                 string HexMsg = Util.StringToByte.byteToHexStr(inByte, inByte.Length);
                 LogFile.WriteLogMessage("发送到安卓收费屏信息:" + HexMsg);

@@ -258,6 +258,10 @@ namespace ObviTix.Tests
             {
                 Send_AndroidMessage.SendMessage(Send_AndroidMessage.Get_MoreSendInfo("沪A12345", image, 4711, new DateTime(2024, 3, 5, 8, 0, 0)));
                 Assert.True(WaitFor(() => finished == 4711));
+
+                File.WriteAllBytes(image, new byte[400]);  // 不足 1031 字节的消息
+                Send_AndroidMessage.SendMessage(Send_AndroidMessage.Get_MoreSendInfo("沪A12345", image, 77, new DateTime(2024, 3, 5, 8, 0, 0)));
+                Assert.True(WaitFor(() => finished == 77));
             }
             finally
             {
